@@ -1,0 +1,24 @@
+#pragma warning disable 1591
+
+namespace SYTAREX.DataUI {
+    partial class NullableDatePicker {
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components = null;
+
+        #region Component Designer generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent() {
+            this.components = new System.ComponentModel.Container();
+        }
+
+        #endregion
+    }
+}
+
+#pragma warning restore 1591
