@@ -568,16 +568,16 @@ namespace SYTAREX.Data
       {
         SqlCommand cmdUpdate = new SqlCommand("sp_addrolemember", SqlConnection);
         cmdUpdate.CommandType = CommandType.StoredProcedure;
-        cmdUpdate.Parameters.AddWithValue("@rolename ", RoleName);
-        cmdUpdate.Parameters.AddWithValue("@membername ", UserName);
+        cmdUpdate.Parameters.AddWithValue("@rolename", RoleName);
+        cmdUpdate.Parameters.AddWithValue("@membername", UserName);
         cmdUpdate.ExecuteNonQuery();
       }
       else
       {
         SqlCeCommand cmdUpdate = new SqlCeCommand("sp_addrolemember", SqlCeConnection);
         cmdUpdate.CommandType = CommandType.StoredProcedure;
-        cmdUpdate.Parameters.AddWithValue("@rolename ", RoleName);
-        cmdUpdate.Parameters.AddWithValue("@membername ", UserName);
+        cmdUpdate.Parameters.AddWithValue("@rolename", RoleName);
+        cmdUpdate.Parameters.AddWithValue("@membername", UserName);
         cmdUpdate.ExecuteNonQuery();
       }
     }
