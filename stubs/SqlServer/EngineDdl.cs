@@ -38,7 +38,7 @@ namespace SqlServerStandIn
           r = Atomic(() => Drop(st, what)); break;
         default: throw Syntax(st.Count > 1 ? st[1] : st[0]);
       }
-      _engine.CatalogChanged();
+      SchemaChanged();
       return r;
     }
 

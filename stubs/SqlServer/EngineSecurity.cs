@@ -237,6 +237,7 @@ namespace SqlServerStandIn
         return Done();
       });
       _engine.SecurityChanged();
+      if (_tranCount > 0) _ddlInTransaction = true;
       return r;
     }
 
@@ -250,6 +251,7 @@ namespace SqlServerStandIn
       if (add) Engine.Run(_conn, "INSERT OR IGNORE INTO __role_members (role, member) VALUES ($r, $m)", ("$r", role), ("$m", member));
       else Engine.Run(_conn, "DELETE FROM __role_members WHERE role = $r AND member = $m", ("$r", role), ("$m", member));
       _engine.SecurityChanged();
+      if (_tranCount > 0) _ddlInTransaction = true;
     }
 
     // ---- system procedures ----------------------------------------------------------------------

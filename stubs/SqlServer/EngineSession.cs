@@ -17,6 +17,8 @@ namespace SqlServerStandIn
     readonly SqliteConnection _conn;
     int _tranCount;
     bool _fmtOnly, _browse;
+    /// <summary>The open transaction changed the schema: commit or rollback makes the cached catalog stale.</summary>
+    bool _ddlInTransaction;
 
     public string Login { get; }
     public string Database { get; }
@@ -40,7 +42,7 @@ namespace SqlServerStandIn
 
     public void Reset()
     {
-      if (_tranCount > 0) { _tranCount = 0; TryRun("ROLLBACK"); _engine.CatalogChanged(); }
+      if (_tranCount > 0) { _tranCount = 0; TryRun("ROLLBACK"); EndTransaction(); }
       _fmtOnly = false;
       _browse = false;
     }
@@ -56,7 +58,7 @@ namespace SqlServerStandIn
     public void Commit()
     {
       if (_tranCount == 0) throw new SqlErrorException(3902, "The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION.");
-      if (--_tranCount == 0) { RunSqlite("COMMIT"); _engine.CatalogChanged(); }
+      if (--_tranCount == 0) { RunSqlite("COMMIT"); EndTransaction(); }
     }
 
     public void Rollback()
@@ -64,7 +66,20 @@ namespace SqlServerStandIn
       if (_tranCount == 0) throw new SqlErrorException(3903, "The ROLLBACK TRANSACTION request has no corresponding BEGIN TRANSACTION.");
       _tranCount = 0;
       RunSqlite("ROLLBACK");
+      EndTransaction();
+    }
+
+    void EndTransaction()
+    {
+      if (_ddlInTransaction) { _engine.CatalogChanged(); _engine.SecurityChanged(); }
+      _ddlInTransaction = false;
+    }
+
+    /// <summary>Called after a statement changed the schema or the security tables.</summary>
+    internal void SchemaChanged()
+    {
       _engine.CatalogChanged();
+      if (_tranCount > 0) _ddlInTransaction = true;
     }
 
     void RunSqlite(string sql)
@@ -96,7 +111,7 @@ namespace SqlServerStandIn
     /// <summary>After a failure SQLite may have ended the transaction itself.</summary>
     void SyncTransactionState()
     {
-      if (_tranCount > 0 && SQLitePCL.raw.sqlite3_get_autocommit(_conn.Handle) != 0) _tranCount = 0;
+      if (_tranCount > 0 && SQLitePCL.raw.sqlite3_get_autocommit(_conn.Handle) != 0) { _tranCount = 0; EndTransaction(); }
     }
 
     // ---- batches -------------------------------------------------------------------------------
@@ -149,6 +164,11 @@ namespace SqlServerStandIn
         SyncTransactionState();
         throw;
       }
+      catch (Exception ex) when (ex is InvalidOperationException || ex is ArgumentException || ex is FormatException || ex is OverflowException || ex is InvalidCastException)
+      {
+        SyncTransactionState();
+        throw new SqlErrorException(50000, ex.Message);
+      }
     }
 
     static readonly List<StatementResult> Nothing = new List<StatementResult>();
@@ -182,26 +202,20 @@ namespace SqlServerStandIn
             throw new SqlErrorException(911, "Database '" + (st.Count > 1 ? st[1].T : "") + "' does not exist. Make sure that the name is entered correctly.");
           return Done();
       }
-      if (t0.IsName && first)
-      {
-        string name = ObjectName(st, 0, out _);
-        if (IsSystemProcedure(name) || (Cat.Modules.TryGetValue(name, out var m) && m.Type == "P"))
-          return CallProcedure(st, 0, ps, nest);
-        throw new SqlErrorException(2812, "Could not find stored procedure '" + name + "'.");
-      }
-      if (t0.IsName && Cat.Modules.TryGetValue(t0.T, out var mp) && mp.Type == "P")
-        throw Syntax(t0);
+      // A batch may start with a procedure's name and no EXEC, as in SQL Server.
+      if (t0.IsName && first) return CallProcedure(st, 0, ps, nest);
+      if (w0 == "DECLARE" || w0 == "IF" || w0 == "WHILE" || w0 == "RETURN")
+        throw new SqlErrorException(50000, w0 + " is not supported by this server.");
       throw Syntax(t0);
     }
 
-    internal static SqlErrorException Syntax(Tok t) =>
-      t.K == TK.Word && Translator_IsReserved(t.T)
-        ? new SqlErrorException(156, "Incorrect syntax near the keyword '" + t.T + "'.", 15)
-        : new SqlErrorException(102, "Incorrect syntax near '" + t.T + "'.", 15);
+    static readonly HashSet<string> Reserved = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+    { "SELECT", "FROM", "WHERE", "INSERT", "UPDATE", "DELETE", "AS", "ON", "SET", "VALUES", "TABLE", "VIEW", "IF", "WHILE", "DECLARE", "RETURN", "END", "BEGIN" };
 
-    static bool Translator_IsReserved(string w) =>
-      new[] { "SELECT", "FROM", "WHERE", "INSERT", "UPDATE", "DELETE", "AS", "ON", "SET", "VALUES", "TABLE", "VIEW", "IF", "WHILE", "DECLARE", "RETURN", "END", "BEGIN" }
-        .Contains(w, StringComparer.OrdinalIgnoreCase);
+    internal static SqlErrorException Syntax(Tok t) =>
+      t.K == TK.Word && Reserved.Contains(t.T)
+        ? new SqlErrorException(156, "Incorrect syntax near the keyword '" + t.T + "'.", 15)
+        : new SqlErrorException(102, "Incorrect syntax near '" + t.Render() + "'.", 15);
 
     /// <summary>Reads a possibly qualified name (db.dbo.name, [dbo].[name]) at i; returns its last part.</summary>
     internal static string ObjectName(List<Tok> st, int i, out int next)
@@ -446,6 +460,8 @@ namespace SqlServerStandIn
       try { return RunProcedure(n, parameters ?? new List<SqlParam>(), 0); }
       catch (SqliteException ex) { SyncTransactionState(); throw Errors.Map(ex, null, null, this); }
       catch (SqlErrorException) { SyncTransactionState(); throw; }
+      catch (Exception ex) when (ex is InvalidOperationException || ex is ArgumentException || ex is FormatException || ex is OverflowException || ex is InvalidCastException)
+      { SyncTransactionState(); throw new SqlErrorException(50000, ex.Message); }
     }
 
     /// <summary>EXEC name args, or a batch that starts with a procedure's name.</summary>

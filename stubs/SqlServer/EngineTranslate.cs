@@ -252,11 +252,7 @@ namespace SqlServerStandIn
           int close = Lexer.MatchParen(toks, i + 1);
           var args = SplitTopLevel(toks, i + 2, close);
           if (args.Count < 2) throw new SqlErrorException(102, "Incorrect syntax near ')'.", 15);
-          res.Add(t.With("CAST")); res.Add(new Tok(TK.LParen, "(", false));
-          res.AddRange(MapFunctions(args[1]));
-          res.Add(new Tok(TK.Word, "AS"));
-          res.Add(new Tok(TK.Word, SqliteType(args[0])));
-          res.Add(new Tok(TK.RParen, ")", false));
+          res.AddRange(Cast(t, MapFunctions(args[1]), args[0]));
           i = close;
           continue;
         }
@@ -271,11 +267,7 @@ namespace SqlServerStandIn
             else if (d == 0 && toks[k].Is("AS")) asAt = k;
           }
           if (asAt < 0) throw new SqlErrorException(156, "Incorrect syntax near the keyword 'CAST'.", 15);
-          res.Add(t.With("CAST")); res.Add(new Tok(TK.LParen, "(", false));
-          res.AddRange(MapFunctions(toks.GetRange(i + 2, asAt - i - 2)));
-          res.Add(new Tok(TK.Word, "AS"));
-          res.Add(new Tok(TK.Word, SqliteType(toks.GetRange(asAt + 1, close - asAt - 1))));
-          res.Add(new Tok(TK.RParen, ")", false));
+          res.AddRange(Cast(t, MapFunctions(toks.GetRange(i + 2, asAt - i - 2)), toks.GetRange(asAt + 1, close - asAt - 1)));
           i = close;
           continue;
         }
@@ -296,10 +288,38 @@ namespace SqlServerStandIn
       return sb.ToString().ToLowerInvariant();
     }
 
-    static string SqliteType(List<Tok> type)
+    /// <summary>The target type of CAST or CONVERT: a character type written without a length holds 30.</summary>
+    static TypeInfo CastType(List<Tok> type)
     {
       var ti = TypeInfo.Parse(TypeText(type));
+      if (ti != null && ti.IsString && type.Count == 1 && ti.MaxLength == 1) ti.MaxLength = 30;
+      return ti;
+    }
+
+    /// <summary>CAST(expr AS type) in SQLite's terms; a cast to a character type of length n keeps n characters.</summary>
+    static List<Tok> Cast(Tok at, List<Tok> expr, List<Tok> type)
+    {
+      var ti = CastType(type);
       if (ti == null) throw new SqlErrorException(243, "Type " + TypeText(type) + " is not a defined system type.");
+      var res = new List<Tok>();
+      bool cut = ti.IsString && ti.MaxLength > 0;
+      if (cut) { res.Add(new Tok(TK.Word, "substr", at.Sp)); res.Add(new Tok(TK.LParen, "(", false)); }
+      res.Add(new Tok(TK.Word, "CAST", !cut && at.Sp)); res.Add(new Tok(TK.LParen, "(", false));
+      res.AddRange(expr);
+      res.Add(new Tok(TK.Word, "AS"));
+      res.Add(new Tok(TK.Word, SqliteType(ti)));
+      res.Add(new Tok(TK.RParen, ")", false));
+      if (cut)
+      {
+        res.Add(new Tok(TK.Comma, ",", false)); res.Add(new Tok(TK.Num, "1"));
+        res.Add(new Tok(TK.Comma, ",", false)); res.Add(new Tok(TK.Num, ti.MaxLength.ToString()));
+        res.Add(new Tok(TK.RParen, ")", false));
+      }
+      return res;
+    }
+
+    static string SqliteType(TypeInfo ti)
+    {
       switch (ti.Type)
       {
         case ColumnType.Int: case ColumnType.BigInt: case ColumnType.SmallInt: case ColumnType.TinyInt: case ColumnType.Bit: return "INTEGER";
@@ -535,14 +555,14 @@ namespace SqlServerStandIn
         for (int k = e.Count - 2; k > 1; k--)
         {
           if (e[k].K == TK.RParen) d++; else if (e[k].K == TK.LParen) d--;
-          else if (d == 0 && e[k].Is("AS")) return TypeInfo.Parse(TypeText(e.GetRange(k + 1, e.Count - 2 - k)));
+          else if (d == 0 && e[k].Is("AS")) return CastType(e.GetRange(k + 1, e.Count - 2 - k));
         }
         return null;
       }
       if (e[0].IsAny("CONVERT", "TRY_CONVERT"))
       {
         var args = SplitTopLevel(e, 2, e.Count - 1);
-        return args.Count > 0 ? TypeInfo.Parse(TypeText(args[0])) : null;
+        return args.Count > 0 ? CastType(args[0]) : null;
       }
       if (e[0].IsAny("GETDATE", "SYSDATETIME", "GETUTCDATE", "SYSUTCDATETIME")) return TypeInfo.Of(ColumnType.DateTime);
       return null;
