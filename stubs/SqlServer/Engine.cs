@@ -170,28 +170,37 @@ namespace SqlServerStandIn
       var cat = new Catalog();
       using (var cmd = c.CreateCommand())
       {
-        cmd.CommandText = "SELECT m.name, m.type, m.sql, p.name, p.type, p.\"notnull\", p.pk FROM sqlite_master m JOIN pragma_table_info(m.name) p" +
-                          " WHERE m.type IN ('table', 'view') AND m.name NOT LIKE 'sqlite\\_%' ESCAPE '\\' ORDER BY m.name, p.cid";
+        cmd.CommandText = "SELECT name, type, sql FROM sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite\\_%' ESCAPE '\\'";
         using (var r = cmd.ExecuteReader())
-        {
           while (r.Read())
           {
-            string tn = r.GetString(0);
-            if (!cat.Tables.TryGetValue(tn, out var t))
-            {
-              t = new TableInfo { Name = tn, IsView = r.GetString(1) == "view", Sql = r.IsDBNull(2) ? "" : r.GetString(2) };
-              var m = PkName.Match(t.Sql);
-              t.PkName = m.Success ? m.Groups[1].Value.Replace("\"\"", "\"") : "PK__" + tn;
-              cat.Tables.Add(tn, t);
-            }
-            var col = new ColumnInfo { Name = r.GetString(3), Decl = r.IsDBNull(4) ? "" : r.GetString(4), NotNull = r.GetInt64(5) != 0, PkIndex = (int)r.GetInt64(6) };
-            col.Identity = col.Decl.IndexOf("identity", StringComparison.OrdinalIgnoreCase) >= 0 ||
-                           (col.PkIndex == 1 && string.Equals(col.Decl, "INTEGER", StringComparison.OrdinalIgnoreCase) &&
-                            t.Sql.IndexOf("AUTOINCREMENT", StringComparison.OrdinalIgnoreCase) >= 0);
-            col.Type = TypeInfo.Parse(col.Decl);
-            t.Columns.Add(col);
-            t.ByName[col.Name] = col;
+            var t = new TableInfo { Name = r.GetString(0), IsView = r.GetString(1) == "view", Sql = r.IsDBNull(2) ? "" : r.GetString(2) };
+            var m = PkName.Match(t.Sql);
+            t.PkName = m.Success ? m.Groups[1].Value.Replace("\"\"", "\"") : "PK__" + t.Name;
+            cat.Tables[t.Name] = t;
           }
+      }
+      foreach (var t in cat.Tables.Values)
+      {
+        using (var cmd = c.CreateCommand())
+        {
+          cmd.CommandText = "SELECT name, type, \"notnull\", pk FROM pragma_table_info($t) ORDER BY cid";
+          cmd.Parameters.AddWithValue("$t", t.Name);
+          try
+          {
+            using (var r = cmd.ExecuteReader())
+              while (r.Read())
+              {
+                var col = new ColumnInfo { Name = r.GetString(0), Decl = r.IsDBNull(1) ? "" : r.GetString(1), NotNull = r.GetInt64(2) != 0, PkIndex = (int)r.GetInt64(3) };
+                col.Identity = col.Decl.IndexOf("identity", StringComparison.OrdinalIgnoreCase) >= 0 ||
+                               (col.PkIndex == 1 && string.Equals(col.Decl, "INTEGER", StringComparison.OrdinalIgnoreCase) &&
+                                t.Sql.IndexOf("AUTOINCREMENT", StringComparison.OrdinalIgnoreCase) >= 0);
+                col.Type = TypeInfo.Parse(col.Decl);
+                t.Columns.Add(col);
+                t.ByName[col.Name] = col;
+              }
+          }
+          catch (SqliteException) when (t.IsView) { } // a view that no longer compiles fails only when used
         }
       }
       // view columns that are expressions: their type from the view's SELECT list

@@ -393,7 +393,11 @@ namespace SqlServerStandIn
           if (ci.PkIndex > 0)
             throw new SqlErrorException(5074, "The object '" + ti.PkName + "' is dependent on column '" + col + "'.");
           if (ci.Identity) TryRun("DROP TRIGGER IF EXISTS " + Q("__identity_" + table + "_" + ci.Name));
-          Engine.Run(_conn, "ALTER TABLE " + Q(table) + " DROP COLUMN " + Q(ci.Name));
+          // Views that name the column stay and fail when used, as in SQL Server (SQLite's legacy
+          // mode skips its check of the views).
+          Engine.Run(_conn, "PRAGMA legacy_alter_table = ON");
+          try { Engine.Run(_conn, "ALTER TABLE " + Q(table) + " DROP COLUMN " + Q(ci.Name)); }
+          finally { Engine.Run(_conn, "PRAGMA legacy_alter_table = OFF"); }
         }
         return Done();
       }

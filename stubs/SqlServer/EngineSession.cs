@@ -343,9 +343,8 @@ namespace SqlServerStandIn
         {
           plan.Type = ci.Type ?? TypeInfo.Of(ColumnType.NVarChar);
           col.Nullable = !ci.NotNull;
-          col.IsKey = ci.PkIndex > 0;
           col.IsIdentity = ci.Identity;
-          if (!bt.StartsWith("__")) { col.BaseTable = bt; col.BaseColumn = bc; }
+          if (!bt.StartsWith("__")) { col.BaseTable = bt; col.BaseColumn = bc; col.IsKey = ci.PkIndex > 0; }
         }
         else
         {
