@@ -67,11 +67,11 @@ namespace SYTAREX.Data
 
         /// <summary>
         /// Loads the table row and all its fields at once; throws when MDTables has no row for
-        /// TableName. This constructor never assigns the Metadata member, so lazy field loading
-        /// through that member cannot be used on this instance.
+        /// TableName.
         /// </summary>
         public MetadataTable(MetadataCache Metadata, string TableName)
         {
+            this.Metadata = Metadata;
             // TableName is placed inside quotes in the filter, so a name containing a single quote
             // breaks the filter expression.
             DataView dvTable = Metadata.Engine.PCache.Select("MDTables", string.Format("TableName='{0}'", TableName), "",

@@ -331,10 +331,10 @@ namespace SYTAREX.Data
             if (TableMetadata == null)
                 return;
 
-            // Every field is written, so a field with a blank equation is set to "".
             foreach (MetadataField fld in TableMetadata._colFields.Values)
             {
-                record[fld.Name] = EvaludateEquation(record, fld.Equation);
+                if (fld.Equation.Length > 0)
+                    record[fld.Name] = EvaludateEquation(record, fld.Equation);
             }            
         }
 
