@@ -1,9 +1,19 @@
 // Part of the stand-in for SQL Server, which can't be had here: the engine that keeps one database in
 // a SQLite file (Microsoft.Data.Sqlite), checks logins and opens sessions.
+//
+// All sessions share ONE SQLite connection, and every call of a session runs under one engine-wide
+// lock, so the statements of different sessions are serialized; Current is the session that runs.
+// Only one session at a time may have an open transaction: another session's BEGIN TRANSACTION waits
+// until it ends (BusySeconds, then error 1222). Known difference from SQL Server: statements of
+// other sessions that run while a transaction is open run inside that SQLite transaction. They see
+// its uncommitted changes (as READ UNCOMMITTED would), their own changes are committed with it, and
+// a ROLLBACK of that transaction undoes them too. SQL Server would lock rows instead, and a
+// session's autocommit statements would not depend on another session's transaction.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Microsoft.Data.Sqlite;
 
 namespace SqlServerStandIn
@@ -12,28 +22,77 @@ namespace SqlServerStandIn
   {
     internal readonly string File;
     internal const string DefaultDatabase = "SYTAREX";
-    /// <summary>Seconds a statement waits for another session's write lock.</summary>
+    /// <summary>Seconds BEGIN TRANSACTION waits for another session's transaction to end.</summary>
     internal const int BusySeconds = 15;
 
+    /// <summary>The engine-wide lock: every call of a session, and the shared connection, run under it.</summary>
     readonly object _lock = new object();
+    /// <summary>The one SQLite connection of all sessions (use it only under _lock).</summary>
+    internal readonly SqliteConnection Conn;
+    /// <summary>The session whose call is running (the registered functions read its login and database).</summary>
+    internal Session Current;
+    /// <summary>The session whose transaction is open, or null.</summary>
+    internal Session TransactionOwner { get; private set; }
     Catalog _catalog;
     int _catalogVersion = 1;
 
     public Engine(string sqliteFile, string firstLogin, string firstPassword)
     {
       File = sqliteFile;
-      using (var c = OpenConnection())
-      {
-        Run(c, "PRAGMA journal_mode=WAL");
-        InitSecurity(c, firstLogin, firstPassword);
-        InitSystemViews(c);
-      }
+      Conn = OpenConnection();
+      Run(Conn, "PRAGMA journal_mode=WAL");
+      Session.RegisterFunctions(this, Conn);
+      InitSecurity(Conn, firstLogin, firstPassword);
+      InitSystemViews(Conn);
     }
 
     public Session OpenSession(string login, string database)
     {
       var db = string.IsNullOrEmpty(database) ? DefaultDatabase : database;
       return new Session(this, login, db);
+    }
+
+    /// <summary>Runs a call of session s under the engine-wide lock, with s as the current session.</summary>
+    internal T Serialized<T>(Session s, Func<T> f)
+    {
+      lock (_lock)
+      {
+        var prev = Current;
+        Current = s;
+        try { return f(); }
+        finally { Current = prev; }
+      }
+    }
+
+    internal void Serialized(Session s, Action f) => Serialized(s, () => { f(); return 0; });
+
+    /// <summary>Makes s the owner of the one open transaction; waits (releasing the lock) while another
+    /// session owns it, then throws 1222. Called under the lock, before s runs BEGIN.</summary>
+    internal void AcquireTransaction(Session s)
+    {
+      long deadline = Environment.TickCount64 + BusySeconds * 1000L;
+      while (TransactionOwner != null && TransactionOwner != s)
+      {
+        long left = deadline - Environment.TickCount64;
+        if (left <= 0) throw new SqlErrorException(1222, "Lock request time out period exceeded.");
+        Monitor.Wait(_lock, (int)left);
+        Current = s; // others ran while the lock was released
+      }
+      // No session owns a transaction, so one left open by a failure is rolled back first.
+      if (TransactionOwner == null && SQLitePCL.raw.sqlite3_get_autocommit(Conn.Handle) == 0)
+        try { Run(Conn, "ROLLBACK"); } catch (SqliteException) { }
+      TransactionOwner = s;
+    }
+
+    /// <summary>The transaction of s ended: wakes the sessions waiting in AcquireTransaction.</summary>
+    internal void ReleaseTransaction(Session s)
+    {
+      lock (_lock)
+      {
+        if (TransactionOwner != s) return;
+        TransactionOwner = null;
+        Monitor.PulseAll(_lock);
+      }
     }
 
     internal SqliteConnection OpenConnection()

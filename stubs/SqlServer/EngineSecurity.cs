@@ -39,8 +39,8 @@ namespace SqlServerStandIn
 
     public bool CheckLogin(string login, string password)
     {
-      using (var c = OpenConnection())
-      using (var cmd = c.CreateCommand())
+      lock (_lock)
+      using (var cmd = Conn.CreateCommand())
       {
         cmd.CommandText = "SELECT salt, hash FROM __logins WHERE name = $n";
         cmd.Parameters.AddWithValue("$n", login ?? "");

@@ -1,5 +1,6 @@
 // Part of the stand-in for SQL Server, which can't be had here: one client connection's session. It
-// runs the statements of a batch on its own SQLite connection and returns SQL Server's results.
+// runs the statements of a batch on the engine's shared SQLite connection, under the engine-wide lock
+// (see Engine.cs for how sessions and transactions share it), and returns SQL Server's results.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -14,7 +15,8 @@ namespace SqlServerStandIn
   public sealed partial class Session : IDisposable
   {
     readonly Engine _engine;
-    readonly SqliteConnection _conn;
+    /// <summary>The engine's shared connection; a session uses it only while its call holds the engine's lock.</summary>
+    SqliteConnection _conn => _engine.Conn;
     int _tranCount;
     bool _fmtOnly, _browse;
     /// <summary>The open transaction changed the schema: commit or rollback makes the cached catalog stale.</summary>
@@ -30,56 +32,66 @@ namespace SqlServerStandIn
       _engine = engine;
       Login = login;
       Database = database;
-      _conn = engine.OpenConnection();
-      RegisterFunctions();
     }
 
     public void Dispose()
     {
       try { Reset(); } catch { }
-      _conn.Dispose();
     }
 
-    public void Reset()
+    public void Reset() => _engine.Serialized(this, () =>
     {
       if (_tranCount > 0) { _tranCount = 0; TryRun("ROLLBACK"); EndTransaction(); }
       _fmtOnly = false;
       _browse = false;
-    }
+    });
 
     // ---- transactions --------------------------------------------------------------------------
 
-    public void BeginTransaction()
+    public void BeginTransaction() => _engine.Serialized(this, () =>
     {
-      if (_tranCount == 0) RunSqlite("BEGIN IMMEDIATE");
+      if (_tranCount == 0)
+      {
+        _engine.AcquireTransaction(this); // waits while another session's transaction is open
+        try { RunSqlite("BEGIN IMMEDIATE"); }
+        catch { _engine.ReleaseTransaction(this); throw; }
+      }
       _tranCount++;
-    }
+    });
 
-    public void Commit()
+    public void Commit() => _engine.Serialized(this, () =>
     {
       if (_tranCount == 0) throw new SqlErrorException(3902, "The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION.");
-      if (--_tranCount == 0) { RunSqlite("COMMIT"); EndTransaction(); }
-    }
+      if (--_tranCount == 0)
+      {
+        try { RunSqlite("COMMIT"); }
+        catch { TryRun("ROLLBACK"); throw; }
+        finally { EndTransaction(); }
+      }
+    });
 
-    public void Rollback()
+    public void Rollback() => _engine.Serialized(this, () =>
     {
       if (_tranCount == 0) throw new SqlErrorException(3903, "The ROLLBACK TRANSACTION request has no corresponding BEGIN TRANSACTION.");
       _tranCount = 0;
-      RunSqlite("ROLLBACK");
-      EndTransaction();
-    }
+      try { RunSqlite("ROLLBACK"); }
+      finally { EndTransaction(); }
+    });
 
     void EndTransaction()
     {
       if (_ddlInTransaction) { _engine.CatalogChanged(); _engine.SecurityChanged(); }
       _ddlInTransaction = false;
+      _engine.ReleaseTransaction(this);
     }
 
     /// <summary>Called after a statement changed the schema or the security tables.</summary>
     internal void SchemaChanged()
     {
       _engine.CatalogChanged();
-      if (_tranCount > 0) _ddlInTransaction = true;
+      // on the shared connection the change belongs to the open transaction, whoever made it
+      var owner = _engine.TransactionOwner;
+      if (owner != null) owner._ddlInTransaction = true;
     }
 
     void RunSqlite(string sql)
@@ -108,15 +120,19 @@ namespace SqlServerStandIn
       }
     }
 
-    /// <summary>After a failure SQLite may have ended the transaction itself.</summary>
+    /// <summary>After a failure SQLite may have ended the open transaction (whichever session owns it) itself.</summary>
     void SyncTransactionState()
     {
-      if (_tranCount > 0 && SQLitePCL.raw.sqlite3_get_autocommit(_conn.Handle) != 0) { _tranCount = 0; EndTransaction(); }
+      var owner = _engine.TransactionOwner;
+      if (owner != null && owner._tranCount > 0 && SQLitePCL.raw.sqlite3_get_autocommit(_conn.Handle) != 0) { owner._tranCount = 0; owner.EndTransaction(); }
     }
 
     // ---- batches -------------------------------------------------------------------------------
 
-    public List<StatementResult> ExecuteBatch(string sql, IList<SqlParam> parameters)
+    public List<StatementResult> ExecuteBatch(string sql, IList<SqlParam> parameters) =>
+      _engine.Serialized(this, () => RunBatch(sql, parameters));
+
+    List<StatementResult> RunBatch(string sql, IList<SqlParam> parameters)
     {
       var ps = ParamDictionary(parameters);
       var results = new List<StatementResult>();
@@ -452,7 +468,10 @@ namespace SqlServerStandIn
 
     // ---- procedures ----------------------------------------------------------------------------
 
-    public List<StatementResult> ExecuteProcedure(string name, IList<SqlParam> parameters)
+    public List<StatementResult> ExecuteProcedure(string name, IList<SqlParam> parameters) =>
+      _engine.Serialized(this, () => RunProcedureCall(name, parameters));
+
+    List<StatementResult> RunProcedureCall(string name, IList<SqlParam> parameters)
     {
       var toks = Lexer.Lex(name ?? "");
       string n = ObjectName(toks, 0, out _);
@@ -576,17 +595,19 @@ namespace SqlServerStandIn
 
     // ---- functions that SQLite lacks -------------------------------------------------------------
 
-    void RegisterFunctions()
+    /// <summary>Registers them on the engine's shared connection; those that depend on the session
+    /// read the session whose call is running (Engine.Current).</summary>
+    internal static void RegisterFunctions(Engine engine, SqliteConnection _conn)
     {
       _conn.CreateFunction("getdate", () => FormatDate(DateTime.Now));
       _conn.CreateFunction("sysdatetime", () => FormatDate(DateTime.Now));
       _conn.CreateFunction("getutcdate", () => FormatDate(DateTime.UtcNow));
       _conn.CreateFunction("sysutcdatetime", () => FormatDate(DateTime.UtcNow));
       _conn.CreateFunction("newid", () => Guid.NewGuid().ToString("D").ToUpperInvariant());
-      _conn.CreateFunction("suser_sname", () => Login);
-      _conn.CreateFunction("suser_name", () => Login);
-      _conn.CreateFunction("user_name", () => UserName ?? "guest");
-      _conn.CreateFunction("db_name", () => Database);
+      _conn.CreateFunction("suser_sname", () => engine.Current?.Login);
+      _conn.CreateFunction("suser_name", () => engine.Current?.Login);
+      _conn.CreateFunction("user_name", () => engine.Current?.UserName ?? "guest");
+      _conn.CreateFunction("db_name", () => engine.Current?.Database ?? Engine.DefaultDatabase);
       _conn.CreateFunction("len", (object s) => IsNull(s) ? null : (object)(long)Text(s).TrimEnd(' ').Length);
       _conn.CreateFunction("left", (object s, object n) => IsNull(s) || IsNull(n) ? null : (object)Left(Text(s), System.Convert.ToInt32(n)));
       _conn.CreateFunction("right", (object s, object n) => IsNull(s) || IsNull(n) ? null : (object)Right(Text(s), System.Convert.ToInt32(n)));
