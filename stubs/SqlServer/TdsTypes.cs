@@ -33,9 +33,34 @@ namespace SqlServerStandIn
 
     // ---- result columns ----
 
+    /// <summary>A column sent as not nullable (ColMetadata: a NOT NULL or key column).</summary>
+    public static bool NotNull(ResultColumn c) => !c.Nullable || c.IsKey;
+
+    /// <summary>
+    /// SQL Server sends a NOT NULL int, bit, datetime or float column as a fixed-length type (MS-TDS 2.2.5.4.1),
+    /// whose values carry no length byte; the client rejects the nullable types for such a column.
+    /// </summary>
+    static byte FixedType(ResultColumn c)
+    {
+      if (!NotNull(c)) return 0;
+      switch (c.Type)
+      {
+        case ColumnType.Int: return 0x38;        // INT4
+        case ColumnType.BigInt: return 0x7F;     // INT8
+        case ColumnType.SmallInt: return 0x34;   // INT2
+        case ColumnType.TinyInt: return 0x30;    // INT1
+        case ColumnType.Bit: return 0x32;        // BIT
+        case ColumnType.DateTime: return 0x3D;   // DATETIME
+        case ColumnType.Float: return 0x3E;      // FLT8
+        default: return 0;
+      }
+    }
+
     /// <summary>TYPE_INFO of a result column.</summary>
     public static void WriteTypeInfo(TdsBuffer o, ResultColumn c)
     {
+      byte fixedType = FixedType(c);
+      if (fixedType != 0) { o.U8(fixedType); return; }
       switch (c.Type)
       {
         case ColumnType.NVarChar:
@@ -61,6 +86,15 @@ namespace SqlServerStandIn
     {
       bool isNull = v == null || v is DBNull;
       var inv = CultureInfo.InvariantCulture;
+      if (FixedType(c) != 0)
+      {
+        // The value without its length byte: write it as the nullable type would, then drop that byte.
+        var value = new TdsBuffer();
+        WriteValue(value, new ResultColumn { Type = c.Type, Nullable = true }, !isNull ? v : c.Type == ColumnType.DateTime ? (object)new DateTime(1900, 1, 1) : 0);
+        byte[] bytes = value.ToArray();
+        o.Bytes(bytes, 1, bytes.Length - 1);
+        return;
+      }
       switch (c.Type)
       {
         case ColumnType.NVarChar:
