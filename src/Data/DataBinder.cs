@@ -687,7 +687,7 @@ namespace SYTAREX.Data {
             // Changes are found by comparing the Original and Current versions as strings, so this
             // only runs once CopyControlsToRecord has filled the Current values. A value that
             // prints the same both ways, such as 1 and "1", is not reported as a change.
-            if (FieldChanged != null && Record.RowState == DataRowState.Modified) {
+            if (Record.RowState == DataRowState.Modified) {
 
                 foreach (DataColumn dc in Record.Table.Columns) {
                     string o = SafeDataCaster.ToString((Record[dc.ColumnName, System.Data.DataRowVersion.Original].ToString()), "");
