@@ -63,5 +63,45 @@ namespace SYTAREX.Services
     {
       return new DateTime(Value / 10000, Value / 100 % 100, Value % 100);
     }
+
+    /// <summary>
+    /// A number, or its invariant text; anything else gives 0.
+    /// </summary>
+    public static float ToFloat(object Value)
+    {
+      if (Value == null || Value is DBNull) { return 0; }
+      if (Value is IConvertible && !(Value is string)) { return Convert.ToSingle(Value, CultureInfo.InvariantCulture); }
+      float fltValue;
+      float.TryParse(Value.ToString().Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out fltValue);
+      return fltValue;
+    }
+
+    /// <summary>
+    /// A DateTime as it is, or its text; anything else gives DateTime.MinValue.
+    /// </summary>
+    public static DateTime ToDateTime(object Value)
+    {
+      if (Value is DateTime) { return (DateTime)Value; }
+      DateTime dtmValue;
+      DateTime.TryParse(ToString(Value, "").Trim(), CultureInfo.InvariantCulture, DateTimeStyles.None, out dtmValue);
+      return dtmValue;
+    }
+
+    /// <summary>
+    /// A colour kept as its ARGB whole number (REFResourceAllocation.Color); anything else gives Color.Empty.
+    /// </summary>
+    public static System.Drawing.Color ToColor(object Value)
+    {
+      if (Value == null || Value is DBNull) { return System.Drawing.Color.Empty; }
+      return System.Drawing.Color.FromArgb(ToInt(Value));
+    }
+
+    /// <summary>
+    /// The row's value of the column, or null when the row's table has no such column.
+    /// </summary>
+    public static object GetColumnValue(System.Data.DataRow Row, string ColumnName)
+    {
+      return Row.Table.Columns.Contains(ColumnName) ? Row[ColumnName] : null;
+    }
   }
 }
