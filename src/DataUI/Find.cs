@@ -219,9 +219,10 @@ namespace SYTAREX.DataUI
         /// <param name="e"></param>
         private void cmdOK_Clicked(object sender, EventArgs e)
         {
-            // In multi-select mode with at least one row selected, OK fires without updating
-            // Result, and callers read MultiSelection. Otherwise the single selected row becomes
-            // Result, and with no selection the click does nothing.
+            // The first selected row becomes Result. In multi-select mode with at least one row
+            // selected, OK fires and callers may read MultiSelection; otherwise with no selection
+            // the click does nothing.
+            _drResult = RecordTable.SelectedRecord;
             if (RecordTable.MultiSelect == true && RecordTable.SelectionCount > 0)
             {
                 if (OKPressed != null)
@@ -229,7 +230,6 @@ namespace SYTAREX.DataUI
             }
             else
             {
-                _drResult = RecordTable.SelectedRecord;
                 if (_drResult == null)
                     return;
                 

@@ -22,7 +22,7 @@ namespace SYTAREX.DataUI
 
             // Get the table defined views for all to use
             string strSQL = string.Format("select * from iMDSavedQueries where TableName=@TableName order by FilterName");
-            DataTable dt = _Metadata.Engine.ExecuteTableReader(strSQL, "iMDSavedQueries", _tableMetadata.Name);
+            DataTable dt = _Metadata.Engine.ExecuteTableReader(strSQL, "iMDSavedQueries", _strTableName);
             ToolStripItem o;
             foreach (DataRow dr in dt.Rows)
             {

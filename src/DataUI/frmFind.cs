@@ -123,7 +123,7 @@ namespace SYTAREX.DataUI
             {
                 // this set + load trick is required due to a weird error where the criteria was not getting set if you give a criteria (why???)
                 frm.FindTable.Criteria = FindCriteria;
-                frm.FindTable.Init(Metadata, TableName, FindCriteria);
+                frm.FindTable.Init(Metadata, TableName);
                 // Multi-select is on here too, but only the single Result row is returned.
                 frm.FindTable.MultiSelect = true;
                 frm.FindTable.ShowAdd = false;
