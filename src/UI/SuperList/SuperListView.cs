@@ -188,8 +188,10 @@ namespace SYTAREX.UI.SuperList
       {
         if (!_Columns[i].IsFixedWidth)
         {
-          _List.AutoResizeColumn(i, _List.Items.Count > 0 ? ColumnHeaderAutoResizeStyle.ColumnContent : ColumnHeaderAutoResizeStyle.HeaderSize);
-          _Columns[i].Width = _List.Columns[i].Width;
+          _List.AutoResizeColumn(i, ColumnHeaderAutoResizeStyle.ColumnContent);
+          int width = _List.Items.Count > 0 ? _List.Columns[i].Width : 0;
+          _List.AutoResizeColumn(i, ColumnHeaderAutoResizeStyle.HeaderSize);
+          _List.Columns[i].Width = _Columns[i].Width = Math.Max(width, _List.Columns[i].Width);
         }
       }
     }
