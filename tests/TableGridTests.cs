@@ -151,6 +151,34 @@ namespace SYTAREX.Data.Tests
     }
 
     [Fact]
+    public void F3_ParentLinkNarrowsTheListAndFillsAddedRowsAndClonesCopyTheSelectedRecord()
+    {
+      DataRow added = null;
+      TableGrid.AddRecordParameters cloning = null;
+      _grid.ParentKeyField = "Status";
+      _grid.ParentKeyValue = "Closed";
+      _grid.TableName = _table;
+      _grid.RecordAdding += (g, e) => e.NewDataRow["Customer"] = e.IsCustomAdd ? e.CustomAddName : "New";
+      _grid.RecordCloning += (g, e) => cloning = e;
+      _grid.OpenNewRecord += dr => added = dr;
+      _grid.Init(new MetadataCache(_engine));
+      Assert.Equal(new[] { "Bob" }, Rows(_grid));
+
+      _grid.ToolItem("cmdRecordAdd").PerformClick();
+      Assert.Equal("Closed", added["Status"]);
+      Assert.Equal("New", added["Customer"]);
+      _grid.AddCustomAddCommand("VIP").PerformClick();
+      Assert.Equal("VIP", added["Customer"]);
+
+      _grid.SelectedUUID = _bob;
+      _grid.CloneRecord();
+      Assert.True(cloning.IsClone);
+      Assert.Equal(_bob, cloning.SourceUUID);
+      Assert.NotEqual(_bob, cloning.UUID);
+      Assert.Equal("Bob", added["Customer"]);
+    }
+
+    [Fact]
     public void F5_FindWithCriteriaReturnsTheChosenRow()
     {
       MetadataCache metadata = new MetadataCache(_engine);
