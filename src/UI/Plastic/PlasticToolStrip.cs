@@ -5,7 +5,9 @@ namespace SYTAREX.UI.Plastic
 {
   public enum OfficeRendererStyles
   {
-    VS2008
+    VS2008,
+    Office2007,
+    VisualStudio
   }
 
   /// <summary>
