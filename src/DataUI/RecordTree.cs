@@ -945,7 +945,7 @@ namespace SYTAREX.DataUI
                 _Engine.SendProgressMessage(0);
                 Dictionary<string, DataTable> dicTableTemplates = new Dictionary<string, DataTable>();
                 DataTable dtTreeNodes = _Engine.OpenTable("SELECT * FROM GetComponentTree(@UUID) ORDER BY Level", node.UUID);
-                DataTable dtTreeNodesTemplate = _Engine.TableSchema("ComponentTree");
+                DataTable dtTreeNodesTemplate = _Engine.TableSchema(_strTableName);
 
                 for (int idxLoop = 0; idxLoop < numToClone; idxLoop++)
                 {
@@ -1013,7 +1013,7 @@ namespace SYTAREX.DataUI
                         drCloned["RecordTable"] = strRecordTable;
                         dtTreeNodesTemplate.Rows.Add(drCloned);
 
-                        if (strRecordTable != "ComponentTree")
+                        if (strRecordTable != _strTableName && strRecordTable != "")
                         {
                             DataTable dtChildTemplate;
                             // look up child table template for strRecordTable (e.g. ComponentTable for the record table Components)
@@ -1543,6 +1543,8 @@ namespace SYTAREX.DataUI
             mnuDelete.Enabled = (boolSelected && _blnAllowEdits);
             cmdClone.Enabled = (boolSelected && _blnAllowEdits);
             mnuClone.Enabled = (boolSelected && _blnAllowEdits);
+            if (!boolSelected)
+                return;
 
             // Delete button tooltip
             if (NodeIsFolder(SelectedNode))
@@ -1600,7 +1602,7 @@ namespace SYTAREX.DataUI
             int dragX = p.X + tree.Indent - dragNode.Bounds.Left;
             int dragY = p.Y - dragNode.Bounds.Top;
 
-            if (DragHelper.ImageList_BeginDrag(imageListDrag.Handle, 0, dragX, dragY))
+            if (DragHelper.ImageList_BeginDrag(imageListDrag, 0, dragX, dragY))
             {
                 // DoDragDrop blocks until the drag ends. Only then is the drag image released.
                 this.DoDragDrop(bmp, DragDropEffects.Move);
@@ -1838,8 +1840,8 @@ namespace SYTAREX.DataUI
 
         public void MoveFolder(string UUIDFolder, string UUIDNewParent)
         {
-            // An empty parent UUID stores null, which moves the folder to the top level.
-            if (UUIDNewParent.Length == 0)
+            // An empty parent UUID or the "$" root stores null, which moves the folder to the top level.
+            if (UUIDNewParent.Length == 0 || UUIDNewParent == NODE_TYPE_DATABASE)
                 _Metadata.Engine.ExecuteNonQuery(string.Format("update {0} set UUIDParent=@UUIDParent where UUID=@UUID", _strTableName), System.DBNull.Value, UUIDFolder);
             else
                 _Metadata.Engine.ExecuteNonQuery(string.Format("update {0} set UUIDParent=@UUIDParent where UUID=@UUID", _strTableName), UUIDNewParent, UUIDFolder);
@@ -1856,6 +1858,7 @@ namespace SYTAREX.DataUI
 
             // Clone references
             _Metadata = Source._Metadata;
+            _Engine = Source._Engine;
 
             // Clone control
             RecordTreeNode rootClone = Source.RootNode.Clone();
