@@ -263,6 +263,22 @@ RETURN
     SELECT UUID, UUIDParent, Caption, RecordTable, Level FROM tree
 GO
 
+-- vwComponentTree: what a RecordTree on ComponentTree reads (ViewName), as vwPCTree.
+CREATE VIEW vwComponentTree AS
+SELECT f.UUID, f.UUIDParent, f.Caption, f.RecordTable,
+       (SELECT COUNT(*) FROM ComponentTree c WHERE c.UUIDParent = f.UUID) AS NumChildren
+FROM ComponentTree f
+GO
+
+-- Components: a detail table of ComponentTree, one row per node whose RecordTable is
+-- "Components", keyed by the node's UUID (RecordTree's AddRecord and DeepCloneNode).
+CREATE TABLE Components (
+    UUID        nvarchar(48)    NOT NULL PRIMARY KEY,
+    PartNumber  nvarchar(50)    NULL,
+    Quantity    int             NULL
+)
+GO
+
 -- ---------------------------------------------------------------------------------------------
 -- Gantt chart (src/DataUI/GanttChart)
 -- ---------------------------------------------------------------------------------------------
