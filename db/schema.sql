@@ -285,8 +285,7 @@ GO
 
 -- REFResourceAllocation: booking categories and their colours. GanttColorPicker reads
 -- PCache.Select("REFResourceAllocation", "", "Category"): Category as text, Color through
--- SafeDataCaster.ToColor. ToColor is not written yet; Color is stored as an int ARGB value
--- (Color.ToArgb / Color.FromArgb).
+-- SafeDataCaster.ToColor, so Color is stored as an int ARGB value (Color.ToArgb / Color.FromArgb).
 CREATE TABLE REFResourceAllocation (
     UUID        nvarchar(48)    NOT NULL PRIMARY KEY,
     Category    nvarchar(100)   NULL,

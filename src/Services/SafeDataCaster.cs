@@ -103,5 +103,10 @@ namespace SYTAREX.Services
     {
       return Row.Table.Columns.Contains(ColumnName) ? Row[ColumnName] : null;
     }
+
+    public static object GetColumnValue(System.Data.DataRowView Row, string ColumnName)
+    {
+      return GetColumnValue(Row.Row, ColumnName);
+    }
   }
 }
