@@ -14,8 +14,12 @@ namespace SYTAREX.UI.Popups
     {
       AutoSize = false;
       Padding = Padding.Empty;
+      Font = Content.Font;
       _host = new ToolStripControlHost(Content) { AutoSize = false, Margin = Padding.Empty, Padding = Padding.Empty };
       Items.Add(_host);
+      // Mono's ToolStripControlHost disposes its control from its finalizer, on the finalizer
+      // thread, which the X11 back end does not survive; the popup disposes the host instead.
+      System.GC.SuppressFinalize(_host);
     }
 
     /// <summary>Fits the window to the content's current size.</summary>

@@ -50,7 +50,7 @@ namespace SYTAREX.DataUI.Pickers
             }
 
             int rows = System.Math.Min(MAX_ROWS, (this.Items.Count + NumColumns - 1) / NumColumns);
-            this.Height = rows * (this.Font.Height + 5) + 24;
+            this.Height = rows * (System.Math.Max(this.Font.Height, 16) + 6) + 8;
         }
 
         /// <summary>

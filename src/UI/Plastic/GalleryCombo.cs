@@ -22,7 +22,8 @@ namespace SYTAREX.UI.Plastic.Gallery
     public GalleryCombo()
     {
       DropDownStyle = ComboBoxStyle.DropDownList;
-      DrawMode = DrawMode.OwnerDrawVariable;
+      DrawMode = DrawMode.OwnerDrawFixed;
+      ItemHeight = 2 * Font.Height + 6;
     }
 
     /// <summary>
@@ -63,11 +64,6 @@ namespace SYTAREX.UI.Plastic.Gallery
       }
       _intLastIndex = SelectedIndex;
       base.OnSelectedIndexChanged(e);
-    }
-
-    protected override void OnMeasureItem(MeasureItemEventArgs e)
-    {
-      e.ItemHeight = 2 * Font.Height + 6;
     }
 
     protected override void OnDrawItem(DrawItemEventArgs e)
