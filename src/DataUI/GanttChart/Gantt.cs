@@ -968,7 +968,7 @@ namespace SYTAREX.DataUI.GanttChart
 			this.superTip = new SYTAREX.UI.Popups.SuperTooltip(components);
 			this.mnuSelect = new System.Windows.Forms.ContextMenuStrip(components);
 			this.timerHoverDelay = new System.Windows.Forms.Timer(components);
-			this.FilterBox = new SYTAREX.DataUI.GanttChart.SimpleFilterItem();
+			this.FilterBox = new SYTAREX.DataUI.SimpleFilterItem();
 			this.SuspendLayout();
 			// 
 			// HScroll
@@ -1015,7 +1015,7 @@ namespace SYTAREX.DataUI.GanttChart
 			// 
 			this.FilterBox.Caption = "Filter";
 			this.FilterBox.FieldName = "Name";
-			this.FilterBox.FieldType = SYTAREX.DataUI.GanttChart.SimpleFilterTypes.Text;
+			this.FilterBox.FieldType = SYTAREX.DataUI.SimpleFilterTypes.Text;
 			this.FilterBox.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
 			this.FilterBox.Location = new System.Drawing.Point(0, 2);
 			this.FilterBox.MaximumSize = new System.Drawing.Size(2333, 35);
