@@ -6,6 +6,8 @@ namespace SYTAREX.UI.Plastic
   public enum OfficeRendererStyles
   {
     VS2008,
+    Office2007,
+    VisualStudio,
     Office2007Blue,
     Office2007Silver
   }
