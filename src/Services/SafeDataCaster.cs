@@ -67,7 +67,7 @@ namespace SYTAREX.Services
     /// <summary>
     /// A number, or its invariant text; anything else gives 0.
     /// </summary>
-    public static float ToFloat(object Value)
+    public static float ToFloat(this object Value)
     {
       if (Value == null || Value is DBNull) { return 0; }
       if (Value is IConvertible && !(Value is string)) { return Convert.ToSingle(Value, CultureInfo.InvariantCulture); }

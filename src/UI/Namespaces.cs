@@ -23,10 +23,6 @@ namespace SYTAREX.UI.Messages
 {
 }
 
-namespace SYTAREX.UI.Misc
-{
-}
-
 namespace SYTAREX.UI.TaskPanel
 {
 }

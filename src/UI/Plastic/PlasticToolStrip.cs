@@ -5,7 +5,26 @@ namespace SYTAREX.UI.Plastic
 {
   public enum OfficeRendererStyles
   {
-    VS2008
+    VS2008,
+    Plastic,
+    Colorful,
+    Office2007,
+    Office2007Blue,
+    Office2007Silver,
+    Silver,
+    BlackAndWhite,
+    VisualStudio,
+    VisualStudio2013,
+    Default
+  }
+
+  /// <summary>
+  /// A strip whose renderer can draw button frames when the mouse is not on them.
+  /// </summary>
+  interface IPlasticStrip
+  {
+    bool ShowButtonAlways { get; }
+    bool ShowDropButtonAlways { get; }
   }
 
   /// <summary>
@@ -13,7 +32,7 @@ namespace SYTAREX.UI.Plastic
   /// keep from highlighting items then, and draw its buttons' frames even when the mouse is not on
   /// them.
   /// </summary>
-  public class PlasticToolStrip : ToolStrip
+  public class PlasticToolStrip : ToolStrip, IPlasticStrip
   {
     const int WM_MOUSEACTIVATE = 0x21;
     const int MA_ACTIVATEANDEAT = 2;
@@ -27,7 +46,7 @@ namespace SYTAREX.UI.Plastic
 
     public PlasticToolStrip()
     {
-      this.Renderer = new PlasticRenderer(this);
+      this.Renderer = CreateRenderer(this, _RendererStyle);
     }
 
     /// <summary>
@@ -67,12 +86,31 @@ namespace SYTAREX.UI.Plastic
     }
 
     /// <summary>
-    /// The Office look the strip is drawn in; VS2008 is the only one so far.
+    /// The Office look the strip is drawn in: Default is the system look, VS2008 the plain
+    /// professional colours, the others a tint of their own.
     /// </summary>
     public OfficeRendererStyles OfficeRendererStyle
     {
       get { return _RendererStyle; }
-      set { _RendererStyle = value; }
+      set { _RendererStyle = value; this.Renderer = CreateRenderer(this, value); }
+    }
+
+    internal static ToolStripRenderer CreateRenderer(IPlasticStrip Strip, OfficeRendererStyles Style)
+    {
+      switch (Style)
+      {
+        case OfficeRendererStyles.Default: return new ToolStripSystemRenderer();
+        case OfficeRendererStyles.VS2008: return new PlasticRenderer(Strip, new ProfessionalColorTable());
+        case OfficeRendererStyles.Plastic: return new PlasticRenderer(Strip, new TintColorTable(Color.FromArgb(226, 226, 226)));
+        case OfficeRendererStyles.Colorful: return new PlasticRenderer(Strip, new TintColorTable(Color.FromArgb(173, 209, 255)));
+        case OfficeRendererStyles.Office2007:
+        case OfficeRendererStyles.Office2007Blue: return new PlasticRenderer(Strip, new TintColorTable(Color.FromArgb(191, 219, 255)));
+        case OfficeRendererStyles.Office2007Silver:
+        case OfficeRendererStyles.Silver: return new PlasticRenderer(Strip, new TintColorTable(Color.FromArgb(208, 212, 221)));
+        case OfficeRendererStyles.BlackAndWhite: return new PlasticRenderer(Strip, new TintColorTable(Color.White));
+        case OfficeRendererStyles.VisualStudio: return new PlasticRenderer(Strip, new TintColorTable(Color.FromArgb(188, 199, 216)));
+        default: return new PlasticRenderer(Strip, new TintColorTable(Color.FromArgb(238, 238, 242)));
+      }
     }
 
     protected override void WndProc(ref Message m)
@@ -90,11 +128,44 @@ namespace SYTAREX.UI.Plastic
       base.OnMouseMove(mea);
     }
 
+    /// <summary>
+    /// Strip backgrounds in a gradient from white to the tint; buttons under the mouse in the
+    /// tint, darker when pressed.
+    /// </summary>
+    class TintColorTable : ProfessionalColorTable
+    {
+      private Color _Tint;
+
+      public TintColorTable(Color Tint)
+      {
+        _Tint = Tint;
+      }
+
+      Color Mix(float Amount)
+      {
+        return Color.FromArgb((int)(255 - (255 - _Tint.R) * Amount), (int)(255 - (255 - _Tint.G) * Amount), (int)(255 - (255 - _Tint.B) * Amount));
+      }
+
+      public override Color ToolStripGradientBegin { get { return Mix(0.2f); } }
+      public override Color ToolStripGradientMiddle { get { return Mix(0.6f); } }
+      public override Color ToolStripGradientEnd { get { return _Tint; } }
+      public override Color StatusStripGradientBegin { get { return Mix(0.2f); } }
+      public override Color StatusStripGradientEnd { get { return _Tint; } }
+      public override Color ToolStripBorder { get { return Mix(1.4f); } }
+      public override Color ButtonSelectedGradientBegin { get { return Mix(0.5f); } }
+      public override Color ButtonSelectedGradientMiddle { get { return Mix(0.7f); } }
+      public override Color ButtonSelectedGradientEnd { get { return Mix(0.9f); } }
+      public override Color ButtonSelectedBorder { get { return Mix(1.6f); } }
+      public override Color ButtonPressedGradientBegin { get { return Mix(1.2f); } }
+      public override Color ButtonPressedGradientMiddle { get { return Mix(1.3f); } }
+      public override Color ButtonPressedGradientEnd { get { return Mix(1.4f); } }
+    }
+
     class PlasticRenderer : ToolStripProfessionalRenderer
     {
-      private PlasticToolStrip _Strip;
+      private IPlasticStrip _Strip;
 
-      public PlasticRenderer(PlasticToolStrip Strip)
+      public PlasticRenderer(IPlasticStrip Strip, ProfessionalColorTable Colors) : base(Colors)
       {
         _Strip = Strip;
         this.RoundedEdges = false;
