@@ -309,6 +309,7 @@ namespace SYTAREX.Data
                 this.ShowFilter = SafeDataCaster.ToBool(dr["ShowFilter"], false);
                 this.ShowColumn = SafeDataCaster.ToBool(dr["ShowColumn"], false);
                 this.FormFieldType = SafeDataCaster.ToString(dr["FormFieldType"], "");
+                this.ExtMetadata = SafeDataCaster.ToString(dr["ExtMetadata"], "");
                 // These columns are optional in the metadata table and are read only when they
                 // exist, so older tables still load.
                 if(dr.DataView.Table.Columns.Contains("ImportMap"))
