@@ -357,7 +357,7 @@ namespace SYTAREX.DataUI
                         {
                             this.Tips.SetToolTip(field, strTip);
                         }
-                        field.ReadOnly = MDField.ReadOnly;
+                        field.ReadOnly = MDField.ReadOnly || MDField.Equation.Length > 0;
                         field.ExtMetadata = MDField.ExtMetadata;
                         // Bound by the metadata field name, which is also the control name.
                         _Binder.SetDataField(field, MDField.Name);
@@ -421,7 +421,7 @@ namespace SYTAREX.DataUI
                 string strField = m.ToString();
                 // Drops the surrounding braces to get the field name.
                 strField = strField.Substring(1, strField.Length - 2).Trim();
-                FieldValues.Add(strField, SafeDataCaster.ToString(this.GetFieldValue(strField), ""));
+                FieldValues[strField] = SafeDataCaster.ToString(this.GetFieldValue(strField), "");
             }
 
             foreach (string strField in FieldValues.Keys)

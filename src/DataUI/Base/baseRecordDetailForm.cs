@@ -11,6 +11,8 @@ using SYTAREX.Data.Properties;
 
 namespace SYTAREX.DataUI.Base
 {
+	public delegate void BeforeUpdatingEventHandel(SYTAREX.Data.DataBinder sender, SYTAREX.Data.DataBinder.UpdatingEventArgs e);
+
 	public partial class baseRecordDetailForm : System.Windows.Forms.Form
 	{
 		private System.ComponentModel.IContainer components;
@@ -341,6 +343,19 @@ namespace SYTAREX.DataUI.Base
             // 
             // cmdAddTime
             // 
+            this.cmdAddTime.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            toolStripMenuItem2,
+            toolStripMenuItem3,
+            toolStripMenuItem4,
+            toolStripMenuItem5,
+            toolStripMenuItem6,
+            toolStripMenuItem7,
+            toolStripMenuItem8,
+            toolStripMenuItem9,
+            toolStripMenuItem10,
+            toolStripMenuItem11,
+            toolStripMenuItem12,
+            toolStripMenuItem13});
             this.cmdAddTime.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
             this.cmdAddTime.Name = "cmdAddTime";
             this.cmdAddTime.Size = new System.Drawing.Size(13, 22);
@@ -430,12 +445,21 @@ namespace SYTAREX.DataUI.Base
         }
 
         public event SYTAREX.Data.UpdateNotificationHandler UpdateDelegate;
+        /// <summary>
+        /// Raised inside the save's transaction before the record is written; setting Cancel stops
+        /// the save.
+        /// </summary>
+        public event BeforeUpdatingEventHandel BeforeUpdatingEvent;
 
 		public RecordEditModes Mode = RecordEditModes.Edit;
 
 		public baseRecordDetailForm()
 		{
 			InitializeComponent();
+			DataBinder.Updating += delegate(SYTAREX.Data.DataBinder sender, SYTAREX.Data.DataBinder.UpdatingEventArgs e)
+			{
+				if (BeforeUpdatingEvent != null) BeforeUpdatingEvent(sender, e);
+			};
 		}
 
         private void frmRecordDetail_Load(object sender, EventArgs e)
@@ -509,6 +533,41 @@ namespace SYTAREX.DataUI.Base
 			if (DataBinder.Record == null)
 			{
 				Close();
+			}
+		}
+
+		/// <summary>
+		/// Takes the table and record of another binder; Mode and UpdateDelegate must be set
+		/// before calling it.
+		/// </summary>
+		public void Select(SYTAREX.Data.DataBinder binder)
+		{
+			_binder = binder;
+			Init();
+		}
+
+		private SYTAREX.Data.DataBinder _binder;
+
+		/// <summary>
+		/// Edit mode loads the binder's row and titles the form from its second column; any other
+		/// mode starts a new row for the binder's table.
+		/// </summary>
+		protected virtual void Init()
+		{
+			DataBinder.TableName = _binder.TableName;
+			DataBinder.Init(_binder.Metadata);
+			if (Mode == RecordEditModes.Edit)
+			{
+				// The caption is column 1 of the row; a non-string value there leaves the title
+				// empty.
+				this.Text = _binder.Record[1] as string;
+				DataBinder.Select(_binder.Record);
+			}
+			else
+			{
+				this.Text = "Add new - " + _binder.TableMetadata.Singular;
+				DataRow dr = _binder.Metadata.Engine.NewDataRow(_binder.TableName);
+				DataBinder.Select(dr);
 			}
 		}
 
@@ -693,6 +752,20 @@ namespace SYTAREX.DataUI.Base
 		}
 
 		protected virtual void OnSaveComplete()
+		{
+		}
+
+		/// <summary>
+		/// A derived form books the hours chosen from the Add Time menu.
+		/// </summary>
+		protected virtual void OnAddTime(float Hours)
+		{
+		}
+
+		/// <summary>
+		/// A derived form adds a reminder for the record.
+		/// </summary>
+		protected virtual void OnAddReminder()
 		{
 		}
 

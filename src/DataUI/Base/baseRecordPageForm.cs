@@ -85,6 +85,7 @@ namespace SYTAREX.DataUI.Base
             {
                 frm.DataBinder.TableName = TableName;
                 frm.DataBinder.Init(Metadata);
+                if (frm.Select(Metadata, UUID)) { frm.ShowDialog(); }
             }
         }
 
@@ -132,10 +133,10 @@ namespace SYTAREX.DataUI.Base
         {
             get
             {
-                // Window chrome plus page content plus bd. For example, Height 378 and
-                // ClientSize.Height 339 give 39; with page.FormHeight 500 and bd.Height 30 the
+                // Window chrome plus page content plus toolBar. For example, Height 378 and
+                // ClientSize.Height 339 give 39; with page.FormHeight 500 and toolBar.Height 30 the
                 // result is 569.
-                return Height - ClientSize.Height + page.FormHeight + bd.Height;
+                return Height - ClientSize.Height + page.FormHeight + toolBar.Height;
             }
         }
 
