@@ -20,7 +20,7 @@ namespace SYTAREX.UI.Misc
         }
 
         /// <summary>
-        /// A DateTime, or null for no date.
+        /// A DateTime, or null for no date (as are DBNull and empty text).
         /// </summary>
         public new object Value
         {
@@ -28,7 +28,7 @@ namespace SYTAREX.UI.Misc
             set
             {
                 _blnSetting = true;
-                _blnNull = value == null || value is DBNull;
+                _blnNull = SafeDataCaster.ToString(value, "").Trim().Length == 0;
                 if (!_blnNull) { base.Value = SafeDataCaster.ToDateTime(value); }
                 base.CustomFormat = _blnNull ? " " : _strFormat;
                 _blnSetting = false;
@@ -54,6 +54,19 @@ namespace SYTAREX.UI.Misc
             {
                 _strFormat = value;
                 if (!_blnNull) { base.CustomFormat = value; }
+            }
+        }
+
+        /// <summary>
+        /// The shown date; text that is no date sets no date.
+        /// </summary>
+        public override string Text
+        {
+            get { return _blnNull ? "" : base.Text; }
+            set
+            {
+                DateTime dtmValue;
+                Value = DateTime.TryParse(value, out dtmValue) ? (object)dtmValue : null;
             }
         }
 
