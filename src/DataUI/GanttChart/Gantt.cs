@@ -244,7 +244,7 @@ namespace SYTAREX.DataUI.GanttChart
 					item = new ResourceItem(row["UUID"].ToString(), row["Name"].ToString(), SafeDataCaster.ToBool(row["Locked"], false), group);
 					
 					if (row.Table.Columns.Contains("SourceTable"))
-						item.SourceTable = (string)row["SourceTable"];
+						item.SourceTable = SafeDataCaster.ToString(row["SourceTable"], "");
 					
 					group.Items.Add(item);
 				}
