@@ -1,0 +1,163 @@
+using System;
+using System.Data;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using SYTAREX.Data;
+using SYTAREX.DataUI.GanttChart;
+using Xunit;
+
+namespace SYTAREX.Data.Tests
+{
+  /// <summary>Job F7: the Gantt chart and its booking form, on the SQL Server stand-in under Xvfb.</summary>
+  public class GanttTests : IDisposable
+  {
+    readonly AdvancedDataEngine _engine = Server.Connect<AdvancedDataEngine>();
+    readonly Form _form = new Form { ClientSize = new Size(807, 472) };
+    readonly Gantt _gantt = new Gantt();
+    readonly string _booked = Server.UniqueName("Booked"), _hold = Server.UniqueName("Hold");
+    readonly string _roomA = DataEngine.NewUUID(), _roomB = DataEngine.NewUUID(), _van = DataEngine.NewUUID();
+    readonly DataTable _resources;
+    readonly Date _today = Date.Today;
+
+    public GanttTests()
+    {
+      _engine.ExecuteNonQuery("insert into REFResourceAllocation (UUID, Category, Color) values (@U, @C, @K)", DataEngine.NewUUID(), _booked, Color.Red.ToArgb());
+      _engine.ExecuteNonQuery("insert into REFResourceAllocation (UUID, Category, Color) values (@U, @C, @K)", DataEngine.NewUUID(), _hold, Color.Lime.ToArgb());
+      MetadataCache metadata = new MetadataCache(_engine);
+      metadata.SyncTableMetadata("ResourceAllocation", false);
+      _form.Controls.Add(_gantt);
+      _form.Show();
+      _gantt.Init(metadata);
+      _resources = _gantt.BlankResourcesDataTable();
+      _resources.Rows.Add("Rooms", _roomA, "Room A", "0", "Rooms");
+      _resources.Rows.Add("Rooms", _roomB, "Room B", "0", null);
+      _resources.Rows.Add("Vans", _van, "Van 1", "1", null);
+    }
+
+    public void Dispose()
+    {
+      _form.Dispose();
+      _engine.ExecuteNonQuery("delete from REFResourceAllocation where Category in (@A, @B)", _booked, _hold);
+      _engine.ExecuteNonQuery("delete from ResourceAllocation where UUIDResource in (@A, @B, @C)", _roomA, _roomB, _van);
+    }
+
+    static object Call(object target, string method, params object[] args)
+    {
+      return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
+    }
+
+    static T Field<T>(object target, string name)
+    {
+      return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+    }
+
+    /// <summary>Runs act on the modal form that call opens.</summary>
+    static void OnDialog(Action<frmEditEvent> act, Action call)
+    {
+      using (Timer timer = new Timer { Interval = 200 })
+      {
+        timer.Tick += delegate
+        {
+          frmEditEvent f = Application.OpenForms.OfType<frmEditEvent>().FirstOrDefault(x => x.Modal && x.Visible);
+          if (f != null) { timer.Stop(); act(f); }
+        };
+        timer.Start();
+        call();
+      }
+    }
+
+    static void Command(Form f, string text)
+    {
+      f.Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().First(i => i.Text == text).PerformClick();
+    }
+
+    static void PickCategory(frmEditEvent f, string category)
+    {
+      Field<ContextMenuStrip>(f.CboColor, "mnuColors").Items.Cast<ToolStripItem>().First(i => i.Text == category).PerformClick();
+    }
+
+    DataRow Event(DataTable events, string resource, string summary, int start, int end, Color color, bool tentative = false)
+    {
+      return events.Rows.Add(DataEngine.NewUUID(), resource, summary, DateTime.Today.AddDays(start), DateTime.Today.AddDays(end), color, tentative, "");
+    }
+
+    Bitmap Paint()
+    {
+      Bitmap bmp = new Bitmap(_gantt.Width, _gantt.Height);
+      _gantt.DrawToBitmap(bmp, new Rectangle(Point.Empty, _gantt.Size));
+      return bmp;
+    }
+
+    int ChartLeft { get { return _gantt.Controls["VScroll"].Right; } }
+
+    void Click(MouseButtons button, Point at)
+    {
+      Call(_gantt, "OnMouseUp", new MouseEventArgs(button, 1, at.X, at.Y, 0));
+    }
+
+    static Point Centre(Rectangle r) { return new Point(r.X + r.Width / 2, r.Y + r.Height / 2); }
+
+    [Fact]
+    public void F7_BarsPerBookingAndAddEditDeleteThroughTheBookingForm()
+    {
+      DataTable events = _gantt.BlankEventsDataTable();
+      Event(events, _roomA, "Meeting", 1, 3, Color.Orange);
+      Event(events, _van, "Trip", 0, 0, Color.Gray);
+      Event(events, _roomB, "Old", -4, -3, Color.Blue, true);
+      Event(events, DataEngine.NewUUID(), "Nobody's", 0, 1, Color.Black);
+      _gantt.LoadResources(_resources);
+      _gantt.LoadEvents(events);
+      ResourceItem roomA = _gantt.GetResource(_roomA), roomB = _gantt.GetResource(_roomB), van = _gantt.GetResource(_van);
+      Assert.Equal(new[] { 1, 1, 1 }, new[] { roomA.Events.Count, roomB.Events.Count, van.Events.Count });
+      // Rows under their group headers from 40 px down, 20 px each; today at the chart's left.
+      Assert.Equal(new[] { 60, 80, 120 }, new[] { roomA.Bounds.Top, roomB.Bounds.Top, van.Bounds.Top });
+      using (Bitmap bmp = Paint())
+      {
+        ResourceEvent meeting = roomA.Events[0];
+        Assert.Equal(new Rectangle(ChartLeft + 20 + 2, 62, 3 * 20 - 4, 16), meeting.Bounds);
+        Assert.Equal(Color.Orange.ToArgb(), bmp.GetPixel(meeting.Bounds.X + 3, meeting.Bounds.Y + 3).ToArgb());
+      }
+
+      // Add: the selected resource gets a booking from today, saved in ResourceAllocation.
+      Click(MouseButtons.Left, Centre(roomB.Bounds));
+      OnDialog(f =>
+      {
+        f.Controls["txtSummary"].Text = "Workshop";
+        PickCategory(f, _booked);
+        ((DateTimePicker)f.Controls["dtpEnd"]).Value = DateTime.Today.AddDays(2);
+        Command(f, "Save");
+      }, _gantt.AddEvent);
+      DataRow row = _engine.ExecuteTableReader("select * from ResourceAllocation where UUIDResource=@R", "ResourceAllocation", _roomB).Rows.Cast<DataRow>().Single();
+      Assert.Equal(new object[] { "Workshop", _booked, DateTime.Today, DateTime.Today.AddDays(2) }, new[] { row["Summary"], row["Color"], row["DateStart"], row["DateEnd"] });
+      ResourceEvent added = roomB.Events.Single(e => e.UUID == (string)row["UUID"]);
+      Assert.Equal(new object[] { "Workshop", Color.Red.ToArgb(), 3 }, new object[] { added.Caption, added.Color.ToArgb(), added.Days });
+      Paint().Dispose();
+      Assert.Equal(new Rectangle(ChartLeft + 2, 82, 3 * 20 - 4, 16), added.Bounds);
+
+      // Edit: a double click on the bar opens it; a handler's form is asked for by group.
+      string group = null;
+      _gantt.ResourceAllocationOpening += (g, a) => group = a.GroupName;
+      Call(_gantt, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, Centre(added.Bounds).X, Centre(added.Bounds).Y, 0));
+      OnDialog(f =>
+      {
+        f.Controls["txtSummary"].Text = "Workshop II";
+        PickCategory(f, _hold);
+        Command(f, "Save");
+      }, () => Call(_gantt, "OnDoubleClick", EventArgs.Empty));
+      Assert.Equal("Rooms", group);
+      Assert.Equal(new object[] { "Workshop II", Color.Lime.ToArgb() }, new object[] { added.Caption, added.Color.ToArgb() });
+      Assert.Equal(_hold, _engine.OpenRecord("ResourceAllocation", added.UUID)["Color"]);
+
+      // Delete: from the bar's right-click menu, the form's Delete removes the row and the bar.
+      Click(MouseButtons.Right, Centre(added.Bounds));
+      ContextMenuStrip menu = Field<ContextMenuStrip>(_gantt, "mnuSelect");
+      Assert.Equal(new[] { "Workshop II" }, menu.Items.Cast<ToolStripItem>().Select(i => i.Text));
+      OnDialog(f => Command(f, "Delete"), menu.Items[0].PerformClick);
+      menu.Close();
+      Assert.Null(_engine.OpenRecord("ResourceAllocation", added.UUID));
+      Assert.DoesNotContain(added, roomB.Events);
+    }
+  }
+}
