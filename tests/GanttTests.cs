@@ -159,5 +159,61 @@ namespace SYTAREX.Data.Tests
       Assert.Null(_engine.OpenRecord("ResourceAllocation", added.UUID));
       Assert.DoesNotContain(added, roomB.Events);
     }
+
+    [Fact]
+    public void ScrollZoomCollapseLockedBarsDiscardAndFilter()
+    {
+      DataTable events = _gantt.BlankEventsDataTable();
+      Event(events, _roomA, "Meeting", 1, 3, Color.Orange);
+      Event(events, _roomB, "Old", -4, -3, Color.Blue, true);
+      Event(events, _van, "Trip", 0, 0, Color.Gray);
+      _gantt.LoadResources(_resources);
+      _gantt.LoadEvents(events);
+      ResourceEvent meeting = _gantt.GetResource(_roomA).Events[0], old = _gantt.GetResource(_roomB).Events[0], trip = _gantt.GetResource(_van).Events[0];
+
+      // The scroll range spans the bookings (4 days back to 3 ahead) and opens at today.
+      HScrollBar scroll = (HScrollBar)_gantt.Controls["HScroll"];
+      Assert.Equal(new[] { 7, 4 }, new[] { scroll.Maximum, scroll.Value });
+      scroll.Value = 0;
+      Call(scroll, "OnScroll", new ScrollEventArgs(ScrollEventType.ThumbPosition, 0));
+      Paint().Dispose();
+      Assert.Equal(new[] { ChartLeft + 2, 36, ChartLeft + 5 * 20 + 2 }, new[] { old.Bounds.X, old.Bounds.Width, meeting.Bounds.X });
+
+      // Zoom steps 5 px a day and never below 20.
+      _gantt.ZoomIn();
+      Paint().Dispose();
+      Assert.Equal(new[] { ChartLeft + 5 * 25 + 2, 3 * 25 - 4 }, new[] { meeting.Bounds.X, meeting.Bounds.Width });
+      _gantt.ZoomOut();
+      _gantt.ZoomOut();
+      Paint().Dispose();
+      Assert.Equal(3 * 20 - 4, meeting.Bounds.Width);
+
+      // A locked resource's bookings are left out of the right-click menu.
+      Click(MouseButtons.Right, Centre(trip.Bounds));
+      Assert.Empty(Field<ContextMenuStrip>(_gantt, "mnuSelect").Items);
+
+      // A click on a group header collapses it: the next group moves up.
+      Click(MouseButtons.Left, new Point(5, 45));
+      Paint().Dispose();
+      Assert.Equal(new[] { 80, 82 }, new[] { _gantt.GetResource(_van).Bounds.Top, trip.Bounds.Top });
+      Click(MouseButtons.Left, new Point(5, 45));
+
+      // Anything but OK discards a new booking.
+      Click(MouseButtons.Left, Centre(_gantt.GetResource(_roomA).Bounds));
+      OnDialog(f => { f.Controls["txtSummary"].Text = "Maybe"; Command(f, "Discard"); }, _gantt.AddEvent);
+      Assert.Single(_gantt.GetResource(_roomA).Events);
+      Assert.Equal(0, _engine.ExecuteTableReader("select * from ResourceAllocation where UUIDResource=@R", "ResourceAllocation", _roomA).Rows.Count);
+
+      // The filter box gives the host a Where for the resources on Enter.
+      _gantt.ShowFilter = true;
+      _gantt.FilterChanged += s => _gantt.LoadResources(new DataView(_resources, _gantt.Filter, "", DataViewRowState.CurrentRows));
+      TextBox box = (TextBox)_gantt.Controls["FilterBox"].Controls["txtValue"];
+      box.Text = "Room A&&Van";
+      Call(box, "OnKeyUp", new KeyEventArgs(Keys.Enter));
+      Assert.Equal("[Name] like '%Room A%' or [Name] like '%Van%'", _gantt.Filter);
+      Assert.Equal(new[] { true, false, true }, new[] { _roomA, _roomB, _van }.Select(u => _gantt.GetResource(u) != null));
+      _gantt.ClearFilter();
+      Assert.Equal("", _gantt.Filter);
+    }
   }
 }
