@@ -280,7 +280,7 @@ namespace SYTAREX.DataUI.Pickers
                 }
                 if (_info.Table.Columns.Contains("Company"))
                 {
-                    if (s.Length > 0)
+                    if (s.Length > 0 && !string.IsNullOrEmpty(_info["Company"] as string))
                         s += " @ ";
                     s += _info["Company"] as string;
                 }
