@@ -5,7 +5,10 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using SYTAREX.Data;
+using SYTAREX.DataUI;
+using SYTAREX.DataUI.Base;
 using SYTAREX.DataUI.Editors;
+using SYTAREX.DataUI.FormPageFields;
 using SYTAREX.DataUI.Pickers;
 using Xunit;
 
@@ -22,18 +25,19 @@ namespace SYTAREX.Data.Tests
     readonly DBGalleryCombo _gallery = new DBGalleryCombo();
     readonly DBPickListView _tags = new DBPickListView();
     readonly SqlUserNamePicker _user = new SqlUserNamePicker();
+    readonly ContactPicker _client = new ContactPicker();
     readonly DataBinder _binder = new DataBinder();
     readonly List<string> _employees = new List<string>();
 
     public PickerTests()
     {
-      _engine.ExecuteNonQuery("create table " + _table + " (UUID nvarchar(48) primary key, Owner nvarchar(48), Team nvarchar(max), Gallery nvarchar(50), Tags nvarchar(max), SqlUser nvarchar(128))");
+      _engine.ExecuteNonQuery("create table " + _table + " (UUID nvarchar(48) primary key, Owner nvarchar(48), Team nvarchar(max), Gallery nvarchar(50), Tags nvarchar(max), SqlUser nvarchar(128), Client nvarchar(48))");
       _engine.ExecuteNonQuery("insert into MDTables (TableName, Caption) values (@T, @C)", _table, "Picks");
-      foreach (string f in new[] { "Owner", "Team", "Gallery", "Tags", "SqlUser" })
+      foreach (string f in new[] { "Owner", "Team", "Gallery", "Tags", "SqlUser", "Client" })
         _engine.ExecuteNonQuery("insert into MDFields (TableName, FieldName, Caption, PickList) values (@T, @F, @C, @P)", _table, f, f, f == "Tags" ? "Red,Green,Blue" : null);
-      _form.Controls.AddRange(new Control[] { _owner, _team, _gallery, _tags, _user });
+      _form.Controls.AddRange(new Control[] { _owner, _team, _gallery, _tags, _user, _client });
       _binder.SetDataField(_owner, "Owner"); _binder.SetDataField(_team, "Team"); _binder.SetDataField(_gallery, "Gallery");
-      _binder.SetDataField(_tags, "Tags"); _binder.SetDataField(_user, "SqlUser");
+      _binder.SetDataField(_tags, "Tags"); _binder.SetDataField(_user, "SqlUser"); _binder.SetDataField(_client, "Client");
       _binder.TableName = _table;
       _binder.ParentControl = _form;
       _form.Show();
@@ -166,6 +170,72 @@ namespace SYTAREX.Data.Tests
       Assert.Equal(";Green", _tags.Value);
       _tags.Value = ";";
       Assert.Equal("", _tags.Value);
+    }
+
+    [Fact]
+    public void F8_ContactPickerTakesTheRowChosenInFind()
+    {
+      string name = Server.UniqueName("Cy "), cy = Employee(name, 1), uuid = DataEngine.NewUUID();
+      _engine.ExecuteNonQuery("update Contacts set Company=@C where UUID=@U", "Acme", cy);
+      _engine.ExecuteNonQuery("insert into " + _table + " (UUID) values (@U)", uuid);
+      new MetadataCache(_engine).SyncTableMetadata("vwContacts", false);
+      _engine.ExecuteNonQuery("update MDFields set ShowColumn=1 where TableName='vwContacts' and FieldName in ('FullName', 'Company')");
+      _binder.Init(new MetadataCache(_engine));
+      _binder.Select(uuid);
+      _client.Filter = "FullName=" + name;
+      int listed = 0;
+      using (Timer timer = new Timer { Interval = 200 })
+      {
+        timer.Tick += delegate
+        {
+          Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Modal && x.Visible);
+          if (f == null) return;
+          timer.Stop();
+          TableGrid grid = f.Controls.Find("RecordTable", true).OfType<TableGrid>().First();
+          var list = (SYTAREX.UI.SuperList.SuperListView)grid.Controls.Find("lstTable", true)[0];
+          list.Items.SynchroniseWithUINow();
+          listed = list.Items.ToArray().Length;
+          grid.SelectedUUID = cy;
+          grid.toolBar.Items.Cast<ToolStripItem>().First(i => i.Text == "OK").PerformClick();
+        };
+        timer.Start();
+        Call(_client, "OnClick", EventArgs.Empty);
+      }
+      Assert.Equal(new object[] { 1, cy, name + " @ Acme" }, new object[] { listed, _client.Value, _client.Text });
+      Assert.True(_binder.Update());
+      Assert.Equal(cy, _engine.OpenRecord(_table, uuid)["Client"]);
+
+      // A contact without a company shows its name alone; Clear empties the pick.
+      _engine.ExecuteNonQuery("update Contacts set Company=NULL where UUID=@U", cy);
+      _binder.Select(uuid);
+      Assert.Equal(name, _client.Text);
+      Field<ContextMenuStrip>(_client, "mnuContext").Items.Cast<ToolStripItem>().First(i => i.Text == "Clear Contact").PerformClick();
+      Assert.Equal(new object[] { "", "" }, new object[] { _client.Value, _client.Text });
+    }
+
+    [Fact]
+    public void F8_EmployeeAndContactFieldsSaveThroughThePageForm()
+    {
+      string ann = Employee("Ann Field", 1), bob = Employee("Bob Client", 2), uuid = DataEngine.NewUUID();
+      _engine.ExecuteNonQuery("insert into " + _table + " (UUID) values (@U)", uuid);
+      foreach (string[] f in new[] { new[] { "Owner", "FieldEmployeePicker" }, new[] { "Client", "FieldContactPicker" } })
+        _engine.ExecuteNonQuery("update MDFields set FormFieldType=@Y, Ordinal=@O where TableName=@T and FieldName=@F", "SYTAREX.DataUI.FormPageFields." + f[1], f[0] == "Owner" ? 1 : 2, _table, f[0]);
+      var frm = new baseRecordPageForm(_table);
+      frm.Show();
+      frm.Select(new MetadataCache(_engine), uuid);
+      FormPage page = frm.Controls.OfType<FormPage>().Single();
+      Assert.Equal(new[] { typeof(FieldEmployeePicker), typeof(FieldContactPicker) }, page.Controls.Cast<Control>().Reverse().Select(c => c.GetType()));
+      page.Field("Owner").Value = ann;
+      page.Field("Client").Value = bob;
+      frm.SaveRecord();
+
+      var again = new baseRecordPageForm(_table);
+      again.Show();
+      again.Select(new MetadataCache(_engine), uuid);
+      page = again.Controls.OfType<FormPage>().Single();
+      Assert.Equal(new object[] { ann, bob, "Ann Field", "Bob Client" }, new object[] { page.Field("Owner").Value, page.Field("Client").Value,
+                   ((IDataBinderColumn)page.Field("Owner")).DisplayValue(), ((IDataBinderColumn)page.Field("Client")).DisplayValue() });
+      again.Dispose();
     }
   }
 }
