@@ -161,7 +161,7 @@ namespace SYTAREX.Data.Tests
     }
 
     [Fact]
-    public void ScrollZoomCollapseLockedBarsDiscardAndFilter()
+    public void ScrollZoomCollapseLockedBarsOpenResourceDiscardAndFilter()
     {
       DataTable events = _gantt.BlankEventsDataTable();
       Event(events, _roomA, "Meeting", 1, 3, Color.Orange);
@@ -197,6 +197,17 @@ namespace SYTAREX.Data.Tests
       Paint().Dispose();
       Assert.Equal(new[] { 80, 82 }, new[] { _gantt.GetResource(_van).Bounds.Top, trip.Bounds.Top });
       Click(MouseButtons.Left, new Point(5, 45));
+
+      // A double click off the bars opens the selected resource's record, or finds one without.
+      string sent = "";
+      _engine.ComponentMessage += (o, m, a) => sent += m + ":" + (a is SYTAREX.Data.OpenRecordEventArgs ? ((SYTAREX.Data.OpenRecordEventArgs)a).TableName : ((SYTAREX.Data.SecondaryKeyEventArgs)a).SecondaryKey) + " ";
+      foreach (string r in new[] { _roomA, _roomB })
+      {
+        Click(MouseButtons.Left, Centre(_gantt.GetResource(r).Bounds));
+        Call(_gantt, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 5, 5, 0));
+        Call(_gantt, "OnDoubleClick", EventArgs.Empty);
+      }
+      Assert.Equal("OpenRecord:Rooms DoQuickFind:" + _roomB + " ", sent);
 
       // Anything but OK discards a new booking.
       Click(MouseButtons.Left, Centre(_gantt.GetResource(_roomA).Bounds));
