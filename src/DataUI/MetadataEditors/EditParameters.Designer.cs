@@ -55,6 +55,11 @@ namespace SYTAREX.DataUI.MetadataEditors
             _metadataCache.Engine.UpdateDataTable(this.gridParams.DataSource as DataTable, null, false);
         }
 
+        private void cmdClose_Click(object sender, EventArgs e)
+        {
+            this.Close();
+        }
+
         private void cmdAdd_Click(object sender, EventArgs e)
         {
             string caption = "Add Parameter";
@@ -162,6 +167,7 @@ namespace SYTAREX.DataUI.MetadataEditors
             this.cmdClose.Name = "cmdClose";
             this.cmdClose.Size = new Size(0x42, 0x16);
             this.cmdClose.Text = "Discard";
+            this.cmdClose.Click += new EventHandler(this.cmdClose_Click);
             this.AutoScaleDimensions = new SizeF(6f, 13f);
             this.AutoScaleMode = AutoScaleMode.Font;
             base.ClientSize = new Size(0x203, 0x177);

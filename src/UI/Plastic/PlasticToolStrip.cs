@@ -5,7 +5,11 @@ namespace SYTAREX.UI.Plastic
 {
   public enum OfficeRendererStyles
   {
-    VS2008
+    VS2008,
+    Silver,
+    Colorful,
+    VisualStudio2013,
+    BlackAndWhite
   }
 
   /// <summary>
@@ -67,7 +71,7 @@ namespace SYTAREX.UI.Plastic
     }
 
     /// <summary>
-    /// The Office look the strip is drawn in; VS2008 is the only one so far.
+    /// The Office look the strip is drawn in; so far every style is drawn in the VS2008 look.
     /// </summary>
     public OfficeRendererStyles OfficeRendererStyle
     {
