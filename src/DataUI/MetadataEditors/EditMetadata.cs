@@ -560,7 +560,7 @@ namespace SYTAREX.DataUI.MetadataEditors
 
                 // A database column is dropped only for physical tables. Views and virtual tables
                 // lose only their metadata row.
-                if (SelectedIsPhysicalTable)
+                if (SelectedTableNode.ImageKey == IMG_TABLE)
                 {
                     try
                     {
