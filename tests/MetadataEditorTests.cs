@@ -22,23 +22,25 @@ namespace SYTAREX.Data.Tests
     /// <summary>
     /// Runs a call that opens modal forms; the timer hands the topmost one to the next step, run
     /// from the form's message loop so that a step may open a nested dialog for the following
-    /// steps. Forms still open after the last step (or a failed one) are closed; returns how many.
+    /// steps; a form whose step pumps messages gets no further step meanwhile. Forms still open
+    /// after the last step (or a failed one) are closed; returns how many.
     /// </summary>
     static int Drive(Action call, params Action<Form>[] steps)
     {
       int next = 0, closed = 0;
       bool pending = false;
+      Form running = null;
       Exception error = null;
       using (Timer timer = new Timer { Interval = 150 })
       {
         timer.Tick += delegate
         {
           Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
-          if (top == null || pending) { return; }
+          if (top == null || pending || top == running) { return; }
           if (next == steps.Length || error != null) { closed++; top.Close(); return; }
           Action<Form> step = steps[next++];
           pending = true;
-          top.BeginInvoke((MethodInvoker)delegate { pending = false; try { step(top); } catch (Exception e) { error = error ?? e; } });
+          top.BeginInvoke((MethodInvoker)delegate { pending = false; Form outer = running; running = top; try { step(top); } catch (Exception e) { error = error ?? e; } finally { running = outer; } });
         };
         timer.Start();
         call();
@@ -275,6 +277,84 @@ namespace SYTAREX.Data.Tests
       Drive(() => EditUserRoles.ShowDialog(_engine), apply(false));
       clerk.ClearRoles();
       Assert.False(clerk.IsRoleGranted(role));
+    }
+  
+
+    /// <summary>
+    /// A table with a key and the text fields Name, Code, Hidden and Extra, synced into MDFields
+    /// with Ordinals 1 to 4; Name, Code and Extra are shown as grid columns.
+    /// </summary>
+    string AddTable(MetadataCache cache)
+    {
+      string table = Server.UniqueName("Meta");
+      _engine.ExecuteNonQuery("create table " + table + " (UUID nvarchar(48) primary key, Name nvarchar(50), Code nvarchar(50), Hidden nvarchar(50), Extra nvarchar(50))");
+      cache.SyncTableMetadata(table, false);
+      string[] fields = { "UUID", "Name", "Code", "Hidden", "Extra" };
+      for (int i = 0; i < fields.Length; i++)
+        _engine.ExecuteNonQuery("update MDFields set Ordinal=@O, ShowColumn=@C where TableName=@T and FieldName=@F", i == 0 ? -1 : i, i != 0 && i != 3, table, fields[i]);
+      return table;
+    }
+
+    /// <summary>The tree node at the path of node texts under the root, expanding each on the way.</summary>
+    static TreeNode Node(Form f, params string[] path)
+    {
+      TreeNode node = Find<TreeView>(f, "treeMetadata").Nodes[0];
+      foreach (string text in path) { node.Expand(); node = node.Nodes.Cast<TreeNode>().First(n => n.Text == text); }
+      return node;
+    }
+
+    static void Select(Form f, params string[] path)
+    {
+      Find<TreeView>(f, "treeMetadata").SelectedNode = Node(f, path);
+    }
+
+    static System.Collections.Generic.IEnumerable<Control> All(Control c)
+    {
+      return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+    }
+
+    /// <summary>Selects the property in the grid and types the value into its text box, ended by Enter.</summary>
+    static void Edit(Form f, string property, string value)
+    {
+      PropertyGrid grid = Find<PropertyGrid>(f, "Properties");
+      GridItem root = grid.SelectedGridItem;
+      while (root.Parent != null) { root = root.Parent; }
+      grid.SelectedGridItem = root.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>()).First(i => i.Label == property);
+      TextBox box = All(grid).OfType<TextBox>().First(t => t.Visible);
+      box.Text = value;
+      Message enter = Message.Create(box.Handle, 0x100, (IntPtr)Keys.Enter, IntPtr.Zero);
+      box.PreProcessMessage(ref enter);
+    }
+
+    DataTable Fields(string table)
+    {
+      return _engine.ExecuteTableReader("select FieldName, Ordinal, Caption from MDFields where TableName=@T order by FieldName", "MDFields", table);
+    }
+
+    [Fact]
+    public void F9_EditMetadata_SavesCaptionReordersAndDeletesColumn()
+    {
+      MetadataCache cache = new MetadataCache(_engine);
+      string table = AddTable(cache);
+      Assert.Equal(0, Drive(() => EditMetadata.ShowDialog(cache),
+        f =>
+        {
+          Find<ToolStrip>(f, "toolbarFilter").Items["txtFilter"].Text = table;
+          Select(f, "Tables", table, "Name");
+          Edit(f, "Caption", "Full Name");
+          Click(f, "cmdFieldMoveDown");
+          Select(f, "Tables", table, "Extra");
+          Click(f, "cmdColumnDelete");
+        },
+        m => m.Controls.OfType<Button>().First(x => x.DialogResult == DialogResult.OK).PerformClick(),
+        f =>
+        {
+          Assert.Equal(new[] { "UUID", "Code", "Name", "Hidden" }, Node(f, "Tables", table).Nodes.Cast<TreeNode>().Select(n => n.Text));
+          f.Close();
+        }));
+      Assert.Equal(new object[] { "Code", 1, "Code", "Hidden", 1000, "Hidden", "Name", 2, "Full Name", "UUID", -1, "UUID" },
+                   Fields(table).Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
+      Assert.False(_engine.ExecuteTableReader("select * from " + table, table).Columns.Contains("Extra"));
     }
   }
 }
