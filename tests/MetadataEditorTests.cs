@@ -349,12 +349,85 @@ namespace SYTAREX.Data.Tests
         m => m.Controls.OfType<Button>().First(x => x.DialogResult == DialogResult.OK).PerformClick(),
         f =>
         {
-          Assert.Equal(new[] { "UUID", "Code", "Name", "Hidden" }, Node(f, "Tables", table).Nodes.Cast<TreeNode>().Select(n => n.Text));
+          Assert.Equal(new[] { "UUID", "Code", "Name", "Hidden" }, Children(f, "Tables", table));
           f.Close();
         }));
       Assert.Equal(new object[] { "Code", 1, "Code", "Hidden", 1000, "Hidden", "Name", 2, "Full Name", "UUID", -1, "UUID" },
                    Fields(table).Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
       Assert.False(_engine.ExecuteTableReader("select * from " + table, table).Columns.Contains("Extra"));
+    }
+  
+
+    static void Menu(Form f, string button, string item)
+    {
+      ((ToolStripDropDownItem)f.Controls.OfType<ToolStrip>().First().Items[button]).DropDownItems[item].PerformClick();
+    }
+
+    static void Filter(Form f, string text)
+    {
+      Find<ToolStrip>(f, "toolbarFilter").Items["txtFilter"].Text = text;
+    }
+
+    static string[] Children(Form f, params string[] path)
+    {
+      TreeNode node = Node(f, path);
+      node.Expand();
+      return node.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
+    }
+
+    static readonly Action<Form> Confirm = m => m.Controls.OfType<Button>().First(x => x.DialogResult == DialogResult.OK).PerformClick();
+
+    [Fact]
+    public void EditMetadata_VTableRejectsItsBaseNameLosesOnlyMetadataOnDeleteAndCopiesBaseBack()
+    {
+      MetadataCache cache = new MetadataCache(_engine);
+      string table = AddTable(cache), vtable = table + "V";
+      Assert.Equal(0, Drive(() => EditMetadata.ShowDialog(cache),
+        f => { Filter(f, table); Select(f, "Tables", table); Menu(f, "cmdVTable", "cmdCreateVTable"); },
+        Enter(table.ToLower()), m => m.Close(),
+        f => Menu(f, "cmdVTable", "cmdCreateVTable"), Enter(vtable),
+        f => { Select(f, "VTables", vtable, "Extra"); Click(f, "cmdColumnDelete"); },
+        Confirm,
+        f =>
+        {
+          Assert.DoesNotContain("Extra", Children(f, "VTables", vtable));
+          Select(f, "VTables", vtable);
+          Menu(f, "cmdVTable", "cmdVTableCopyBaseMetadata");
+          f.Close();
+        }));
+      Assert.Equal(1, _engine.ExecuteTableReader("select * from MDTables where lower(TableName)=lower(@T)", "MDTables", table).Rows.Count);
+      Assert.Equal(table, _engine.ExecuteRowReader("select PhysicalTableName from MDTables where TableName=@T", "MDTables", vtable)["PhysicalTableName"]);
+      Assert.Equal(Fields(table).Rows.Cast<DataRow>().SelectMany(r => r.ItemArray), Fields(vtable).Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
+      Assert.True(_engine.ExecuteTableReader("select * from " + table, table).Columns.Contains("Extra"));
+    }
+
+    [Fact]
+    public void EditMetadata_AddsColumnKeepsDialogOnRefusalAndSyncDropsAColumnGoneFromTheTable()
+    {
+      MetadataCache cache = new MetadataCache(_engine);
+      string table = AddTable(cache), prefilled = null;
+      Action<Form, string, string> add = (c, name, type) =>
+      {
+        c.Controls.OfType<TextBox>().First().Text = name;
+        c.Controls.OfType<ComboBox>().First().Text = type;
+        ((Button)c.AcceptButton).PerformClick();
+      };
+      Assert.Equal(0, Drive(() => EditMetadata.ShowDialog(cache),
+        f => { Filter(f, table); Select(f, "Tables", table, "Name"); Click(f, "cmdColumnAdd"); },
+        c => add(c, "Extra", "int"), m => m.Close(),
+        c => add(c, "Added", "int"),
+        f =>
+        {
+          Assert.Contains("Added", Children(f, "Tables", table));
+          _engine.ExecuteNonQuery("alter table " + table + " drop column Hidden");
+          Select(f, "Tables", table);
+          Click(f, "cmdSyncTable");
+        },
+        t => { prefilled = t.Controls.OfType<TextBox>().First().Text; ((Button)t.AcceptButton).PerformClick(); },
+        f => { Assert.Equal(new[] { "UUID", "Name", "Code", "Extra", "Added" }, Children(f, "Tables", table).OrderBy(n => n == "Added")); f.Close(); }));
+      Assert.Equal(table, prefilled);
+      Assert.Equal("Added", _engine.ExecuteRowReader("select Caption from MDFields where TableName=@T and FieldName='Added'", "MDFields", table)["Caption"]);
+      _engine.ExecuteNonQuery("insert into " + table + " (UUID, Added) values ('x', 7)");
     }
   }
 }
