@@ -313,14 +313,25 @@ namespace SYTAREX.Data.Tests
       return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
     }
 
-    /// <summary>Selects the property in the grid and types the value into its text box, ended by Enter.</summary>
-    static void Edit(Form f, string property, string value)
+    static PropertyGrid Pick(Form f, string property)
     {
       PropertyGrid grid = Find<PropertyGrid>(f, "Properties");
       GridItem root = grid.SelectedGridItem;
       while (root.Parent != null) { root = root.Parent; }
       grid.SelectedGridItem = root.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>()).First(i => i.Label == property);
-      TextBox box = All(grid).OfType<TextBox>().First(t => t.Visible);
+      return grid;
+    }
+
+    /// <summary>Presses the "..." button of the property in the grid.</summary>
+    static void Dialog(Form f, string property)
+    {
+      All(Pick(f, property)).OfType<Button>().First(b => b.Visible).PerformClick();
+    }
+
+    /// <summary>Selects the property in the grid and types the value into its text box, ended by Enter.</summary>
+    static void Edit(Form f, string property, string value)
+    {
+      TextBox box = All(Pick(f, property)).OfType<TextBox>().First(t => t.Visible);
       box.Text = value;
       Message enter = Message.Create(box.Handle, 0x100, (IntPtr)Keys.Enter, IntPtr.Zero);
       box.PreProcessMessage(ref enter);
@@ -375,7 +386,7 @@ namespace SYTAREX.Data.Tests
       return node.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
     }
 
-    static readonly Action<Form> Confirm = m => m.Controls.OfType<Button>().First(x => x.DialogResult == DialogResult.OK).PerformClick();
+    static readonly Action<Form> Confirm = m => All(m).OfType<Button>().First(x => x.DialogResult == DialogResult.OK).PerformClick();
 
     [Fact]
     public void EditMetadata_VTableRejectsItsBaseNameLosesOnlyMetadataOnDeleteAndCopiesBaseBack()
@@ -428,6 +439,62 @@ namespace SYTAREX.Data.Tests
       Assert.Equal(table, prefilled);
       Assert.Equal("Added", _engine.ExecuteRowReader("select Caption from MDFields where TableName=@T and FieldName='Added'", "MDFields", table)["Caption"]);
       _engine.ExecuteNonQuery("insert into " + table + " (UUID, Added) values ('x', 7)");
+    }
+  
+
+    DataRow TableRow(string table)
+    {
+      return _engine.ExecuteRowReader("select * from MDTables where TableName=@T", "MDTables", table);
+    }
+
+    [Fact]
+    public void EditMetadata_UpdateCaptionsAsksForBothSettingsThenWritesEachRow()
+    {
+      MetadataCache cache = new MetadataCache(_engine);
+      string table = AddTable(cache), message = null;
+      _engine.ExecuteNonQuery("insert into " + table + " (UUID, Name, Hidden) values ('a', 'Ann', '1'), ('b', 'Bob', '2')");
+      Drive(() => EditMetadata.ShowDialog(cache),
+        f => { Filter(f, table); Select(f, "Tables", table); Menu(f, "cmmdTools", "cmdToolsUpdateCaptions"); },
+        m => { message = m.Text; m.Close(); },
+        f =>
+        {
+          Edit(f, "CaptionFieldName", "Code");
+          Edit(f, "CaptionFormat", "{Name}/{Hidden}");
+          Menu(f, "cmmdTools", "cmdToolsUpdateCaptions");
+          f.Close();
+        });
+      Assert.Equal("Update Captions", message);
+      Assert.Equal(new[] { "Ann/1", "Bob/2" }, _engine.ExecuteTableReader("select Code from " + table + " order by UUID", table).Rows.Cast<DataRow>().Select(r => r["Code"]));
+      Assert.Equal("{Name}/{Hidden}", TableRow(table)["CaptionFormat"]);
+    }
+
+    [Fact]
+    public void EditMetadata_ActionRoleStateXmlAndParameterEditorsOfThePropertyGridSave()
+    {
+      MetadataCache cache = new MetadataCache(_engine);
+      string table = AddTable(cache), role = _engine.DatabaseRoles[0];
+      Assert.Equal(0, Drive(() => EditMetadata.ShowDialog(cache),
+        f => { Filter(f, table); Select(f, "Tables", table); Dialog(f, "ActionRoles"); },
+        a =>
+        {
+          Find<ListBox>(a, "lstActions").SelectedItem = "Edit";
+          Check(Find<RoleList>(a, "Roles"), role, true);
+          Find<ListBox>(a, "lstActions").SelectedItem = "View";
+          Click(a, "cmdSave");
+        },
+        f => Dialog(f, "StateMachineXml"),
+        x => { ((sytarexStateMachine.frmStateXMLEditor)x).Editor.XML = "<States/>"; Confirm(x); },
+        f => { Select(f, "Tables", table, "Name"); Dialog(f, "ExtMetadata"); },
+        p =>
+        {
+          DataGridView grid = Find<DataGridView>(p, "gridParams");
+          grid.Rows.Add("Size", "3");
+          ((Button)p.AcceptButton).PerformClick();
+        },
+        f => f.Close()));
+      Assert.Equal("Edit:" + role, TableRow(table)["ActionRoles"]);
+      Assert.Equal("<States/>", TableRow(table)["StateMachine"]);
+      Assert.Equal("Size=3", _engine.ExecuteRowReader("select ExtMetadata from MDFields where TableName=@T and FieldName='Name'", "MDFields", table)["ExtMetadata"]);
     }
   }
 }
