@@ -91,7 +91,7 @@ namespace SYTAREX.DataUI.Base
             {
                 recordform.Mode = RecordEditModes.Edit;
                 recordform.UpdateDelegate += this.RecordTable.UpdateDelegateHandler;
-                recordform.Select(RecordTable.Metadata, UUID);
+                if (!recordform.Select(RecordTable.Metadata, UUID)) return;
                 // The newest open form owns the window, so it stays above whatever the user was
                 // working in.
                 recordform.Show(Application.OpenForms[Application.OpenForms.Count-1]);
