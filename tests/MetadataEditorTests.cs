@@ -337,38 +337,6 @@ namespace SYTAREX.Data.Tests
       box.PreProcessMessage(ref enter);
     }
 
-    DataTable Fields(string table)
-    {
-      return _engine.ExecuteTableReader("select FieldName, Ordinal, Caption from MDFields where TableName=@T order by FieldName", "MDFields", table);
-    }
-
-    [Fact]
-    public void F9_EditMetadata_SavesCaptionReordersAndDeletesColumn()
-    {
-      MetadataCache cache = new MetadataCache(_engine);
-      string table = AddTable(cache);
-      Assert.Equal(0, Drive(() => EditMetadata.ShowDialog(cache),
-        f =>
-        {
-          Find<ToolStrip>(f, "toolbarFilter").Items["txtFilter"].Text = table;
-          Select(f, "Tables", table, "Name");
-          Edit(f, "Caption", "Full Name");
-          Click(f, "cmdFieldMoveDown");
-          Select(f, "Tables", table, "Extra");
-          Click(f, "cmdColumnDelete");
-        },
-        m => m.Controls.OfType<Button>().First(x => x.DialogResult == DialogResult.OK).PerformClick(),
-        f =>
-        {
-          Assert.Equal(new[] { "UUID", "Code", "Name", "Hidden" }, Children(f, "Tables", table));
-          f.Close();
-        }));
-      Assert.Equal(new object[] { "Code", 1, "Code", "Hidden", 1000, "Hidden", "Name", 2, "Full Name", "UUID", -1, "UUID" },
-                   Fields(table).Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
-      Assert.False(_engine.ExecuteTableReader("select * from " + table, table).Columns.Contains("Extra"));
-    }
-  
-
     static void Menu(Form f, string button, string item)
     {
       ((ToolStripDropDownItem)f.Controls.OfType<ToolStrip>().First().Items[button]).DropDownItems[item].PerformClick();
@@ -387,6 +355,38 @@ namespace SYTAREX.Data.Tests
     }
 
     static readonly Action<Form> Confirm = m => All(m).OfType<Button>().First(x => x.DialogResult == DialogResult.OK).PerformClick();
+
+    object[] Fields(string table)
+    {
+      return _engine.ExecuteTableReader("select FieldName, Ordinal, Caption from MDFields where TableName=@T order by FieldName", "MDFields", table)
+                    .Rows.Cast<DataRow>().SelectMany(r => r.ItemArray).ToArray();
+    }
+
+    [Fact]
+    public void F9_EditMetadata_SavesCaptionReordersAndDeletesColumn()
+    {
+      MetadataCache cache = new MetadataCache(_engine);
+      string table = AddTable(cache);
+      Assert.Equal(0, Drive(() => EditMetadata.ShowDialog(cache),
+        f =>
+        {
+          Filter(f, table);
+          Select(f, "Tables", table, "Name");
+          Edit(f, "Caption", "Full Name");
+          Click(f, "cmdFieldMoveDown");
+          Select(f, "Tables", table, "Extra");
+          Click(f, "cmdColumnDelete");
+        },
+        Confirm,
+        f =>
+        {
+          Assert.Equal(new[] { "UUID", "Code", "Name", "Hidden" }, Children(f, "Tables", table));
+          f.Close();
+        }));
+      Assert.Equal(new object[] { "Code", 1, "Code", "Hidden", 1000, "Hidden", "Name", 2, "Full Name", "UUID", -1, "UUID" },
+                   Fields(table));
+      Assert.False(_engine.ExecuteTableReader("select * from " + table, table).Columns.Contains("Extra"));
+    }
 
     [Fact]
     public void EditMetadata_VTableRejectsItsBaseNameLosesOnlyMetadataOnDeleteAndCopiesBaseBack()
@@ -408,7 +408,7 @@ namespace SYTAREX.Data.Tests
         }));
       Assert.Equal(1, _engine.ExecuteTableReader("select * from MDTables where lower(TableName)=lower(@T)", "MDTables", table).Rows.Count);
       Assert.Equal(table, _engine.ExecuteRowReader("select PhysicalTableName from MDTables where TableName=@T", "MDTables", vtable)["PhysicalTableName"]);
-      Assert.Equal(Fields(table).Rows.Cast<DataRow>().SelectMany(r => r.ItemArray), Fields(vtable).Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
+      Assert.Equal(Fields(table), Fields(vtable));
       Assert.True(_engine.ExecuteTableReader("select * from " + table, table).Columns.Contains("Extra"));
     }
 
