@@ -179,7 +179,7 @@ namespace SYTAREX.Data.Tests
       _engine.ExecuteNonQuery("update Contacts set Company=@C where UUID=@U", "Acme", cy);
       _engine.ExecuteNonQuery("insert into " + _table + " (UUID) values (@U)", uuid);
       new MetadataCache(_engine).SyncTableMetadata("vwContacts", false);
-      _engine.ExecuteNonQuery("update MDFields set ShowColumn=1 where TableName='vwContacts' and FieldName in ('FullName', 'Company')");
+      _engine.ExecuteNonQuery("update MDFields set ShowColumn=1, ShowFilter=1 where TableName='vwContacts' and FieldName in ('FullName', 'Company')");
       _binder.Init(new MetadataCache(_engine));
       _binder.Select(uuid);
       _client.Filter = "FullName=" + name;
