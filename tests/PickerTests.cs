@@ -31,9 +31,9 @@ namespace SYTAREX.Data.Tests
 
     public PickerTests()
     {
-      _engine.ExecuteNonQuery("create table " + _table + " (UUID nvarchar(48) primary key, Owner nvarchar(48), Team nvarchar(max), Gallery nvarchar(50), Tags nvarchar(max), SqlUser nvarchar(128), Client nvarchar(48))");
+      _engine.ExecuteNonQuery("create table " + _table + " (UUID nvarchar(48) primary key, Owner nvarchar(48), Team nvarchar(max), Gallery nvarchar(50), Tags nvarchar(max), SqlUser nvarchar(128), Client nvarchar(48), Due datetime, Colors nvarchar(200))");
       _engine.ExecuteNonQuery("insert into MDTables (TableName, Caption) values (@T, @C)", _table, "Picks");
-      foreach (string f in new[] { "Owner", "Team", "Gallery", "Tags", "SqlUser", "Client" })
+      foreach (string f in new[] { "Owner", "Team", "Gallery", "Tags", "SqlUser", "Client", "Due", "Colors" })
         _engine.ExecuteNonQuery("insert into MDFields (TableName, FieldName, Caption, PickList) values (@T, @F, @C, @P)", _table, f, f, f == "Tags" ? "Red,Green,Blue" : null);
       _form.Controls.AddRange(new Control[] { _owner, _team, _gallery, _tags, _user, _client });
       _binder.SetDataField(_owner, "Owner"); _binder.SetDataField(_team, "Team"); _binder.SetDataField(_gallery, "Gallery");
@@ -236,6 +236,29 @@ namespace SYTAREX.Data.Tests
       Assert.Equal(new object[] { ann, bob, "Ann Field", "Bob Client" }, new object[] { page.Field("Owner").Value, page.Field("Client").Value,
                    ((IDataBinderColumn)page.Field("Owner")).DisplayValue(), ((IDataBinderColumn)page.Field("Client")).DisplayValue() });
       again.Dispose();
+    }
+
+    [Fact]
+    public void F8_DatePickerAndCheckListBindThroughDataBinder()
+    {
+      string colorsTable = Server.UniqueName("Colors"), uuid = DataEngine.NewUUID();
+      _engine.ExecuteNonQuery("create table " + colorsTable + " (Name nvarchar(20))");
+      foreach (string c in new[] { "Red", "Blue" }) _engine.ExecuteNonQuery("insert into " + colorsTable + " (Name) values (@N)", c);
+      NullableDatePicker due = new NullableDatePicker();
+      CustomCheckList colors = new CustomCheckList { TableName = colorsTable, FieldName = "Name" };
+      _form.Controls.AddRange(new Control[] { due, colors });
+      _binder.SetDataField(due, "Due"); _binder.SetDataField(colors, "Colors");
+      colors.Init(_engine, null);
+      _binder.Init(new MetadataCache(_engine));
+      _engine.ExecuteNonQuery("insert into " + _table + " (UUID, Due, Colors) values (@U, @D, @C)", uuid, new DateTime(2024, 5, 6), "Red");
+      _binder.Select(uuid);
+      Assert.Equal(new object[] { "Blue", "Red", new DateTime(2024, 5, 6), "Red" }, new[] { colors.Items[0], colors.Items[1], due.Value, colors.Value });
+
+      colors.SetItemChecked(0, true);
+      due.Value = null;
+      Assert.True(_binder.Update());
+      DataRow saved = _engine.OpenRecord(_table, uuid);
+      Assert.Equal(new object[] { DBNull.Value, "Blue, Red" }, new[] { saved["Due"], saved["Colors"] });
     }
   }
 }
