@@ -1,4 +1,3 @@
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace SYTAREX.DataUI
@@ -13,23 +12,10 @@ namespace SYTAREX.DataUI
             using (DeleteMessageBox dlg = new DeleteMessageBox())
             {
                 Label lbl = new Label();
-                Button cmdDelete = new Button(), cmdCancel = new Button();
                 lbl.Text = Message;
                 lbl.SetBounds(12, 12, 360, 60);
-                cmdDelete.Text = "Delete";
-                cmdDelete.DialogResult = DialogResult.OK;
-                cmdDelete.SetBounds(216, 80, 75, 23);
-                cmdCancel.Text = "Cancel";
-                cmdCancel.DialogResult = DialogResult.Cancel;
-                cmdCancel.SetBounds(297, 80, 75, 23);
-                dlg.Controls.AddRange(new Control[] { lbl, cmdDelete, cmdCancel });
-                dlg.Text = Caption;
-                dlg.ClientSize = new Size(384, 115);
-                dlg.FormBorderStyle = FormBorderStyle.FixedDialog;
-                dlg.StartPosition = FormStartPosition.CenterParent;
-                dlg.AcceptButton = cmdDelete;
-                dlg.CancelButton = cmdCancel;
-                dlg.ActiveControl = cmdCancel;
+                SYTAREX.UI.Dialogs.InputBox.Arrange(dlg, Caption, 384, 80, "Delete", "Cancel", lbl);
+                dlg.ActiveControl = (Control)dlg.CancelButton;
                 return dlg.ShowDialog();
             }
         }

@@ -1,4 +1,3 @@
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace SYTAREX.DataUI
@@ -10,8 +9,6 @@ namespace SYTAREX.DataUI
     {
         private Label label = new Label();
         private NumericUpDown numClones = new NumericUpDown();
-        private Button cmdOK = new Button();
-        private Button cmdCancel = new Button();
 
         public RecordTreeCloneDialog()
         {
@@ -19,20 +16,7 @@ namespace SYTAREX.DataUI
             numClones.SetBounds(12, 36, 80, 20);
             numClones.Minimum = 1;
             numClones.Maximum = 1000;
-            cmdOK.SetBounds(116, 72, 75, 23);
-            cmdOK.Text = "OK";
-            cmdOK.DialogResult = DialogResult.OK;
-            cmdCancel.SetBounds(197, 72, 75, 23);
-            cmdCancel.Text = "Cancel";
-            cmdCancel.DialogResult = DialogResult.Cancel;
-            Controls.AddRange(new Control[] { label, numClones, cmdOK, cmdCancel });
-            AcceptButton = cmdOK;
-            CancelButton = cmdCancel;
-            ClientSize = new Size(284, 107);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            Text = "Clone";
+            SYTAREX.UI.Dialogs.InputBox.Arrange(this, "Clone", 284, 72, "OK", "Cancel", label, numClones);
         }
 
         public string NodeName

@@ -1,4 +1,3 @@
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace SYTAREX.DataUI
@@ -13,23 +12,10 @@ namespace SYTAREX.DataUI
         public frmFilterSave()
         {
             Label lbl = new Label();
-            Button cmdOK = new Button(), cmdCancel = new Button();
             lbl.Text = "Filter name:";
             lbl.SetBounds(9, 9, 200, 13);
             cboName.SetBounds(12, 25, 300, 21);
-            cmdOK.Text = "Save";
-            cmdOK.DialogResult = DialogResult.OK;
-            cmdOK.SetBounds(156, 55, 75, 23);
-            cmdCancel.Text = "Cancel";
-            cmdCancel.DialogResult = DialogResult.Cancel;
-            cmdCancel.SetBounds(237, 55, 75, 23);
-            Controls.AddRange(new Control[] { lbl, cboName, cmdOK, cmdCancel });
-            AcceptButton = cmdOK;
-            CancelButton = cmdCancel;
-            ClientSize = new Size(324, 88);
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterParent;
-            Text = "Save Filter";
+            SYTAREX.UI.Dialogs.InputBox.Arrange(this, "Save Filter", 324, 55, "Save", "Cancel", lbl, cboName);
         }
 
         /// <summary>

@@ -15,16 +15,26 @@ namespace SYTAREX.UI.Dialogs
       Label lblPrompt = new Label { Text = Prompt, AutoSize = true, Location = new Point(12, 12) };
       txtValue.Text = Value;
       txtValue.SetBounds(12, 36, 300, 20);
-      Button cmdOK = new Button { Text = OKText, DialogResult = DialogResult.OK, Bounds = new Rectangle(156, 68, 75, 23) };
-      Button cmdCancel = new Button { Text = CancelText, DialogResult = DialogResult.Cancel, Bounds = new Rectangle(237, 68, 75, 23) };
-      this.Controls.AddRange(new Control[] { lblPrompt, txtValue, cmdOK, cmdCancel });
-      this.AcceptButton = cmdOK;
-      this.CancelButton = cmdCancel;
-      this.Text = Caption;
-      this.ClientSize = new Size(324, 103);
-      this.FormBorderStyle = FormBorderStyle.FixedDialog;
-      this.MinimizeBox = this.MaximizeBox = this.ShowInTaskbar = false;
-      this.StartPosition = FormStartPosition.CenterParent;
+      Arrange(this, Caption, 324, 68, OKText, CancelText, lblPrompt, txtValue);
+    }
+
+    /// <summary>
+    /// Lays out a small fixed dialog: its controls, then the OK and Cancel buttons at the bottom
+    /// right, ButtonsTop down a client area Width wide.
+    /// </summary>
+    internal static void Arrange(Form Dialog, string Caption, int Width, int ButtonsTop, string OKText, string CancelText, params Control[] Body)
+    {
+      Button cmdOK = new Button { Text = OKText, DialogResult = DialogResult.OK, Bounds = new Rectangle(Width - 168, ButtonsTop, 75, 23) };
+      Button cmdCancel = new Button { Text = CancelText, DialogResult = DialogResult.Cancel, Bounds = new Rectangle(Width - 87, ButtonsTop, 75, 23) };
+      Dialog.Controls.AddRange(Body);
+      Dialog.Controls.AddRange(new Control[] { cmdOK, cmdCancel });
+      Dialog.AcceptButton = cmdOK;
+      Dialog.CancelButton = cmdCancel;
+      Dialog.Text = Caption;
+      Dialog.ClientSize = new Size(Width, ButtonsTop + 35);
+      Dialog.FormBorderStyle = FormBorderStyle.FixedDialog;
+      Dialog.MinimizeBox = Dialog.MaximizeBox = Dialog.ShowInTaskbar = false;
+      Dialog.StartPosition = FormStartPosition.CenterParent;
     }
 
     /// <summary>

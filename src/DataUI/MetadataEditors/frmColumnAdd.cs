@@ -25,15 +25,7 @@ namespace SYTAREX.DataUI.MetadataEditors
             cboDataType.SetBounds(100, 40, 212, 21);
             cboDataType.Items.AddRange(new object[] { "nvarchar(50)", "nvarchar(255)", "nvarchar(max)", "int", "bigint", "bit", "float", "money", "datetime", "uniqueidentifier", "varbinary(max)" });
             cboDataType.Text = "nvarchar(50)";
-            Button cmdOK = new Button { Text = "Add", DialogResult = DialogResult.OK, Bounds = new Rectangle(156, 74, 75, 23) };
-            Button cmdCancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Bounds = new Rectangle(237, 74, 75, 23) };
-            this.Controls.AddRange(new Control[] { lblName, txtColumnName, lblType, cboDataType, cmdOK, cmdCancel });
-            this.AcceptButton = cmdOK;
-            this.CancelButton = cmdCancel;
-            this.ClientSize = new Size(324, 109);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
-            this.MinimizeBox = this.MaximizeBox = this.ShowInTaskbar = false;
-            this.StartPosition = FormStartPosition.CenterParent;
+            SYTAREX.UI.Dialogs.InputBox.Arrange(this, "", 324, 74, "Add", "Cancel", lblName, txtColumnName, lblType, cboDataType);
         }
 
         public static DialogResult ShowDialog(MetadataCache Metadata, string TableName)
