@@ -500,11 +500,12 @@ namespace SYTAREX.DataUI.Base
 
 		/// <summary>
 		/// Every close path, including the window's close box, goes through the unsaved-changes
-		/// prompt.
+		/// prompt, but for a record that SaveRecord has saved and closed with OK (Mono raises the
+		/// closing events as soon as a modal form's DialogResult is set, while the record is held).
 		/// </summary>
 		void frmRecordDetail_FormClosing(object sender, FormClosingEventArgs e)
 		{
-			e.Cancel = !CloseRecord();
+			e.Cancel = DialogResult != DialogResult.OK && !CloseRecord();
 		}
 
 		public virtual bool Select(SYTAREX.Data.MetadataCache metadata, string UUID)

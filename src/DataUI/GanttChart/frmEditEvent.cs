@@ -36,17 +36,6 @@ namespace SYTAREX.DataUI.GanttChart
 				DataBinder.Record = dr;
 		}
 
-		protected override void OnFormClosing(FormClosingEventArgs e)
-		{
-			// A saved record leaves nothing to ask about, whenever the runtime raises the closing
-			// events (Mono raises them as soon as SaveRecord sets OK, while it still holds the record).
-			DataRow dr = DataBinder.Record;
-			if (DialogResult == DialogResult.OK)
-				DataBinder.Record = null;
-			base.OnFormClosing(e);
-			DataBinder.Record = dr;
-		}
-
 		void cmdDelete_Click(object sender, EventArgs e)
 		{
 			// No record is left for closing to ask about; the chart deletes the booking on Abort.
