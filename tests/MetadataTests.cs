@@ -81,7 +81,7 @@ namespace SYTAREX.Data.Tests
       AddTable("{FirstName} {LastName}", "", "");
       AddField("Owner", 1, false, false, "", "%userfullname%", null);
       AddField("Created", 2, false, false, "", "%now%", null);
-      AddField("Total", 3, false, false, "", null, "{Qty} * {Price}");
+      AddField("Total", 3, false, false, "", null, "{Qty} * {Price} + {Qty}");
       AddField("Note", 4, false, false, "", null, null);
 
       DataRow row = _cache.NewDataRow(_table);
@@ -92,9 +92,12 @@ namespace SYTAREX.Data.Tests
 
       DataRow saved = _engine.OpenRecord(_table, (string)row["UUID"]);
       Assert.Equal("Ann Lee", saved["Caption"]);
-      Assert.Equal(7.5, saved["Total"]);
+      Assert.Equal(10.5, saved["Total"]);
       Assert.Equal("keep", saved["Note"]);
       Assert.Equal(3, saved["Qty"]);
+      row["Qty"] = DBNull.Value;
+      _cache.Update(row);
+      Assert.Equal(DBNull.Value, _engine.OpenRecord(_table, (string)row["UUID"])["Total"]);
     }
 
     [Fact]

@@ -112,6 +112,8 @@ namespace SYTAREX.Data.Tests
       Assert.True(page.Field("Total").ReadOnly);
 
       ((TextBox)fields[0].Controls[0]).Text = "Nuts";
+      ((TextBox)fields[1].Controls[0]).Text = "";
+      Assert.Equal(DBNull.Value, page.Field("Total").Value);
       ((TextBox)fields[1].Controls[0]).Text = "4";
       Assert.Equal(10m, page.Field("Total").Value);
       frm.SaveRecord();

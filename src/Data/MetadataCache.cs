@@ -334,7 +334,11 @@ namespace SYTAREX.Data
             foreach (MetadataField fld in TableMetadata._colFields.Values)
             {
                 if (fld.Equation.Length > 0)
-                    record[fld.Name] = EvaludateEquation(record, fld.Equation);
+                {
+                    // An equation that gives no value stores NULL.
+                    string value = EvaludateEquation(record, fld.Equation);
+                    record[fld.Name] = value.Length == 0 ? (object)DBNull.Value : value;
+                }
             }            
         }
 
@@ -352,9 +356,8 @@ namespace SYTAREX.Data
             {
                 fieldName = match.ToString();
                 fieldName = fieldName.Substring(1, fieldName.Length - 2).Trim();
-                // A name used twice makes Add throw; a name that is not a column makes record[]
-                // throw.
-                dctExpression.Add(fieldName, SafeDataCaster.ToString(record[fieldName], ""));
+                // A name that is not a column makes record[] throw.
+                dctExpression[fieldName] = SafeDataCaster.ToString(record[fieldName], "");
             }
             foreach (string key in dctExpression.Keys)
             {
