@@ -106,8 +106,10 @@ namespace SYTAREX.Data.Tests
       string key = "items" + _table;
       DataView dv = _engine.QueryCache(key, "select * from " + _table, _table, "Qty > 2", "Name desc");
       Assert.Equal(new[] { "Nut", "Bolt" }, dv.Cast<DataRowView>().Select(r => (string)r["Name"]));
+      _engine.QueryCache(key + "all", "select * from " + _table, _table);
       Insert("Washer", 1);
       Assert.Equal(3, _engine.QueryCache(key, "select * from " + _table, _table).Count);
+      Assert.Equal(3, _engine.QueryCache(key + "all", "select * from " + _table, _table).Count);
       _engine.ExecuteNonQuery("delete from " + _table);
       Assert.Equal(3, _engine.QueryCache(key, "select * from " + _table, _table).Count);
       _engine.FlushInMemoryCache();

@@ -666,14 +666,12 @@ namespace SYTAREX.Data
 
     internal void QueryCacheFlushTable(string TableName)
     {
-      // Removing from the dictionary while enumerating its keys would throw, so the loop stops
-      // after the first match; other cached queries that reference the same table stay cached.
-      foreach (string TableKey in _colQueryCache.Keys)
+      // Iterates over a copy of the keys, so every cached query that references the table goes.
+      foreach (string TableKey in new List<string>(_colQueryCache.Keys))
       {
         if (_colQueryCache[TableKey].ReferencesTable(TableName))
         {
           _colQueryCache.Remove(TableKey);
-          break;
         }
       }
     }
