@@ -47,7 +47,7 @@ namespace SYTAREX.Data.Tests
       DataRow read = _engine.ExecuteRowReader("select * from Items where UUID=@UUID and Qty=@Qty", "Items", row["UUID"], 3);
       Assert.Equal("Nut", read["Name"]);
 
-      row.AcceptChanges();
+      Assert.False(_engine.HasFieldChanged(row, "Name"));
       row.Delete();
       _engine.UpdateDataRow(row);
       Assert.Equal(0, CountItems());

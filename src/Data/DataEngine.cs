@@ -1194,9 +1194,6 @@ namespace SYTAREX.Data
               cnn.Close();
               cnn.Dispose();
             }
-            // Only the SQL Server branch accepts the updated row; on the Compact branch the row
-            // stays Modified after a successful update.
-            Row.AcceptChanges();
           }
           else
           {
@@ -1233,6 +1230,7 @@ namespace SYTAREX.Data
               cnn.Dispose();
             }
           }
+          Row.AcceptChanges();
         }
         else
         if (Row.RowState == DataRowState.Deleted)
