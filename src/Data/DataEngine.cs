@@ -2089,10 +2089,8 @@ namespace SYTAREX.Data
     public void DiagLogExecutionTime(TimeSpan time)
     {
 
-      // TotalMinutes is fractional and is rounded by the 00 format, so 90 seconds shows as
-      // "02:30:0000", not "01:30".
       string strMessage = string.Format("Execution Time: {0:00}:{1:00}:{2:0000}"
-                                        , time.TotalMinutes
+                                        , (int)time.TotalMinutes
                                         , time.Seconds
                                         , time.Milliseconds);
       if (DiagLogExecutionTimeEvent != null)
