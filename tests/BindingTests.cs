@@ -121,6 +121,7 @@ namespace SYTAREX.Data.Tests
       Assert.Contains("To: ann@example.com", mail);
       Assert.Contains("desk@example.com", mail);
       Assert.Contains("All walls painted.", mail);
+      Assert.Contains("<b>low</b>", new StreamReader(Notification.ReplaceResources("<p>Stock <b>low</b></p>").ContentStream).ReadToEnd());
     }
   }
 }

@@ -215,10 +215,8 @@ namespace SYTAREX.Data {
             // trimmed before the path is used.
             string pattern = "<img.*?src=(?<location>[\"'].+?[\"'])";
             
-            // Strips file URLs and turns forward slashes into backslashes so img src values become
-            // Windows paths. This applies to the whole HTML, not just the image sources.
+            // Strips file URLs so img src values become file paths.
             HTML = HTML.Replace(@"file:///", "");
-            HTML = HTML.Replace(@"/", "\\");
 
             var instance = new Regex(pattern, RegexOptions.IgnoreCase);
             var match = instance.Matches(HTML);
