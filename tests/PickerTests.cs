@@ -105,6 +105,10 @@ namespace SYTAREX.Data.Tests
       DataRow saved = _engine.OpenRecord(_table, uuid);
       Assert.Equal(new object[] { bob, ann + "," + bob, "moon", ";Blue;Green;Red", _engine.UserName },
                    new[] { saved["Owner"], saved["Team"], saved["Gallery"], saved["Tags"], saved["SqlUser"] });
+      string empty = DataEngine.NewUUID();
+      _engine.ExecuteNonQuery("insert into " + _table + " (UUID) values (@U)", empty);
+      _binder.Select(empty);
+      Assert.Equal("", _tags.Value);
 
       // The "-" entry clears the pick.
       Call(_owner, "OnClick", EventArgs.Empty);
@@ -162,13 +166,12 @@ namespace SYTAREX.Data.Tests
       _gallery.Value = "k3";
       Assert.Equal("", _gallery.Value);
 
-      // Only a value with a leading ";" sets the checks; anything else leaves them.
+      // Only a value with a leading ";" sets the checks; an empty one clears them, anything else leaves them.
       _binder.Init(new MetadataCache(_engine));
       _tags.Value = ";Green";
       _tags.Value = "Red";
-      _tags.Value = DBNull.Value;
       Assert.Equal(";Green", _tags.Value);
-      _tags.Value = ";";
+      _tags.Value = DBNull.Value;
       Assert.Equal("", _tags.Value);
     }
 
@@ -259,6 +262,9 @@ namespace SYTAREX.Data.Tests
       Assert.True(_binder.Update());
       DataRow saved = _engine.OpenRecord(_table, uuid);
       Assert.Equal(new object[] { DBNull.Value, "Blue, Red" }, new[] { saved["Due"], saved["Colors"] });
+      _engine.ExecuteNonQuery("update " + _table + " set Colors=@C where UUID=@U", "Red", uuid);
+      _binder.Select(uuid);
+      Assert.Equal("Red", colors.Value);
     }
   }
 }

@@ -92,7 +92,7 @@ namespace SYTAREX.DataUI
         private void SplitElementText(string text)
         {
             // Uses the same ", " separator as JoinElementText. For example, "Red, Blue" checks Red
-            // and Blue. Tokens with no matching item are ignored.
+            // and Blue and unchecks the rest. Tokens with no matching item are ignored.
             string[] seps = new string[] { ", " };
             List<string> elTokens = new List<string>(text.Split(seps, System.StringSplitOptions.None));
             int i;
@@ -100,11 +100,7 @@ namespace SYTAREX.DataUI
             for (i = 0; i <= Items.Count - 1; i++)
             {
                 strObject = Items[i].ToString();
-                if (elTokens.Contains(strObject))
-                {
-                    // Items are only checked here, never unchecked, so earlier checks stay.
-                    SetItemChecked(i, true);
-                }
+                SetItemChecked(i, elTokens.Contains(strObject));
             }
         }
 
@@ -169,7 +165,6 @@ namespace SYTAREX.DataUI
                 return JoinElementText();
             }
             set {
-                // Setting adds checks to those already present and does not clear them first.
                 SplitElementText(value.ToString());
             }
         }

@@ -105,8 +105,9 @@ namespace SYTAREX.DataUI.Editors
                 try
                 {
                     string s = SafeDataCaster.ToString(value, "");
-                    // Only values in the leading-";" form are applied; anything else, including
-                    // empty, leaves the check marks unchanged.
+                    // An empty value clears the check marks; otherwise only values in the
+                    // leading-";" form are applied, anything else leaves them unchanged.
+                    if (s.Length == 0) { s = ";"; }
                     if (s.StartsWith(";"))
                     {
                         s = s.Substring(1);
