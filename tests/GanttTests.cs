@@ -120,7 +120,10 @@ namespace SYTAREX.Data.Tests
         Assert.Equal(Color.Orange.ToArgb(), bmp.GetPixel(meeting.Bounds.X + 3, meeting.Bounds.Y + 3).ToArgb());
       }
 
-      // Add: the selected resource gets a booking from today, saved in ResourceAllocation.
+      // Add: the selected resource gets a booking from today, saved in ResourceAllocation. A
+      // handler hands in its own form, asked for by group.
+      string group = "";
+      _gantt.ResourceAllocationOpening += (g, a) => { group += a.GroupName + ";"; a.AllocationDetailForm = new frmEditEvent(); };
       Click(MouseButtons.Left, Centre(roomB.Bounds));
       OnDialog(f =>
       {
@@ -136,9 +139,7 @@ namespace SYTAREX.Data.Tests
       Paint().Dispose();
       Assert.Equal(new Rectangle(ChartLeft + 2, 82, 3 * 20 - 4, 16), added.Bounds);
 
-      // Edit: a double click on the bar opens it; a handler's form is asked for by group.
-      string group = null;
-      _gantt.ResourceAllocationOpening += (g, a) => group = a.GroupName;
+      // Edit: a double click on the bar opens it.
       Call(_gantt, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, Centre(added.Bounds).X, Centre(added.Bounds).Y, 0));
       OnDialog(f =>
       {
@@ -146,7 +147,6 @@ namespace SYTAREX.Data.Tests
         PickCategory(f, _hold);
         Command(f, "Save");
       }, () => Call(_gantt, "OnDoubleClick", EventArgs.Empty));
-      Assert.Equal("Rooms", group);
       Assert.Equal(new object[] { "Workshop II", Color.Lime.ToArgb() }, new object[] { added.Caption, added.Color.ToArgb() });
       Assert.Equal(_hold, _engine.OpenRecord("ResourceAllocation", added.UUID)["Color"]);
 
@@ -158,6 +158,7 @@ namespace SYTAREX.Data.Tests
       menu.Close();
       Assert.Null(_engine.OpenRecord("ResourceAllocation", added.UUID));
       Assert.DoesNotContain(added, roomB.Events);
+      Assert.Equal("Rooms;Rooms;Rooms;", group);
     }
 
     [Fact]

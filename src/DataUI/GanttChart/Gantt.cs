@@ -138,7 +138,7 @@ namespace SYTAREX.DataUI.GanttChart
 						return;
 					
 					Args.AllocationDetailForm.DataBinder.Update();
-					_itemCurrent.AddEvent(Args.AllocationDetailForm.DataBinder.Record).Color = ((GanttColorPicker)Args.AllocationDetailForm.Controls["CboColor"]).Color;
+					_itemCurrent.AddEvent(drNew).Color = ((GanttColorPicker)Args.AllocationDetailForm.Controls["CboColor"]).Color;
 					Invalidate();
 					return;
 					
@@ -159,7 +159,7 @@ namespace SYTAREX.DataUI.GanttChart
 				return;
 			
 			frmX.DataBinder.Update();
-			_itemCurrent.AddEvent(frmX.DataBinder.Record).Color = frmX.CboColor.Color;
+			_itemCurrent.AddEvent(drNew).Color = frmX.CboColor.Color;
 			Invalidate();
 		}
 
@@ -478,7 +478,7 @@ namespace SYTAREX.DataUI.GanttChart
 		{
 			ResourceEvent evt = (sender as ToolStripItem).Tag as ResourceEvent;
 			_eventCurrent = evt;
-			EditEvent(evt.UUID, "");
+			EditEvent(evt.UUID, evt.ParentItem.ParentGroup.Name);
 		}
 
 		void UnselectResource()
@@ -590,6 +590,8 @@ namespace SYTAREX.DataUI.GanttChart
 			
 			frmXX.DataBinder.Init(_Metadata);
 			frmXX.DataBinder.Select(UUID);
+			// SaveRecord lets go of the record once it is saved; the bar is loaded from it after OK.
+			DataRow drEvent = frmXX.DataBinder.Record;
 			
 			HideToolTip();
 			switch (frmXX.ShowDialog())
@@ -597,7 +599,7 @@ namespace SYTAREX.DataUI.GanttChart
 				case DialogResult.OK:
 					// Relies on _eventCurrent still being the bar that was opened; Abort means the
 					// form asked to delete the booking.
-					_eventCurrent.Load(frmXX.DataBinder.Record);
+					_eventCurrent.Load(drEvent);
 					_eventCurrent.Color = ((GanttColorPicker)frmXX.Controls["CboColor"]).Color;
 					Invalidate();
 					break;

@@ -1,5 +1,4 @@
 using System;
-using System.Data;
 using System.Windows.Forms;
 using SYTAREX.Data.Properties;
 using SYTAREX.DataUI.Base;
@@ -9,8 +8,8 @@ namespace SYTAREX.DataUI.GanttChart
 	/// <summary>
 	/// The Gantt chart's stock booking form: a ResourceAllocation record with its summary,
 	/// category (CboColor, which gives the bar its colour), days, tentative flag and description.
-	/// Save closes it with OK and leaves the saved record in DataBinder.Record for the chart to
-	/// read; Delete closes it with Abort, upon which the chart deletes the booking.
+	/// Save closes it with OK, upon which the chart reads the saved booking; Delete closes it
+	/// with Abort, upon which the chart deletes the booking.
 	/// </summary>
 	public class frmEditEvent : baseRecordDetailForm
 	{
@@ -25,15 +24,6 @@ namespace SYTAREX.DataUI.GanttChart
 		{
 			InitializeComponent();
 			AddCommand("Delete", Resources.RecordDelete, cmdDelete_Click, ToolStripItemDisplayStyle.ImageAndText);
-		}
-
-		public override void SaveRecord()
-		{
-			DataRow dr = DataBinder.Record;
-			base.SaveRecord();
-			// SaveRecord lets go of the record once it is saved; the chart reads it after OK.
-			if (DialogResult == DialogResult.OK)
-				DataBinder.Record = dr;
 		}
 
 		void cmdDelete_Click(object sender, EventArgs e)
