@@ -64,18 +64,20 @@ namespace SYTAREX.Data.Tests
     }
 
     /// <summary>Clicks a button of the Save/Discard/Cancel box when it opens.</summary>
-    static void Answer(string Button, Action call)
+    static int Answer(string Button, Action call)
     {
+      int asked = 0;
       using (var timer = new Timer { Interval = 200 })
       {
         timer.Tick += delegate
         {
           foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
-            if (f.Modal) { ((Button)f.Controls.Find("cmd" + Button, true)[0]).PerformClick(); }
+            if (f.Modal) { asked++; ((Button)f.Controls.Find("cmd" + Button, true)[0]).PerformClick(); }
         };
         timer.Start();
         call();
       }
+      return asked;
     }
 
     [Fact]
@@ -87,7 +89,7 @@ namespace SYTAREX.Data.Tests
       name.Text = "Nuts";
       Answer("Cancel", frm.Close);
       Assert.False(frm.IsDisposed);
-      Answer("Discard", frm.Close);
+      Assert.Equal(1, Answer("Discard", frm.Controls.OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).First(i => i.Text == "Discard").PerformClick));
       Assert.True(frm.IsDisposed);
       Assert.Equal(DialogResult.Cancel, frm.DialogResult);
       Assert.Equal("Bolts", _engine.OpenRecord(_table, uuid)["Name"]);

@@ -820,6 +820,8 @@ namespace SYTAREX.DataUI.Base
 				DataBinder.DeleteRecord(DataBinder.TableName, DataBinder.UUID);
 			}
 
+			// Nothing is left to ask about when the close that follows runs this again.
+			DataBinder.Record = null;
 			return true;
 		}
 	}
