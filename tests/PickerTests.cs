@@ -255,7 +255,7 @@ namespace SYTAREX.Data.Tests
       _binder.Init(new MetadataCache(_engine));
       _engine.ExecuteNonQuery("insert into " + _table + " (UUID, Due, Colors) values (@U, @D, @C)", uuid, new DateTime(2024, 5, 6), "Red");
       _binder.Select(uuid);
-      Assert.Equal(new object[] { "Blue", "Red", new DateTime(2024, 5, 6), "Red" }, new[] { colors.Items[0], colors.Items[1], due.Value, colors.Value });
+      Assert.Equal(new object[] { "Blue", "Red", new DateTime(2024, 5, 6), "Red", "May 6, 2024" }, new[] { colors.Items[0], colors.Items[1], due.Value, colors.Value, due.Text });
 
       colors.SetItemChecked(0, true);
       due.Value = null;

@@ -63,8 +63,6 @@ namespace SYTAREX.DataUI.GanttChart
 			AddField(this.dtpEnd, "dtpEnd", "DateEnd", "End:", 123);
 			AddField(this.chkTentative, "chkTentative", "Tentative", "Tentative:", 150);
 			AddField(this.txtDescription, "txtDescription", "Description", "Description:", 177);
-			this.dtpStart.Format = "MMMM d, yyyy";
-			this.dtpEnd.Format = "MMMM d, yyyy";
 			this.txtDescription.Multiline = true;
 			this.txtDescription.Height = 60;
 			this.DataBinder.TableName = "ResourceAllocation";

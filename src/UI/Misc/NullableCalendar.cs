@@ -11,7 +11,7 @@ namespace SYTAREX.UI.Misc
     {
         private bool _blnNull;
         private bool _blnSetting;
-        private string _strFormat = "d";
+        private string _strFormat = "MMMM d, yyyy";
 
         public NullableCalendar()
         {
