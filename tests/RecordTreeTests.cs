@@ -128,9 +128,11 @@ namespace SYTAREX.Data.Tests
     {
       _engine.ExecuteNonQuery("delete from MDTables where TableName = 'Components'");
       _engine.ExecuteNonQuery("insert into MDTables (TableName, Caption) values ('Components', 'Component')");
-      Open("ComponentTree", "vwComponentTree");
-      _tree.AddTable("Components", "Component", new Bitmap(16, 16));
-      _tree.AddRecord += (s, e) => { e.Row["PartNumber"] = _name; e.Caption = _name + "P"; };
+      _tree.TableName = "ComponentTree";
+      _tree.ViewName = "vwComponentTree";
+      _tree.Init(new MetadataCache(_engine), new[] { "Components" });
+      string caption = null;
+      _tree.AddRecord += (s, e) => { caption = e.Caption; e.Row["PartNumber"] = _name; e.Caption = _name + "P"; };
       _tree.SelectedNode = _tree.RootNode;
       ToolStripDropDownButton add = _tree.Toolbar.Items.OfType<ToolStripDropDownButton>().Single();
       add.ShowDropDown();
@@ -140,6 +142,7 @@ namespace SYTAREX.Data.Tests
       Assert.Equal("Components", node.RecordTable);
       Assert.Equal(DBNull.Value, Parent("ComponentTree", node.UUID));
       Assert.Equal(_name, _engine.OpenRecord("Components", node.UUID)["PartNumber"]);
+      Assert.Equal("New Component", caption);
     }
 
     [Fact]

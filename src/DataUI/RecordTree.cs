@@ -410,6 +410,7 @@ namespace SYTAREX.DataUI
         {
             // Set Engine reference
             _Engine = Metadata.Engine;
+            _Metadata = Metadata;
 
             // Add valid tables
             Image i = Resources.Table;
