@@ -75,7 +75,9 @@ namespace SYTAREX.Data.Tests
     public void F6_BrowseAddRenameMoveDelete()
     {
       string b = Insert("PCFolders", null, _name + "B"), a = Insert("PCFolders", null, _name + "A"), a1 = Insert("PCFolders", a, _name + "A1");
-      Open("PCFolders", "vwPCTree");
+      _tree.TableName = "PCFolders";
+      _tree.ViewName = "vwPCTree";
+      _tree.Init(_engine);
       string[] top = _tree.RootNode.Nodes.Cast<RecordTreeNode>().Select(n => n.UUID).ToArray();
       Assert.True(Array.IndexOf(top, a) >= 0 && Array.IndexOf(top, a) < Array.IndexOf(top, b));
       RecordTreeNode nodeA = Node(_tree.RootNode.Nodes, a);

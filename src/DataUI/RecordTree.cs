@@ -1843,9 +1843,9 @@ namespace SYTAREX.DataUI
         {
             // An empty parent UUID or the "$" root stores null, which moves the folder to the top level.
             if (UUIDNewParent.Length == 0 || UUIDNewParent == NODE_TYPE_DATABASE)
-                _Metadata.Engine.ExecuteNonQuery(string.Format("update {0} set UUIDParent=@UUIDParent where UUID=@UUID", _strTableName), System.DBNull.Value, UUIDFolder);
+                _Engine.ExecuteNonQuery(string.Format("update {0} set UUIDParent=@UUIDParent where UUID=@UUID", _strTableName), System.DBNull.Value, UUIDFolder);
             else
-                _Metadata.Engine.ExecuteNonQuery(string.Format("update {0} set UUIDParent=@UUIDParent where UUID=@UUID", _strTableName), UUIDNewParent, UUIDFolder);
+                _Engine.ExecuteNonQuery(string.Format("update {0} set UUIDParent=@UUIDParent where UUID=@UUID", _strTableName), UUIDNewParent, UUIDFolder);
         }
 
         /// <summary>
