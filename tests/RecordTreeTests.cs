@@ -106,9 +106,10 @@ namespace SYTAREX.Data.Tests
     [Fact]
     public void MoveDialogBrowsesItsOwnTreeAndMovesToTheRoot()
     {
-      string a = Insert("PCFolders", null, _name + "A"), a1 = Insert("PCFolders", a, _name + "A1"), c = Insert("PCFolders", null, _name + "C");
-      Insert("PCFolders", c, _name + "C1");
-      Open("PCFolders", "vwPCTree");
+      string a = Insert("ComponentTree", null, _name + "A"), a1 = Insert("ComponentTree", a, _name + "A1"), c = Insert("ComponentTree", null, _name + "C");
+      Insert("ComponentTree", c, _name + "C1", "Components");
+      Open("ComponentTree", "vwComponentTree");
+      _tree.AddTable("Components", "Component", new Bitmap(16, 16));
       RecordTreeNode nodeA = Node(_tree.RootNode.Nodes, a);
       nodeA.Expand();
       _tree.SelectedNode = Node(nodeA.Nodes, a1);
@@ -118,10 +119,11 @@ namespace SYTAREX.Data.Tests
         RecordTreeNode root = (RecordTreeNode)move.treeMove.Tree.Nodes[0], nodeC = Node(root.Nodes, c);
         nodeC.Expand();
         Assert.Equal(_name + "C1", nodeC.FirstNode.Text);
+        Assert.Equal("Components", nodeC.FirstNode.ImageKey);
         move.treeMove.SelectedNode = root;
         move.cmdOK.PerformClick();
       });
-      Assert.Equal(DBNull.Value, Parent("PCFolders", a1));
+      Assert.Equal(DBNull.Value, Parent("ComponentTree", a1));
       Assert.Contains(_tree.RootNode.Nodes.Cast<RecordTreeNode>(), n => n.UUID == a1);
     }
 

@@ -1860,6 +1860,10 @@ namespace SYTAREX.DataUI
             // Clone references
             _Metadata = Source._Metadata;
             _Engine = Source._Engine;
+            _strTableName = Source._strTableName;
+            _strViewName = Source._strViewName;
+            foreach (RecordTreeTable rtt in Source._colTables)
+                AddTableToImageList(rtt);
 
             // Clone control
             RecordTreeNode rootClone = Source.RootNode.Clone();
