@@ -101,6 +101,10 @@ namespace SYTAREX.Data.Tests
       Modal(_tree.DeleteRecord, f => Click(f, "Yes"));
       Assert.Null(_engine.OpenRecord("PCFolders", added.UUID));
       Assert.Null(added.TreeView);
+      _tree.ConfirmDelete = false;
+      _tree.SelectedNode = Node(_tree.RootNode.Nodes, b);
+      Modal(_tree.DeleteRecord, f => Click(f, "No"));
+      Assert.Null(_engine.OpenRecord("PCFolders", b));
     }
 
     [Fact]

@@ -1085,7 +1085,7 @@ namespace SYTAREX.DataUI
 
             // Confirm
             string strMsg = string.Format("Are you sure you want to delete {0} and any related records?", node.Text);
-            DialogResult dlr = MessageBox.Show(strMsg, "Delete Record", MessageBoxButtons.YesNo);
+            DialogResult dlr = _blnConfirmDelete ? MessageBox.Show(strMsg, "Delete Record", MessageBoxButtons.YesNo) : DialogResult.Yes;
             if(dlr != DialogResult.Yes) return;
 
             try
