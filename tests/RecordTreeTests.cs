@@ -156,7 +156,7 @@ namespace SYTAREX.Data.Tests
     [Fact]
     public void DeepCloneCopiesSubtreeWithDetailRowsAndNumberedCaptions()
     {
-      string group = Insert("ComponentTree", null, _name), top = Insert("ComponentTree", group, "Pump07");
+      string group = Insert("ComponentTree", null, _name), top = Insert("ComponentTree", group, "F86Pump07");
       string folder = Insert("ComponentTree", top, "Parts");
       string part = Insert("ComponentTree", folder, "Seal", "Components");
       _engine.ExecuteNonQuery("insert into Components (UUID, PartNumber, Quantity) values (@U, @P, @Q)", part, _name, 3);
@@ -169,7 +169,7 @@ namespace SYTAREX.Data.Tests
       Modal(clone.PerformClick, f => Click(f, "OK"));
 
       DataTable copies = _engine.OpenTable("select * from ComponentTree where UUIDParent = @P and UUID <> @U order by Caption", group, top);
-      Assert.Equal(new[] { "Pump08", "Pump08", "Pump09" }, copies.Rows.Cast<DataRow>().Select(r => (string)r["Caption"]));
+      Assert.Equal(new[] { "F86Pump08", "F86Pump08", "F86Pump09" }, copies.Rows.Cast<DataRow>().Select(r => (string)r["Caption"]));
       foreach (DataRow copy in copies.Rows)
       {
         DataTable tree = _engine.OpenTable("SELECT * FROM GetComponentTree(@UUID) ORDER BY Level", copy["UUID"]);

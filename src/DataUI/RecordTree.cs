@@ -982,10 +982,10 @@ namespace SYTAREX.DataUI
                         {
                             // For a caption such as "Pump07" the pattern yields prefix "Pump" and
                             // index "07", so the first clone is captioned "Pump08", the second
-                            // "Pump09", and so on. When a caption holds several digit runs, the
-                            // last match supplies the prefix and index. A caption with no digits
-                            // is copied unchanged.
-                            MatchCollection matches = Regex.Matches(strCaption, @"(?<prefix>.+?)(?<index>[0-9]+)");
+                            // "Pump09", and so on. When a caption holds several digit runs, only
+                            // the last is counted up and the rest is kept ("F86Pump07" gives
+                            // "F86Pump08"). A caption with no digits is copied unchanged.
+                            MatchCollection matches = Regex.Matches(strCaption, @"(?<prefix>.+?)(?<index>[0-9]+)(?=[^0-9]*$)");
                             string strPrefix = "";
                             string strIndex = "";
                             foreach (Match match in matches)
@@ -1003,7 +1003,7 @@ namespace SYTAREX.DataUI
                                 intIndex = intIndex + 1 + idxLoop;
                                 string strIndexCloned = intIndex.ToString();
                                 strIndexCloned = strIndexCloned.PadLeft(strIndex.Length, '0');
-                                strClonedCaption = strPrefix + strIndexCloned;
+                                strClonedCaption = strPrefix + strIndexCloned + strCaption.Substring(strPrefix.Length + strIndex.Length);
                             }
                         }
 
