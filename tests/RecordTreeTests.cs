@@ -75,7 +75,9 @@ namespace SYTAREX.Data.Tests
     public void F6_BrowseAddRenameMoveDelete()
     {
       string b = Insert("PCFolders", null, _name + "B"), a = Insert("PCFolders", null, _name + "A"), a1 = Insert("PCFolders", a, _name + "A1");
-      Open("PCFolders", "vwPCTree");
+      _tree.TableName = "PCFolders";
+      _tree.ViewName = "vwPCTree";
+      _tree.Init(_engine);
       string[] top = _tree.RootNode.Nodes.Cast<RecordTreeNode>().Select(n => n.UUID).ToArray();
       Assert.True(Array.IndexOf(top, a) >= 0 && Array.IndexOf(top, a) < Array.IndexOf(top, b));
       RecordTreeNode nodeA = Node(_tree.RootNode.Nodes, a);
@@ -99,14 +101,19 @@ namespace SYTAREX.Data.Tests
       Modal(_tree.DeleteRecord, f => Click(f, "Yes"));
       Assert.Null(_engine.OpenRecord("PCFolders", added.UUID));
       Assert.Null(added.TreeView);
+      _tree.ConfirmDelete = false;
+      _tree.SelectedNode = Node(_tree.RootNode.Nodes, b);
+      Modal(_tree.DeleteRecord, f => Click(f, "No"));
+      Assert.Null(_engine.OpenRecord("PCFolders", b));
     }
 
     [Fact]
     public void MoveDialogBrowsesItsOwnTreeAndMovesToTheRoot()
     {
-      string a = Insert("PCFolders", null, _name + "A"), a1 = Insert("PCFolders", a, _name + "A1"), c = Insert("PCFolders", null, _name + "C");
-      Insert("PCFolders", c, _name + "C1");
-      Open("PCFolders", "vwPCTree");
+      string a = Insert("ComponentTree", null, _name + "A"), a1 = Insert("ComponentTree", a, _name + "A1"), c = Insert("ComponentTree", null, _name + "C");
+      Insert("ComponentTree", c, _name + "C1", "Components");
+      Open("ComponentTree", "vwComponentTree");
+      _tree.AddTable("Components", "Component", new Bitmap(16, 16));
       RecordTreeNode nodeA = Node(_tree.RootNode.Nodes, a);
       nodeA.Expand();
       _tree.SelectedNode = Node(nodeA.Nodes, a1);
@@ -116,10 +123,11 @@ namespace SYTAREX.Data.Tests
         RecordTreeNode root = (RecordTreeNode)move.treeMove.Tree.Nodes[0], nodeC = Node(root.Nodes, c);
         nodeC.Expand();
         Assert.Equal(_name + "C1", nodeC.FirstNode.Text);
+        Assert.Equal("Components", nodeC.FirstNode.ImageKey);
         move.treeMove.SelectedNode = root;
         move.cmdOK.PerformClick();
       });
-      Assert.Equal(DBNull.Value, Parent("PCFolders", a1));
+      Assert.Equal(DBNull.Value, Parent("ComponentTree", a1));
       Assert.Contains(_tree.RootNode.Nodes.Cast<RecordTreeNode>(), n => n.UUID == a1);
     }
 
@@ -128,9 +136,11 @@ namespace SYTAREX.Data.Tests
     {
       _engine.ExecuteNonQuery("delete from MDTables where TableName = 'Components'");
       _engine.ExecuteNonQuery("insert into MDTables (TableName, Caption) values ('Components', 'Component')");
-      Open("ComponentTree", "vwComponentTree");
-      _tree.AddTable("Components", "Component", new Bitmap(16, 16));
-      _tree.AddRecord += (s, e) => { e.Row["PartNumber"] = _name; e.Caption = _name + "P"; };
+      _tree.TableName = "ComponentTree";
+      _tree.ViewName = "vwComponentTree";
+      _tree.Init(new MetadataCache(_engine), new[] { "Components" });
+      string caption = null;
+      _tree.AddRecord += (s, e) => { caption = e.Caption; e.Row["PartNumber"] = _name; e.Caption = _name + "P"; };
       _tree.SelectedNode = _tree.RootNode;
       ToolStripDropDownButton add = _tree.Toolbar.Items.OfType<ToolStripDropDownButton>().Single();
       add.ShowDropDown();
@@ -140,12 +150,13 @@ namespace SYTAREX.Data.Tests
       Assert.Equal("Components", node.RecordTable);
       Assert.Equal(DBNull.Value, Parent("ComponentTree", node.UUID));
       Assert.Equal(_name, _engine.OpenRecord("Components", node.UUID)["PartNumber"]);
+      Assert.Equal("New Component", caption);
     }
 
     [Fact]
     public void DeepCloneCopiesSubtreeWithDetailRowsAndNumberedCaptions()
     {
-      string group = Insert("ComponentTree", null, _name), top = Insert("ComponentTree", group, "Pump07");
+      string group = Insert("ComponentTree", null, _name), top = Insert("ComponentTree", group, "F86Pump07");
       string folder = Insert("ComponentTree", top, "Parts");
       string part = Insert("ComponentTree", folder, "Seal", "Components");
       _engine.ExecuteNonQuery("insert into Components (UUID, PartNumber, Quantity) values (@U, @P, @Q)", part, _name, 3);
@@ -158,7 +169,7 @@ namespace SYTAREX.Data.Tests
       Modal(clone.PerformClick, f => Click(f, "OK"));
 
       DataTable copies = _engine.OpenTable("select * from ComponentTree where UUIDParent = @P and UUID <> @U order by Caption", group, top);
-      Assert.Equal(new[] { "Pump08", "Pump08", "Pump09" }, copies.Rows.Cast<DataRow>().Select(r => (string)r["Caption"]));
+      Assert.Equal(new[] { "F86Pump08", "F86Pump08", "F86Pump09" }, copies.Rows.Cast<DataRow>().Select(r => (string)r["Caption"]));
       foreach (DataRow copy in copies.Rows)
       {
         DataTable tree = _engine.OpenTable("SELECT * FROM GetComponentTree(@UUID) ORDER BY Level", copy["UUID"]);

@@ -410,6 +410,7 @@ namespace SYTAREX.DataUI
         {
             // Set Engine reference
             _Engine = Metadata.Engine;
+            _Metadata = Metadata;
 
             // Add valid tables
             Image i = Resources.Table;
@@ -981,10 +982,10 @@ namespace SYTAREX.DataUI
                         {
                             // For a caption such as "Pump07" the pattern yields prefix "Pump" and
                             // index "07", so the first clone is captioned "Pump08", the second
-                            // "Pump09", and so on. When a caption holds several digit runs, the
-                            // last match supplies the prefix and index. A caption with no digits
-                            // is copied unchanged.
-                            MatchCollection matches = Regex.Matches(strCaption, @"(?<prefix>.+?)(?<index>[0-9]+)");
+                            // "Pump09", and so on. When a caption holds several digit runs, only
+                            // the last is counted up and the rest is kept ("F86Pump07" gives
+                            // "F86Pump08"). A caption with no digits is copied unchanged.
+                            MatchCollection matches = Regex.Matches(strCaption, @"(?<prefix>.+?)(?<index>[0-9]+)(?=[^0-9]*$)");
                             string strPrefix = "";
                             string strIndex = "";
                             foreach (Match match in matches)
@@ -1002,7 +1003,7 @@ namespace SYTAREX.DataUI
                                 intIndex = intIndex + 1 + idxLoop;
                                 string strIndexCloned = intIndex.ToString();
                                 strIndexCloned = strIndexCloned.PadLeft(strIndex.Length, '0');
-                                strClonedCaption = strPrefix + strIndexCloned;
+                                strClonedCaption = strPrefix + strIndexCloned + strCaption.Substring(strPrefix.Length + strIndex.Length);
                             }
                         }
 
@@ -1084,7 +1085,7 @@ namespace SYTAREX.DataUI
 
             // Confirm
             string strMsg = string.Format("Are you sure you want to delete {0} and any related records?", node.Text);
-            DialogResult dlr = MessageBox.Show(strMsg, "Delete Record", MessageBoxButtons.YesNo);
+            DialogResult dlr = _blnConfirmDelete ? MessageBox.Show(strMsg, "Delete Record", MessageBoxButtons.YesNo) : DialogResult.Yes;
             if(dlr != DialogResult.Yes) return;
 
             try
@@ -1842,9 +1843,9 @@ namespace SYTAREX.DataUI
         {
             // An empty parent UUID or the "$" root stores null, which moves the folder to the top level.
             if (UUIDNewParent.Length == 0 || UUIDNewParent == NODE_TYPE_DATABASE)
-                _Metadata.Engine.ExecuteNonQuery(string.Format("update {0} set UUIDParent=@UUIDParent where UUID=@UUID", _strTableName), System.DBNull.Value, UUIDFolder);
+                _Engine.ExecuteNonQuery(string.Format("update {0} set UUIDParent=@UUIDParent where UUID=@UUID", _strTableName), System.DBNull.Value, UUIDFolder);
             else
-                _Metadata.Engine.ExecuteNonQuery(string.Format("update {0} set UUIDParent=@UUIDParent where UUID=@UUID", _strTableName), UUIDNewParent, UUIDFolder);
+                _Engine.ExecuteNonQuery(string.Format("update {0} set UUIDParent=@UUIDParent where UUID=@UUID", _strTableName), UUIDNewParent, UUIDFolder);
         }
 
         /// <summary>
@@ -1859,6 +1860,10 @@ namespace SYTAREX.DataUI
             // Clone references
             _Metadata = Source._Metadata;
             _Engine = Source._Engine;
+            _strTableName = Source._strTableName;
+            _strViewName = Source._strViewName;
+            foreach (RecordTreeTable rtt in Source._colTables)
+                AddTableToImageList(rtt);
 
             // Clone control
             RecordTreeNode rootClone = Source.RootNode.Clone();
