@@ -119,7 +119,7 @@ namespace SYTAREX.Data.Tests
     }
 
     [Fact]
-    public void F3_SystemFilterOfAViewOverAPhysicalTableIsListedAndLoads()
+    public void F3_SystemFilterOfAViewOverAPhysicalTableIsListedAndLoadsAndACloneSaves()
     {
       string view = Server.UniqueName("OrdView");
       _engine.ExecuteNonQuery("create view " + view + " as select * from " + _table);
@@ -148,6 +148,14 @@ namespace SYTAREX.Data.Tests
       Assert.NotNull(saved);
       saved.PerformClick();
       Assert.Equal(new[] { "Bob" }, Rows(grid));
+
+      // A clone over the view is opened from the physical table, so it saves.
+      DataRow copy = null;
+      grid.OpenNewRecord += dr => copy = dr;
+      grid.SelectedUUID = _bob;
+      grid.CloneRecord();
+      _engine.Update(copy);
+      Assert.Equal(2, _engine.OpenQuery("select * from " + _table + " where Customer='Bob'").Rows.Count);
     }
 
     [Fact]

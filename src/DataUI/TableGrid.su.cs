@@ -47,7 +47,7 @@ namespace SYTAREX.DataUI
         {
             try
             {
-                DataRow drSource = _Metadata.Engine.OpenRecord(_strTableName, SelectedUUID);
+                DataRow drSource = _Metadata.Engine.OpenRecord(_tableMetadata.Name, SelectedUUID);
                 AddRecordParameters e = new AddRecordParameters(drSource, _Metadata.Engine.CloneDataRow(drSource));
 
                 if (RecordCloning != null)
