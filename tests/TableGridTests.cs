@@ -116,6 +116,10 @@ namespace SYTAREX.Data.Tests
       grid.Init(new MetadataCache(_engine));
       grid.Requery();
       Assert.Equal(new[] { "Ann", "Cid" }, Rows(grid));
+
+      // The status-bar menu's Show Simple Filter sets up the simple filter's fields.
+      ((ToolStripDropDownButton)grid.Controls.OfType<StatusStrip>().First().Items["toolStripDropDownButton1"]).DropDownItems["cmdAdminShowSimpleFilter"].PerformClick();
+      Assert.NotNull(((SimpleFilter)grid.Controls.Find("FilterList", true)[0]).FilterItem("Customer"));
     }
 
     [Fact]

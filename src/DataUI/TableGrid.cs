@@ -1503,7 +1503,7 @@ namespace SYTAREX.DataUI
 
         private void cmdAdminShowSimpleFilter_Click(object sender, EventArgs e)
         {
-            InitFilterBuilder();
+            FilterList.InitSimpleFilter(_Metadata, _viewMetadata, _tableMetadata);
             this.FilterMode = FilterModes.Simple;
             UpdateToolbarState();
         }
