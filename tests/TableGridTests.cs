@@ -123,7 +123,7 @@ namespace SYTAREX.Data.Tests
     }
 
     [Fact]
-    public void F3_SystemFilterOfAViewOverAPhysicalTableIsListedAndLoadsAndACloneSaves()
+    public void F3_SystemAndPersonalFiltersOfAViewOverAPhysicalTableAreListedAndLoadAndACloneSaves()
     {
       string view = Server.UniqueName("OrdView");
       _engine.ExecuteNonQuery("create view " + view + " as select * from " + _table);
@@ -139,6 +139,10 @@ namespace SYTAREX.Data.Tests
       ToolStripItem save = filters.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "Save System Filter...");
       filters.HideDropDown();
       OnDialog(f => { f.Controls.OfType<ComboBox>().First().Text = "Closed ones"; f.DialogResult = DialogResult.OK; }, () => save.PerformClick());
+      filters.ShowDropDown();
+      ToolStripItem saveMine = filters.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "Save Filter...");
+      filters.HideDropDown();
+      OnDialog(f => { f.Controls.OfType<ComboBox>().First().Text = "Mine"; f.DialogResult = DialogResult.OK; }, () => saveMine.PerformClick());
 
       TableGrid grid = new TableGrid { TableName = view };
       _form.Controls.Add(grid);
@@ -147,6 +151,7 @@ namespace SYTAREX.Data.Tests
       Assert.Equal(3, Rows(grid).Length);
       filters = (ToolStripDropDownButton)grid.ToolItem("cmdFilters");
       filters.ShowDropDown();
+      Assert.Contains(filters.DropDownItems.Cast<ToolStripItem>(), i => i.Text == "Mine");
       ToolStripItem saved = filters.DropDownItems.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == "Closed ones");
       filters.HideDropDown();
       Assert.NotNull(saved);

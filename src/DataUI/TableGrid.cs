@@ -214,7 +214,7 @@ namespace SYTAREX.DataUI
             {
                 string path = Application.CommonAppDataPath.Replace(Application.ProductVersion, "");
 
-                if (!path.EndsWith(@"\")) path += @"\";
+                if (!path.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString())) path += System.IO.Path.DirectorySeparatorChar;
                 if (!System.IO.Directory.Exists(path))
                 {
                     System.IO.Directory.CreateDirectory(path);
