@@ -25,6 +25,7 @@ namespace SYTAREX.Data.Tests
       public int Made;
       public ChildTable(string Table) { RecordTable.TableName = Table; Dock = DockStyle.Fill; }
       public TableGrid Grid { get { return RecordTable; } }
+      protected override void DoAddCustomAddItems() { RecordTable.AddCustomAddCommand("Urgent"); }
       protected override baseRecordDetailForm RecordDetailForm()
       {
         Made++;
@@ -113,6 +114,10 @@ namespace SYTAREX.Data.Tests
       child.SaveRecord();
       Assert.Equal(new[] { "Deck", "Pylon" }, Rows());
       Assert.Null(Helpers.DetailWindowOpen(_a));
+
+      // The detail form's binder path adds the derived custom add items, once.
+      _children.ForceInit(_form.DataBinder);
+      Assert.Equal(new[] { "Urgent" }, ((ToolStripDropDownButton)_children.Grid.ToolItem("cmdRecordAddCustom")).DropDownItems.Cast<ToolStripItem>().Select(i => i.Text));
     }
 
     [Fact]

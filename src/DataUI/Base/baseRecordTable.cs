@@ -57,6 +57,7 @@ namespace SYTAREX.DataUI.Base
         public virtual void ForceInit(DataBinder Binder)
         {
              RecordTable.ParentKeyValue = Binder.UUID;
+             if (!_blnInitialized) DoAddCustomAddItems();
              RecordTable.Init(Binder);
              _blnInitialized = true;
              this.OnAfterInit();
