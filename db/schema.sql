@@ -45,7 +45,7 @@ CREATE TABLE MDTables (
     Singular                nvarchar(255)   NULL,
     Plural                  nvarchar(255)   NULL,
     ViewName                nvarchar(128)   NULL,
-    GridCriteria            nvarchar(max)   NULL,   -- a where clause
+    GridCriteria            nvarchar(max)   NULL,   -- Field=Value pairs separated by ";", e.g. "Status=Open;Owner!=Bob"
     StateMachine            nvarchar(max)   NULL,   -- XML (StateMachineXml)
     GridAutoFetch           bit             NOT NULL DEFAULT 0,
     SumFields               nvarchar(1000)  NULL,   -- comma separated field names
