@@ -116,10 +116,14 @@ namespace SYTAREX.Data.Tests
       grid.Init(new MetadataCache(_engine));
       grid.Requery();
       Assert.Equal(new[] { "Ann", "Cid" }, Rows(grid));
+
+      // The status-bar menu's Show Simple Filter sets up the simple filter's fields.
+      ((ToolStripDropDownButton)grid.Controls.OfType<StatusStrip>().First().Items["toolStripDropDownButton1"]).DropDownItems["cmdAdminShowSimpleFilter"].PerformClick();
+      Assert.NotNull(((SimpleFilter)grid.Controls.Find("FilterList", true)[0]).FilterItem("Customer"));
     }
 
     [Fact]
-    public void F3_SystemFilterOfAViewOverAPhysicalTableIsListedAndLoads()
+    public void F3_SystemAndPersonalFiltersOfAViewOverAPhysicalTableAreListedAndLoadAndACloneSaves()
     {
       string view = Server.UniqueName("OrdView");
       _engine.ExecuteNonQuery("create view " + view + " as select * from " + _table);
@@ -135,6 +139,10 @@ namespace SYTAREX.Data.Tests
       ToolStripItem save = filters.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "Save System Filter...");
       filters.HideDropDown();
       OnDialog(f => { f.Controls.OfType<ComboBox>().First().Text = "Closed ones"; f.DialogResult = DialogResult.OK; }, () => save.PerformClick());
+      filters.ShowDropDown();
+      ToolStripItem saveMine = filters.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "Save Filter...");
+      filters.HideDropDown();
+      OnDialog(f => { f.Controls.OfType<ComboBox>().First().Text = "Mine"; f.DialogResult = DialogResult.OK; }, () => saveMine.PerformClick());
 
       TableGrid grid = new TableGrid { TableName = view };
       _form.Controls.Add(grid);
@@ -143,11 +151,20 @@ namespace SYTAREX.Data.Tests
       Assert.Equal(3, Rows(grid).Length);
       filters = (ToolStripDropDownButton)grid.ToolItem("cmdFilters");
       filters.ShowDropDown();
+      Assert.Contains(filters.DropDownItems.Cast<ToolStripItem>(), i => i.Text == "Mine");
       ToolStripItem saved = filters.DropDownItems.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == "Closed ones");
       filters.HideDropDown();
       Assert.NotNull(saved);
       saved.PerformClick();
       Assert.Equal(new[] { "Bob" }, Rows(grid));
+
+      // A clone over the view is opened from the physical table, so it saves.
+      DataRow copy = null;
+      grid.OpenNewRecord += dr => copy = dr;
+      grid.SelectedUUID = _bob;
+      grid.CloneRecord();
+      _engine.Update(copy);
+      Assert.Equal(2, _engine.OpenQuery("select * from " + _table + " where Customer='Bob'").Rows.Count);
     }
 
     [Fact]
