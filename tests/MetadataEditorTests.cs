@@ -367,10 +367,13 @@ namespace SYTAREX.Data.Tests
     {
       MetadataCache cache = new MetadataCache(_engine);
       string table = AddTable(cache);
+      _engine.ExecuteNonQuery("update MDFields set FormFieldType='SYTAREX.DataUI.FormPageFields.FieldText' where TableName=@T and FieldName in ('Name', 'Code')", table);
       Assert.Equal(0, Drive(() => EditMetadata.ShowDialog(cache),
         f =>
         {
           Filter(f, table);
+          Select(f, "Tables", table);
+          Click(f, "cmdPreviewFormPage");
           Select(f, "Tables", table, "Name");
           Edit(f, "Caption", "Full Name");
           Click(f, "cmdFieldMoveDown");
@@ -381,6 +384,8 @@ namespace SYTAREX.Data.Tests
         f =>
         {
           Assert.Equal(new[] { "UUID", "Code", "Name", "Hidden" }, Children(f, "Tables", table));
+          Select(f, "Tables", table);
+          Assert.Equal(new[] { "Code", "Full Name" }, Find<FormPage>(f, "FormPagePreview").Controls.Cast<Control>().Reverse().Select(c => c.Text));
           f.Close();
         }));
       Assert.Equal(new object[] { "Code", 1, "Code", "Hidden", 1000, "Hidden", "Name", 2, "Full Name", "UUID", -1, "UUID" },

@@ -556,6 +556,7 @@ namespace SYTAREX.Data
                         "select *, (select type_desc from sys.all_objects where name = MDTables.TableName) as MDType from MDtables where TableName=@TableName",
                         "MDTables", TableName);
                 meta._strName = TableName;
+                meta._blnEditorMode = true;
                 meta._strCaption = SafeDataCaster.ToString(meta._dr["Caption"], "");
                 meta._strCaptionFormat = SafeDataCaster.ToString(meta._dr["CaptionFormat"], "");
 				if(meta._dr.Table.Columns.Contains("CaptionFieldName"))
