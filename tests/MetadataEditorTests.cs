@@ -81,15 +81,14 @@ namespace SYTAREX.Data.Tests
     public void F9_EditFunctionRoles_AddsFunctionAndRoleAndSavesRoles()
     {
       string function = Server.UniqueName("Fn"), role = Server.UniqueName("Role");
+      _engine.ExecuteNonQuery("insert into MDFunctionRoles (FunctionName, Roles) values (@F, @R)", function + "B", _engine.DatabaseRoles[0]);
       Assert.Equal(0, Drive(() => EditFunctionRoles.ShowDialog(_engine),
-        f => Click(f, "cmdAdd"), Enter(function),
+        f => { Find<ListBox>(f, "lstFunctions").SelectedItem = function + "B"; Click(f, "cmdAdd"); }, Enter(function),
         f => Click(f, "cmdAddRole"), Enter(role),
         f =>
         {
           Assert.Equal(function, Find<ListBox>(f, "lstFunctions").Text);
-          // Mono's ListBox keeps the selected index through a sort, so the list may still show
-          // the roles of the function that was selected before: the checks are set one by one.
-          foreach (ListViewItem i in Find<RoleList>(f, "roles").Items) { i.Checked = i.Text == role; }
+          Check(Find<RoleList>(f, "roles"), role, true);
           Click(f, "cmdApply");
           f.Close();
         }));

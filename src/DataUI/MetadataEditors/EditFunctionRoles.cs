@@ -297,6 +297,7 @@ namespace SYTAREX.DataUI.MetadataEditors
             // alphabetical position rather than at the end.
             this.lstFunctions.Sorted = true;
             SelectFunction(name);
+            this.roles.SelectFunctionRoles(this.lstFunctions.Text);
         }
 
         bool FunctionExists(string FunctionName)
