@@ -408,8 +408,11 @@ namespace SYTAREX.Data.Tests
           Assert.DoesNotContain("Extra", Children(f, "VTables", vtable));
           Select(f, "VTables", vtable);
           Menu(f, "cmdVTable", "cmdVTableCopyBaseMetadata");
-          f.Close();
-        }));
+          Select(f, "Tables", table);
+          Menu(f, "cmdVTable", "cmdCreateVTable");
+        },
+        Enter("  "), f => f.Close()));
+      Assert.Null(TableRow(""));
       Assert.Equal(1, _engine.ExecuteTableReader("select * from MDTables where lower(TableName)=lower(@T)", "MDTables", table).Rows.Count);
       Assert.Equal(table, _engine.ExecuteRowReader("select PhysicalTableName from MDTables where TableName=@T", "MDTables", vtable)["PhysicalTableName"]);
       Assert.Equal(Fields(table), Fields(vtable));

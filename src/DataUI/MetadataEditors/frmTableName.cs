@@ -15,5 +15,12 @@ namespace SYTAREX.DataUI.MetadataEditors
             get { return txtValue.Text.Trim(); }
             set { txtValue.Text = value; }
         }
+
+        protected override void OnFormClosing(System.Windows.Forms.FormClosingEventArgs e)
+        {
+            base.OnFormClosing(e);
+            if (this.DialogResult == System.Windows.Forms.DialogResult.OK && TableName.Length == 0)
+                this.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+        }
     }
 }
