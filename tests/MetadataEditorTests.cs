@@ -81,15 +81,14 @@ namespace SYTAREX.Data.Tests
     public void F9_EditFunctionRoles_AddsFunctionAndRoleAndSavesRoles()
     {
       string function = Server.UniqueName("Fn"), role = Server.UniqueName("Role");
+      _engine.ExecuteNonQuery("insert into MDFunctionRoles (FunctionName, Roles) values (@F, @R)", function + "B", _engine.DatabaseRoles[0]);
       Assert.Equal(0, Drive(() => EditFunctionRoles.ShowDialog(_engine),
-        f => Click(f, "cmdAdd"), Enter(function),
+        f => { Find<ListBox>(f, "lstFunctions").SelectedItem = function + "B"; Click(f, "cmdAdd"); }, Enter(function),
         f => Click(f, "cmdAddRole"), Enter(role),
         f =>
         {
           Assert.Equal(function, Find<ListBox>(f, "lstFunctions").Text);
-          // Mono's ListBox keeps the selected index through a sort, so the list may still show
-          // the roles of the function that was selected before: the checks are set one by one.
-          foreach (ListViewItem i in Find<RoleList>(f, "roles").Items) { i.Checked = i.Text == role; }
+          Check(Find<RoleList>(f, "roles"), role, true);
           Click(f, "cmdApply");
           f.Close();
         }));
@@ -367,10 +366,13 @@ namespace SYTAREX.Data.Tests
     {
       MetadataCache cache = new MetadataCache(_engine);
       string table = AddTable(cache);
+      _engine.ExecuteNonQuery("update MDFields set FormFieldType='SYTAREX.DataUI.FormPageFields.FieldText' where TableName=@T and FieldName in ('Name', 'Code')", table);
       Assert.Equal(0, Drive(() => EditMetadata.ShowDialog(cache),
         f =>
         {
           Filter(f, table);
+          Select(f, "Tables", table);
+          Click(f, "cmdPreviewFormPage");
           Select(f, "Tables", table, "Name");
           Edit(f, "Caption", "Full Name");
           Click(f, "cmdFieldMoveDown");
@@ -381,6 +383,8 @@ namespace SYTAREX.Data.Tests
         f =>
         {
           Assert.Equal(new[] { "UUID", "Code", "Name", "Hidden" }, Children(f, "Tables", table));
+          Select(f, "Tables", table);
+          Assert.Equal(new[] { "Code", "Full Name" }, Find<FormPage>(f, "FormPagePreview").Controls.Cast<Control>().Reverse().Select(c => c.Text));
           f.Close();
         }));
       Assert.Equal(new object[] { "Code", 1, "Code", "Hidden", 1000, "Hidden", "Name", 2, "Full Name", "UUID", -1, "UUID" },
@@ -404,8 +408,11 @@ namespace SYTAREX.Data.Tests
           Assert.DoesNotContain("Extra", Children(f, "VTables", vtable));
           Select(f, "VTables", vtable);
           Menu(f, "cmdVTable", "cmdVTableCopyBaseMetadata");
-          f.Close();
-        }));
+          Select(f, "Tables", table);
+          Menu(f, "cmdVTable", "cmdCreateVTable");
+        },
+        Enter("  "), f => f.Close()));
+      Assert.Null(TableRow(""));
       Assert.Equal(1, _engine.ExecuteTableReader("select * from MDTables where lower(TableName)=lower(@T)", "MDTables", table).Rows.Count);
       Assert.Equal(table, _engine.ExecuteRowReader("select PhysicalTableName from MDTables where TableName=@T", "MDTables", vtable)["PhysicalTableName"]);
       Assert.Equal(Fields(table), Fields(vtable));
