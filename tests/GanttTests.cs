@@ -150,6 +150,24 @@ namespace SYTAREX.Data.Tests
       Assert.Equal(new object[] { "Workshop II", Color.Lime.ToArgb() }, new object[] { added.Caption, added.Color.ToArgb() });
       Assert.Equal(_hold, _engine.OpenRecord("ResourceAllocation", added.UUID)["Color"]);
 
+      // Discard on a changed booking asks once, answered Discard, and the row keeps its summary.
+      int asked = 0;
+      OnDialog(f =>
+      {
+        f.Controls["txtSummary"].Text = "Scrapped";
+        using (Timer answer = new Timer { Interval = 200 })
+        {
+          answer.Tick += delegate
+          {
+            foreach (Form box in Application.OpenForms.Cast<Form>().Where(x => x.Modal && !(x is frmEditEvent)).ToArray())
+            { asked++; ((Button)box.Controls.Find("cmdDiscard", true)[0]).PerformClick(); }
+          };
+          answer.Start();
+          Command(f, "Discard");
+        }
+      }, () => Call(_gantt, "OnDoubleClick", EventArgs.Empty));
+      Assert.Equal(new object[] { 1, "Workshop II" }, new[] { asked, _engine.OpenRecord("ResourceAllocation", added.UUID)["Summary"] });
+
       // Delete: from the bar's right-click menu, the form's Delete removes the row and the bar.
       Click(MouseButtons.Right, Centre(added.Bounds));
       ContextMenuStrip menu = Field<ContextMenuStrip>(_gantt, "mnuSelect");
@@ -158,7 +176,7 @@ namespace SYTAREX.Data.Tests
       menu.Close();
       Assert.Null(_engine.OpenRecord("ResourceAllocation", added.UUID));
       Assert.DoesNotContain(added, roomB.Events);
-      Assert.Equal("Rooms;Rooms;Rooms;", group);
+      Assert.Equal("Rooms;Rooms;Rooms;Rooms;", group);
     }
 
     [Fact]

@@ -813,6 +813,9 @@ namespace SYTAREX.DataUI.Base
 
 			// Reached on Discard or when there are no changes. In Add mode the row was already
 			// written before editing, so it is deleted to leave no unsaved record behind.
+			// The record is let go first: nothing is left to ask about when the close that
+			// follows (at once, for a modal form, on setting DialogResult) runs this again.
+			DataBinder.Record = null;
 			this.DialogResult = DialogResult.Cancel;
 
 			if (Mode == RecordEditModes.Add)
@@ -820,8 +823,6 @@ namespace SYTAREX.DataUI.Base
 				DataBinder.DeleteRecord(DataBinder.TableName, DataBinder.UUID);
 			}
 
-			// Nothing is left to ask about when the close that follows runs this again.
-			DataBinder.Record = null;
 			return true;
 		}
 	}
