@@ -105,6 +105,18 @@ namespace SYTAREX.Data.Tests
       _tree.SelectedNode = Node(_tree.RootNode.Nodes, b);
       Modal(_tree.DeleteRecord, f => Click(f, "No"));
       Assert.Null(_engine.OpenRecord("PCFolders", b));
+      // A delete that fails (here on a view) shows its error and keeps the node.
+      _tree.TableName = "vwPCTree";
+      _tree.SelectedNode = Node(_tree.RootNode.Nodes, a);
+      Modal(_tree.DeleteRecord, f => Click(f, "OK"));
+      Assert.NotNull(Node(_tree.RootNode.Nodes, a).TreeView);
+
+      // Without a root caption the top-level rows are the tree's own nodes.
+      _tree.TableName = "PCFolders";
+      _tree.RootCaption = "";
+      _tree.Init(_engine);
+      Assert.Null(_tree.RootNode);
+      Assert.Equal(a, Node(_tree.Tree.Nodes, a).UUID);
     }
 
     [Fact]

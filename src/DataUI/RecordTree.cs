@@ -463,7 +463,7 @@ namespace SYTAREX.DataUI
             cmdAddFolder.Visible = !cmdAddRecord.Visible;
 
             // The root caption node is created only when RootCaption is non-empty. The rows below
-            // are added under _nodeRoot.
+            // are added under _nodeRoot when it exists.
             if (_strRootCaption.Length > 0)
             {
                 _nodeRoot = new RecordTreeNode(_strRootCaption);
@@ -475,13 +475,16 @@ namespace SYTAREX.DataUI
             // but typed with TableName.
             string strSQL = string.Format("select * from {0} where UUIDParent is null order by Caption",  _strViewName);
             DataTable dt = _Engine.ExecuteTableReader(strSQL, _strTableName);
+            // Without the root caption node the rows are the tree's top-level nodes.
+            TreeNodeCollection nodes = (_nodeRoot != null) ? _nodeRoot.Nodes : tree.Nodes;
             foreach (DataRow dr in dt.Rows)
-                AddNode(_nodeRoot.Nodes, dr);
+                AddNode(nodes, dr);
 
-            _nodeRoot.Expand();
+            if (_nodeRoot != null)
+                _nodeRoot.Expand();
             tree.ResumeLayout();
             // The first record under the root is selected, not the root itself.
-            tree.SelectedNode = _nodeRoot.NextVisibleNode;
+            tree.SelectedNode = (_nodeRoot != null) ? _nodeRoot.NextVisibleNode : (nodes.Count > 0 ? nodes[0] : null);
         }
 
         /// <summary>
@@ -1098,7 +1101,9 @@ namespace SYTAREX.DataUI
             }
             catch (Exception ex)
             {
-                Console.WriteLine("DeleteRecord - Unexpected error: {0}", ex.Message);
+                // A failed delete leaves the node in the tree and raises no AfterRecordDelete.
+                MessageBox.Show(ex.Message, "DeleteRecord", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
             }
 
             // Remove from tree
@@ -1675,7 +1680,11 @@ namespace SYTAREX.DataUI
             // BeforeMoveRecord can still cancel at drop time, after the hover checks have passed.
             if (BeforeMoveRecord != null)
                 if (!BeforeMoveRecord((RecordTreeNode)dragNode, (RecordTreeNode)dropNode))
+                {
+                    timer.Enabled = false;
+                    dragNode = null;
                     return;
+                }
 
             if (dragNode != dropNode)
             {
