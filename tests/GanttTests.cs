@@ -211,11 +211,18 @@ namespace SYTAREX.Data.Tests
       Click(MouseButtons.Right, Centre(trip.Bounds));
       Assert.Empty(Field<ContextMenuStrip>(_gantt, "mnuSelect").Items);
 
-      // A click on a group header collapses it: the next group moves up.
+      // A click on a group header collapses it: the next group moves up, the hidden bookings take
+      // no hover and the 5 rows shrink to 3, which fit the 70 px scrollbar.
+      _gantt.Height = 127;
+      Assert.True(_gantt.Controls["VScroll"].Enabled);
       Click(MouseButtons.Left, new Point(5, 45));
       Paint().Dispose();
       Assert.Equal(new[] { 80, 82 }, new[] { _gantt.GetResource(_van).Bounds.Top, trip.Bounds.Top });
+      Call(_gantt, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, Centre(meeting.Bounds).X, Centre(meeting.Bounds).Y, 0));
+      Assert.Null(Field<ResourceEvent>(_gantt, "_eventCurrent"));
+      Assert.False(_gantt.Controls["VScroll"].Enabled);
       Click(MouseButtons.Left, new Point(5, 45));
+      _gantt.Height = 472;
 
       // A double click off the bars opens the selected resource's record, or finds one without.
       string sent = "";

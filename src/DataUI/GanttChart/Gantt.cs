@@ -146,21 +146,23 @@ namespace SYTAREX.DataUI.GanttChart
 			}
 
 			// The stock resource allocator
-			frmEditEvent frmX = new frmEditEvent();
-			frmX.DataBinder.Init(_Metadata);
-			
-			drNew = frmX.DataBinder.AddNew();
-			drNew["UUIDResource"] = _itemCurrent.UUID;
-			drNew["DateStart"] = DateTime.Today;
-			drNew["DateEnd"] = DateTime.Today;
-			frmX.DataBinder.Select(drNew);
-			
-			if (frmX.ShowDialog() != DialogResult.OK)
-				return;
-			
-			frmX.DataBinder.Update();
-			_itemCurrent.AddEvent(drNew).Color = frmX.CboColor.Color;
-			Invalidate();
+			using (frmEditEvent frmX = new frmEditEvent())
+			{
+				frmX.DataBinder.Init(_Metadata);
+				
+				drNew = frmX.DataBinder.AddNew();
+				drNew["UUIDResource"] = _itemCurrent.UUID;
+				drNew["DateStart"] = DateTime.Today;
+				drNew["DateEnd"] = DateTime.Today;
+				frmX.DataBinder.Select(drNew);
+				
+				if (frmX.ShowDialog() != DialogResult.OK)
+					return;
+				
+				frmX.DataBinder.Update();
+				_itemCurrent.AddEvent(drNew).Color = frmX.CboColor.Color;
+				Invalidate();
+			}
 		}
 
 		/// <summary>
@@ -420,7 +422,7 @@ namespace SYTAREX.DataUI.GanttChart
 					if (group.Bounds.Contains(e.X, e.Y))
 					{
 						group.Colapsed = !group.Colapsed;
-						RefreshLayout();
+						UpdateScrollBounds();
 						return;
 					}
 					else if (!group.Colapsed)
@@ -508,6 +510,9 @@ namespace SYTAREX.DataUI.GanttChart
 			{
 				foreach (ResourceGroup group in _colResourceGroups)
 				{
+					// Bookings of collapsed groups keep stale bounds and are not hovered.
+					if (group.Colapsed)
+						continue;
 					foreach (ResourceItem resource in group.Items)
 					{
 						foreach (ResourceEvent evt in resource.Events)
@@ -574,7 +579,7 @@ namespace SYTAREX.DataUI.GanttChart
 
 		void EditEvent(string UUID, string GroupName)
 		{
-			baseRecordDetailForm frmXX = null;
+			baseRecordDetailForm frmXX = null, frmStock = null;
 
 			if (ResourceAllocationOpening != null)
 			{
@@ -586,7 +591,7 @@ namespace SYTAREX.DataUI.GanttChart
 			}
 			
 			if (frmXX == null)
-				frmXX = new frmEditEvent();
+				frmXX = frmStock = new frmEditEvent();
 			
 			frmXX.DataBinder.Init(_Metadata);
 			frmXX.DataBinder.Select(UUID);
@@ -612,6 +617,9 @@ namespace SYTAREX.DataUI.GanttChart
 				case DialogResult.Cancel:
 					break;
 			}
+			// Only the stock form is the chart's own; a handler's form stays the handler's.
+			if (frmStock != null)
+				frmStock.Dispose();
 		}
 
 		void UpdateScrollBounds()
