@@ -30,6 +30,12 @@ namespace SYTAREX.DataUI.GanttChart
 			this.InitializeComponent();
 		}
 
+        protected override void Dispose(bool disposing) {
+            if(disposing && components != null)
+                components.Dispose();
+            base.Dispose(disposing);
+        }
+
         private void InitializeComponent() {
             this.components = new System.ComponentModel.Container();
             this.mnuColors = new System.Windows.Forms.ContextMenuStrip(this.components);
@@ -75,7 +81,7 @@ namespace SYTAREX.DataUI.GanttChart
 		{
             // The swatch bitmap is drawn once and redrawn per row, so each menu item gets its own
             // clone; otherwise every item would share the last colour drawn.
-            Bitmap icon = new Bitmap(16, 16);
+            using(Bitmap icon = new Bitmap(16, 16))
             using(Graphics g = Graphics.FromImage(icon)) {
                 // Rows come from REFResourceAllocation sorted by Category; the view is kept so the
                 // Value setter can look up a category's colour later.
@@ -83,7 +89,8 @@ namespace SYTAREX.DataUI.GanttChart
                 foreach(DataRowView dr in dv) {
                     Color c = SYTAREX.Services.SafeDataCaster.ToColor(dr["Color"]);
                     g.FillRectangle(Brushes.Black,0,0,16,16);
-                    g.FillRectangle(new SolidBrush(c), 1, 1,14,14);
+                    using(Brush b = new SolidBrush(c))
+                        g.FillRectangle(b, 1, 1,14,14);
                     // The colour is stored in the item's Tag so MenuColorSelected can read it back
                     // without another lookup.
                     ToolStripItem item = mnuColors.Items.Add(dr["Category"].ToString(),(Bitmap)icon.Clone(),MenuColorSelected);
@@ -185,7 +192,8 @@ namespace SYTAREX.DataUI.GanttChart
             // The swatch is a black 15-pixel square with a 13-pixel colour fill, matching the menu
             // icons.
             e.Graphics.FillRectangle(Brushes.Black, 3, 3, 15, 15);
-            e.Graphics.FillRectangle(new SolidBrush(_color), 4, 4, 13, 13);
+            using(Brush b = new SolidBrush(_color))
+                e.Graphics.FillRectangle(b, 4, 4, 13, 13);
 
             e.Graphics.DrawString(this.Text, this.Font, Brushes.Black, 20.0f, 3.0f);
 		}
