@@ -165,6 +165,15 @@ namespace SYTAREX.Data.Tests
       Assert.Equal("Cap1", _gallery.Text);
       _gallery.Value = "k3";
       Assert.Equal("", _gallery.Value);
+      // A Key column of integers, one of them null, fills from a table and from a view alike.
+      DataTable ints = new DataTable();
+      ints.Columns.Add("Key", typeof(int)); ints.Columns.Add("Caption");
+      ints.Rows.Add(7, "Seven"); ints.Rows.Add(DBNull.Value, "None");
+      _gallery.Items.Clear();
+      _gallery.AddItems(ints);
+      _gallery.AddItems(ints.DefaultView);
+      _gallery.Value = 7;
+      Assert.Equal(new object[] { 4, "Seven" }, new object[] { _gallery.Items.Count, _gallery.Text });
 
       // Only a value with a leading ";" sets the checks; an empty one clears them, anything else leaves them.
       _binder.Init(new MetadataCache(_engine));

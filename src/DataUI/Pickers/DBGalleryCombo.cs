@@ -52,8 +52,8 @@ namespace SYTAREX.DataUI.Pickers
             {
                 foreach (DataRow dr in dt.Rows)
                 {
-                    // The direct cast throws if Key holds DBNull or a non-string value.
-                    this.AddItem((string)dr["Key"], SafeDataCaster.ToString(SafeDataCaster.GetColumnValue(dr, "Caption"), ""),
+                    // A Key that is not a string is read as its text, and DBNull as "".
+                    this.AddItem(SafeDataCaster.ToString(dr["Key"], ""), SafeDataCaster.ToString(SafeDataCaster.GetColumnValue(dr, "Caption"), ""),
                         SafeDataCaster.ToString(SafeDataCaster.GetColumnValue(dr, "Description"), ""), null, true);
                 }
             }
@@ -62,7 +62,7 @@ namespace SYTAREX.DataUI.Pickers
                 {
                     foreach (DataRow dr in dt.Rows)
                     {
-                        this.AddItem((string)dr["Caption"], SafeDataCaster.ToString(SafeDataCaster.GetColumnValue(dr, "Caption"), ""),
+                        this.AddItem(SafeDataCaster.ToString(dr["Caption"], ""), SafeDataCaster.ToString(SafeDataCaster.GetColumnValue(dr, "Caption"), ""),
                             SafeDataCaster.ToString(SafeDataCaster.GetColumnValue(dr, "Description"), ""), null, true);
                     }
                 }
@@ -101,7 +101,7 @@ namespace SYTAREX.DataUI.Pickers
             {
                 foreach (DataRowView dr in dv)
                 {
-                    this.AddItem((string)dr["Key"], SafeDataCaster.ToString(SafeDataCaster.GetColumnValue(dr, "Caption"), ""),
+                    this.AddItem(SafeDataCaster.ToString(dr["Key"], ""), SafeDataCaster.ToString(SafeDataCaster.GetColumnValue(dr, "Caption"), ""),
                         SafeDataCaster.ToString(SafeDataCaster.GetColumnValue(dr, "Description"), ""), null, true);
                 }
             }
@@ -110,7 +110,7 @@ namespace SYTAREX.DataUI.Pickers
                 {
                     foreach (DataRowView dr in dv)
                     {
-                        this.AddItem((string)dr["Caption"], SafeDataCaster.ToString(SafeDataCaster.GetColumnValue(dr, "Caption"), ""),
+                        this.AddItem(SafeDataCaster.ToString(dr["Caption"], ""), SafeDataCaster.ToString(SafeDataCaster.GetColumnValue(dr, "Caption"), ""),
                             SafeDataCaster.ToString(SafeDataCaster.GetColumnValue(dr, "Description"), ""), null, true);
                     }
                 }
