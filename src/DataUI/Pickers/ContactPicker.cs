@@ -330,7 +330,7 @@ namespace SYTAREX.DataUI.Pickers
 
         private void ContactPicker_Click(object sender, EventArgs e)
         {
-            FindContact();
+            if (!ReadOnly) FindContact();
         }
 
         private void mnuContactEMail_Click(object sender, EventArgs e)
@@ -363,9 +363,11 @@ namespace SYTAREX.DataUI.Pickers
 
         private void mnuContext_Opening(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // Clear, EMail and Open are enabled only when a contact UUID is set.
-            mnuContactClear.Enabled = this._UUIDContact.Length > 0;
-            mnuContactEMail.Enabled = this._UUIDContact.Length > 0;
+            // Clear and Open are enabled only when a contact UUID is set, EMail only when its row
+            // was found; a ReadOnly picker offers neither Select nor Clear.
+            mnuSelectContact.Enabled = !ReadOnly;
+            mnuContactClear.Enabled = !ReadOnly && this._UUIDContact.Length > 0;
+            mnuContactEMail.Enabled = this._info != null;
             mnuContactOpen.Enabled = this._UUIDContact.Length > 0;
         }
 

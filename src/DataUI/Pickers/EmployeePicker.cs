@@ -255,6 +255,7 @@ namespace SYTAREX.DataUI.Pickers
         {
             _drSelected = null;
             _strCaption = "";
+            _blnEmployeeActive = true;
 
             if (_dvEmployees != null)
             {
@@ -350,6 +351,7 @@ namespace SYTAREX.DataUI.Pickers
 
         protected override void OnClick(EventArgs e)
         {
+            if (ReadOnly) return;
             if (_blnShowList)
             {
                 ShowDropDown();
