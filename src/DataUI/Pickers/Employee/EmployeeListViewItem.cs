@@ -28,7 +28,7 @@ namespace SYTAREX.DataUI.Pickers.Employee
             this.Text = "-";
             this.UUID = string.Empty;
             this.EmployeeType = 1;
-            this.ImageIndex = 1;
+            this.ImageIndex = 0;
         }
     }
 }
