@@ -59,7 +59,8 @@ namespace SYTAREX.DataUI
             // are kept at their own size and centred when painted.
             if (this._bmpImage.Width > THUMB_WIDTH || this._bmpImage.Height > THUMB_HEIGHT)
             {
-                this._bmpImage = BuildThumbnail(this._bmpImage, THUMB_WIDTH, THUMB_HEIGHT);
+                using (Bitmap source = this._bmpImage)
+                    this._bmpImage = BuildThumbnail(source, THUMB_WIDTH, THUMB_HEIGHT);
             }
             // Height is the thumbnail plus padding above and below plus a caption band: 100 + 2*3
             // + 32 = 138. Width is 100 + 2*3 + 1 = 107, the extra pixel leaving room for the right
@@ -102,6 +103,16 @@ namespace SYTAREX.DataUI
             this.ResumeLayout(false);
             this.PerformLayout();
 
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _bmpImage.Dispose();
+                rect.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         public string Key

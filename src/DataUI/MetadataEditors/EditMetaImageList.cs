@@ -130,7 +130,10 @@ namespace SYTAREX.DataUI.MetadataEditors
             // The view is rebuilt from scratch, so the current selection is dropped and Delete
             // disabled.
             _imageTableCurrent = null;
+            Control[] items = new Control[this.flowPanel.Controls.Count];
+            this.flowPanel.Controls.CopyTo(items, 0);
             this.flowPanel.Controls.Clear();
+            foreach (Control item in items) item.Dispose();
             DataTable t = _MetadataCache.Engine.OpenTable("select * from MDImageList");
             for (int i = 0; i < t.Rows.Count; i++)
             {
@@ -203,6 +206,7 @@ namespace SYTAREX.DataUI.MetadataEditors
                     return;
                 }
                 this.flowPanel.Controls.Remove(_imageTableCurrent);
+                _imageTableCurrent.Dispose();
                 _imageTableCurrent = null;
                 this.UpdateToolbarState();
             }
