@@ -244,7 +244,7 @@ namespace SYTAREX.DataUI.MetadataEditors
             cmdFieldMoveUp.Enabled = false;
             // Columns can be added only under physical tables, whether the table node or one of
             // its fields is selected. Virtual tables and views are excluded.
-            cmdColumnAdd.Enabled = (e.Node.ImageKey == IMG_TABLE || e.Node.ImageKey == IMG_FIELD);
+            cmdColumnAdd.Enabled = (e.Node.ImageKey == IMG_TABLE || (e.Node.ImageKey == IMG_FIELD && e.Node.Parent.ImageKey == IMG_TABLE));
             cmdColumnDelete.Enabled = (e.Node.ImageKey == IMG_FIELD);
 
 
@@ -450,9 +450,9 @@ namespace SYTAREX.DataUI.MetadataEditors
                 Point pt = new Point(e.X, e.Y);
                 pt = treeMetadata.PointToClient(pt);
                 TreeNode nodeOver = treeMetadata.GetNodeAt(pt);
-                // A drop onto the dragged node itself is refused. Only field or key nodes are
-                // valid targets.
-                if (nodeOver != null && nodeOver != nodeDragged)
+                // A drop onto the dragged node itself is refused. Only field or key nodes of the
+                // dragged field's own table are valid targets.
+                if (nodeOver != null && nodeOver != nodeDragged && nodeOver.Parent == nodeDragged.Parent)
                 {
                     if (nodeOver.ImageKey == IMG_FIELD || nodeOver.ImageKey == IMG_KEY)
                     {
@@ -471,7 +471,7 @@ namespace SYTAREX.DataUI.MetadataEditors
                 Point pt = new Point(e.X, e.Y);
                 pt = treeMetadata.PointToClient(pt);
                 TreeNode nodeOver = treeMetadata.GetNodeAt(pt);
-                if (nodeOver != null && nodeOver != nodeDragged)
+                if (nodeOver != null && nodeOver != nodeDragged && nodeOver.Parent == nodeDragged.Parent)
                 {
                     if (nodeOver.ImageKey == IMG_FIELD || nodeOver.ImageKey == IMG_KEY)
                     {
