@@ -79,7 +79,7 @@ namespace SYTAREX.Data.Tests
     [Fact]
     public void F8_PickersBindThroughDataBinder()
     {
-      string ann = Employee("Ann Active", 1), bob = Employee("Bob Gone", 2);
+      string ann = Employee("Ann Active", 1), bob = Employee("Bob Gone", 2), nameless = Employee(null, 1);
       Employee("", 1);
       _gallery.AddItems(Table(new[] { "Key", "Caption", "Description" }, new[] { "sun", "Sun", "hot" }, new[] { "moon", "Moon", "cold" }));
       _binder.Init(new MetadataCache(_engine));
@@ -115,6 +115,8 @@ namespace SYTAREX.Data.Tests
       menu.Items[0].PerformClick();
       menu.Close();
       Assert.Equal(new object[] { "", "" }, new object[] { _owner.Value, _owner.DisplayValue() });
+      _owner.Value = nameless;
+      Assert.Equal("", _owner.DisplayValue());
     }
 
     [Fact]

@@ -264,7 +264,7 @@ namespace SYTAREX.DataUI.Pickers
                     if (string.Compare((string)dr["UUID"], _strValue, true) == 0)
                     {
                         _drSelected = dr;
-                        _strCaption = (string)_drSelected["FullName"];
+                        _strCaption = SafeDataCaster.ToString(_drSelected["FullName"], "");
                         // Only type 1 counts as active, and this drives the icon drawn in OnPaint.
                         _blnEmployeeActive = SafeDataCaster.ToInt(_drSelected["EmployeeType"]) == 1;
                         break;
