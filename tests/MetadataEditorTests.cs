@@ -367,7 +367,10 @@ namespace SYTAREX.Data.Tests
       MetadataCache cache = new MetadataCache(_engine);
       string table = AddTable(cache);
       _engine.ExecuteNonQuery("update MDFields set FormFieldType='SYTAREX.DataUI.FormPageFields.FieldText' where TableName=@T and FieldName in ('Name', 'Code')", table);
+      _engine.ExecuteNonQuery("alter table " + table + " add [Due Date] int");
+      _engine.ExecuteNonQuery("insert into MDFields (TableName, FieldName) values (@T, 'Due Date')", table);
       Assert.Equal(0, Drive(() => EditMetadata.ShowDialog(cache),
+        f => { Filter(f, table); Select(f, "Tables", table, "Due Date"); Click(f, "cmdColumnDelete"); }, Confirm,
         f =>
         {
           Filter(f, table);
@@ -390,6 +393,7 @@ namespace SYTAREX.Data.Tests
       Assert.Equal(new object[] { "Code", 1, "Code", "Hidden", 1000, "Hidden", "Name", 2, "Full Name", "UUID", -1, "UUID" },
                    Fields(table));
       Assert.False(_engine.ExecuteTableReader("select * from " + table, table).Columns.Contains("Extra"));
+      Assert.False(_engine.ExecuteTableReader("select * from " + table, table).Columns.Contains("Due Date"));
     }
 
     [Fact]

@@ -564,7 +564,7 @@ namespace SYTAREX.DataUI.MetadataEditors
                 {
                     try
                     {
-                        _MetadataCache.Engine.ExecuteNonQuery(string.Format("ALTER TABLE {0} DROP COLUMN {1}", SelectedTableName(), SelectedColumnName()));
+                        _MetadataCache.Engine.ExecuteNonQuery(string.Format("ALTER TABLE [{0}] DROP COLUMN [{1}]", SelectedTableName().Replace("]", "]]"), SelectedColumnName().Replace("]", "]]")));
                     }
                     catch (Exception ex)
                     {
