@@ -79,7 +79,7 @@ namespace SYTAREX.Data.Tests
     [Fact]
     public void F8_PickersBindThroughDataBinder()
     {
-      string ann = Employee("Ann Active", 1), bob = Employee("Bob Gone", 2);
+      string ann = Employee("Ann Active", 1), bob = Employee("Bob Gone", 2), nameless = Employee(null, 1);
       Employee("", 1);
       _gallery.AddItems(Table(new[] { "Key", "Caption", "Description" }, new[] { "sun", "Sun", "hot" }, new[] { "moon", "Moon", "cold" }));
       _binder.Init(new MetadataCache(_engine));
@@ -115,6 +115,8 @@ namespace SYTAREX.Data.Tests
       menu.Items[0].PerformClick();
       menu.Close();
       Assert.Equal(new object[] { "", "" }, new object[] { _owner.Value, _owner.DisplayValue() });
+      _owner.Value = nameless;
+      Assert.Equal("", _owner.DisplayValue());
     }
 
     [Fact]
@@ -165,6 +167,15 @@ namespace SYTAREX.Data.Tests
       Assert.Equal("Cap1", _gallery.Text);
       _gallery.Value = "k3";
       Assert.Equal("", _gallery.Value);
+      // A Key column of integers, one of them null, fills from a table and from a view alike.
+      DataTable ints = new DataTable();
+      ints.Columns.Add("Key", typeof(int)); ints.Columns.Add("Caption");
+      ints.Rows.Add(7, "Seven"); ints.Rows.Add(DBNull.Value, "None");
+      _gallery.Items.Clear();
+      _gallery.AddItems(ints);
+      _gallery.AddItems(ints.DefaultView);
+      _gallery.Value = 7;
+      Assert.Equal(new object[] { 4, "Seven" }, new object[] { _gallery.Items.Count, _gallery.Text });
 
       // Only a value with a leading ";" sets the checks; an empty one clears them, anything else leaves them.
       _binder.Init(new MetadataCache(_engine));
