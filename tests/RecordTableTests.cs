@@ -130,6 +130,11 @@ namespace SYTAREX.Data.Tests
       child.SaveRecord();
       Assert.Equal(new[] { "Cable", "Deck", "Pier" }, Rows());
       Assert.Equal(_p1, _engine.OpenQuery("select UUIDParent from " + _child + " where Name='Cable'").Rows[0][0]);
+      // A host handler gets the new row in Add mode too.
+      RecordEditModes mode = RecordEditModes.Edit;
+      _children.OpenRecordRow += (t, r, m, d) => mode = m;
+      _children.Grid.ToolItem("cmdRecordAdd").PerformClick();
+      Assert.Equal(RecordEditModes.Add, mode);
     }
 
     [Fact]

@@ -101,11 +101,10 @@ namespace SYTAREX.DataUI.Base
 
         private void RecordTable_OpenNewRecord(DataRow dr)
         {
-            // The new row is passed on with the Edit mode, unlike the local path below which opens
-            // it in Add mode.
+            // The new row is passed on in Add mode, as the local path below opens it.
             if (OpenRecordRow != null)
             {
-                this.OpenRecordRow(this.RecordTable.TableName, dr, RecordEditModes.Edit, this.RecordTable.UpdateDelegateHandler);
+                this.OpenRecordRow(this.RecordTable.TableName, dr, RecordEditModes.Add, this.RecordTable.UpdateDelegateHandler);
                 return;
             }
             baseRecordDetailForm recordForm = RecordDetailForm();
