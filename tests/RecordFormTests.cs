@@ -169,6 +169,17 @@ namespace SYTAREX.Data.Tests
       page = again.Controls.OfType<FormPage>().Single();
       Assert.Equal(values, names.Select(n => page.Field(n).Value));
       Assert.Equal("Ann Lee", ((IDataBinderColumn)page.Field("Owner")).DisplayValue());
+      // An empty check list value unchecks every item.
+      page.Field("Tags").Value = DBNull.Value;
+      Assert.Equal("", page.Field("Tags").Value);
+      // Entering a combo field paints its caption blue, as the focused field's.
+      Control combo = (Control)page.Field("Name");
+      combo.Controls[0].Focus();
+      using (var bmp = new System.Drawing.Bitmap(combo.Width, combo.Height))
+      {
+        combo.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height));
+        Assert.Contains(Enumerable.Range(0, 60 * 15).Select(i => bmp.GetPixel(i % 60, i / 60)), c => c.B > 150 && c.R < 120);
+      }
       again.Dispose();
     }
 

@@ -51,9 +51,9 @@ namespace SYTAREX.DataUI.FormPageFields
             }
             set
             {
-                // Requires a string; any other type makes the cast null and Split throws. Matching
-                // is exact and case-sensitive, without trimming, so "A, C" leaves " C" unchecked.
-                string[] arr = (value as string).Split(new char[] { ',' });
+                // Null or DBNull gives "", which unchecks every item. Matching is exact and
+                // case-sensitive, without trimming, so "A, C" leaves " C" unchecked.
+                string[] arr = Convert.ToString(value).Split(new char[] { ',' });
                 List<string> lst = new List<string>(arr);
                 foreach (ListViewItem item in this.lstValues.Items)
                 {

@@ -50,7 +50,8 @@ namespace SYTAREX.DataUI.FormPageFields
             }
             set
             {
-                // This appends to the existing items rather than replacing them.
+                // Replaces the existing items.
+                this.cboValue.Items.Clear();
                 this.cboValue.Items.AddRange(value);
             }
         }
@@ -68,6 +69,8 @@ namespace SYTAREX.DataUI.FormPageFields
             this.cboValue.Name = "cboValue";
             this.cboValue.Size = new System.Drawing.Size(418, 22);
             this.cboValue.TabIndex = 0;
+            this.cboValue.Leave += new System.EventHandler(this.cboValue_Leave);
+            this.cboValue.Enter += new System.EventHandler(this.cboValue_Enter);
             this.Controls.Add(cboValue);
             // 
             // FieldCombo
