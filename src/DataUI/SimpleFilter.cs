@@ -50,6 +50,8 @@ namespace SYTAREX.DataUI {
 						}
 
 						op = "";
+						// Contains on a Boolean or Number field compares each listed value for equality.
+						string cmp = item.Operator == "{}" ? "=" : item.Operator;
 
 						foreach ( string sc in strs ) {
 							if ( op.Length > 0 ) {
@@ -64,14 +66,14 @@ namespace SYTAREX.DataUI {
 							op += string.Format( "[{0}]", item.FieldName );
 							if ( item.IsBoolean ) {
 								if ( string.Compare( item.Text,Boolean.TrueString, true ) == 0 ) {
-									op += item.Operator + "1";
+									op += cmp + "1";
 								}
 								else {
-									op += item.Operator + "0";
+									op += cmp + "0";
 								}
 							}
 							else if ( item.IsNumeric ) {
-								op += item.Operator + item.Text;
+								op += cmp + Double.Parse( sc ).ToString( "R", System.Globalization.CultureInfo.InvariantCulture );
 							}
 							else {
 								if ( item.Operator == "=" || item.Operator == "{}" ) {

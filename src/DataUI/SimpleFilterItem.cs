@@ -104,6 +104,8 @@ namespace SYTAREX.DataUI {
 
 				string strWhere = "";
 				string op = "";
+				// Contains on a Boolean or Number field compares each listed value for equality.
+				string cmp = _strOperator == "{}" ? "=" : _strOperator;
 
 				foreach ( string sc in strs ) {
 					if ( strWhere.Length > 0 ) {
@@ -118,14 +120,14 @@ namespace SYTAREX.DataUI {
 					strWhere += string.Format( "[{0}]", _strFieldName );
 					if ( IsBoolean ) {
 						if ( SafeDataCaster.ToBool( txtValue.Text, false ) ) {
-							strWhere += _strOperator + "1";
+							strWhere += cmp + "1";
 						}
 						else {
-							strWhere += _strOperator + "0";
+							strWhere += cmp + "0";
 						}
 					}
 					else if ( IsNumeric ) {
-						strWhere += _strOperator + Double.Parse( Text ).ToString( "R", CultureInfo.InvariantCulture );
+						strWhere += cmp + Double.Parse( sc ).ToString( "R", CultureInfo.InvariantCulture );
 					}
 					else {
 						if ( _strOperator == "=" || _strOperator == "{}" ) {
