@@ -83,6 +83,15 @@ namespace SYTAREX.Data.Tests
       Assert.Equal(new[] { "Ann", "Bob", "Cid" }, Rows(_grid));
       Assert.Equal("3", Status(_grid, "lblRows"));
       Assert.Equal("Amount=19.5", Status(_grid, "lblSum"));
+      // Copy UUID with no row selected copies nothing and throws nothing.
+      ((ToolStripDropDownButton)_grid.Controls.OfType<StatusStrip>().First().Items["toolStripDropDownButton1"]).DropDownItems["cmdAdminCopyUUID"].PerformClick();
+      // A failing query is reported, not shown as an empty list.
+      string shown = null;
+      _grid.InternalFilter = "NoSuchColumn=1";
+      OnDialog(f => shown = f.Text, _grid.Requery);
+      Assert.Equal("TableGrid.Requery", shown);
+      _grid.InternalFilter = "";
+      _grid.Requery();
 
       // Cancel keeps the record; Delete removes it.
       _grid.SelectedUUID = _bob;
@@ -105,6 +114,15 @@ namespace SYTAREX.Data.Tests
       _grid.Requery();
       Assert.Equal(new[] { "Ann", "Cid" }, Rows(_grid));
       Assert.Equal("Amount=17.0", Status(_grid, "lblSum"));
+      // Contains on a Number or Boolean field compares each listed value for equality.
+      SimpleFilter filter = (SimpleFilter)_grid.Controls.Find("FilterList", true)[0];
+      filter.FilterItem("Status").Text = "";
+      filter.AddField("Amount", SimpleFilterTypes.Number, "Amount").Text = "10,7";
+      filter.FilterItem("Amount").Operator = "{}";
+      _grid.Requery();
+      Assert.Equal(new[] { "Ann", "Cid" }, Rows(_grid));
+      Assert.Equal("[Amount]=10 or [Amount]=7", filter.FilterItem("Amount").Where);
+      Assert.Equal("[Paid]=1", new SimpleFilterItem("Paid", SimpleFilterTypes.Boolean, "Paid") { Operator = "{}", Text = "true" }.Where);
 
       // Advanced filter: != excludes, && lists several values.
       TableGrid grid = new TableGrid { Criteria = "Status!=Open", TableName = _table };
@@ -112,6 +130,11 @@ namespace SYTAREX.Data.Tests
       grid.Init(new MetadataCache(_engine));
       grid.Requery();
       Assert.Equal(new[] { "Bob" }, Rows(grid));
+      // The table report lists the rows of the advanced filter.
+      DataTable report = null;
+      grid.OpenReport += (dt, title) => report = dt;
+      ((ToolStripDropDownButton)grid.ToolItem("cmdReports")).DropDownItems["mnuReportCurrentTableHTML"].PerformClick();
+      Assert.Equal(1, report.Rows.Count);
       grid.Criteria = "Customer=Ann&&Cid";
       grid.Init(new MetadataCache(_engine));
       grid.Requery();

@@ -767,7 +767,7 @@ namespace SYTAREX.DataUI
 
             InitList();
 
-            if (_blnAllowAutoFetch && _tableMetadata.GridAutoFetch && FilterList.Where.Length > 0 || _strInternalFilter.Length > 0 || ParentLinkDefined)
+            if (_blnAllowAutoFetch && (_tableMetadata.GridAutoFetch && FilterList.Where.Length > 0 || _strInternalFilter.Length > 0 || ParentLinkDefined))
             {
                 Requery();
             }
@@ -823,9 +823,9 @@ namespace SYTAREX.DataUI
                 RefreshRowsCount(dt);
                 SumFields(dt);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, "TableGrid.Requery", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
             lstTable.Items.SynchroniseWithUINow();
@@ -1227,19 +1227,9 @@ namespace SYTAREX.DataUI
             {
                 try
                 {
-                    string strWhere = FilterList.Where;
-
-                    if (_strInternalFilter.Length > 0)
-                    {
-                        if (strWhere.Length > 2)
-                        {
-                            strWhere = string.Format("{0} and ({1})", strWhere, _strInternalFilter);
-                        }
-                        else
-                        {
-                            strWhere = _strInternalFilter;
-                        }
-                    }
+                    // The grid's own filter: the simple or advanced filter, the internal filter and
+                    // the parent link.
+                    string strWhere = Where;
 
                     System.Text.StringBuilder strExtraFields = new StringBuilder();
                     foreach (MetadataField f in _viewMetadata.TableFields())
@@ -1260,9 +1250,9 @@ namespace SYTAREX.DataUI
                     OpenReport(dt, _tableMetadata.Caption);
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    MessageBox.Show(ex.Message, "TableGrid.Report", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
         }
@@ -1373,7 +1363,7 @@ namespace SYTAREX.DataUI
         private void cmdAdminCopyUUID_Click(object sender, EventArgs e)
         {
             Clipboard.Clear();
-            Clipboard.SetText(this.SelectedUUID);
+            if (this.SelectedUUID != null) Clipboard.SetText(this.SelectedUUID);
         }
 
         private void cmdAdminShowDebug_Click(object sender, EventArgs e)
