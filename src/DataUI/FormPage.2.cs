@@ -265,6 +265,8 @@ namespace SYTAREX.DataUI
             // Bindings are removed before the controls leave the page, so the binder keeps no
             // fields that are gone.
             _Binder.RemoveControls(this.Controls);
+            // The removed fields are disposed, so a rebuild leaves no window handles behind.
+            foreach (Control c in this.Controls.Cast<Control>().ToArray()) c.Dispose();
             this.Controls.Clear();
 
             // With an empty table name no fields are built, but the binder is still initialised.
@@ -289,6 +291,7 @@ namespace SYTAREX.DataUI
             this.SuspendLayout();
 
             _Binder.RemoveControls(this.Controls);
+            foreach (Control c in this.Controls.Cast<Control>().ToArray()) c.Dispose();
             this.Controls.Clear();
 
             // Set before Init so the binder loads metadata for the new table.
@@ -305,6 +308,7 @@ namespace SYTAREX.DataUI
             this.SuspendLayout();
             // Going through TableName also empties the binder's table name.
             TableName = "";
+            foreach (Control c in this.Controls.Cast<Control>().ToArray()) c.Dispose();
             this.Controls.Clear();
             if (_Binder != null) {
                 _Binder.Clear();

@@ -135,17 +135,21 @@ namespace SYTAREX.DataUI
 
         public static String GetFilterName(SYTAREX.Data.DataEngine Engine, string TableName)
         {
-            frmFilterDelete f = new frmFilterDelete();
-            string sql = string.Format("select * from iMDSavedQueries where TableName=@TableName order by FilterName");
-            System.Data.SqlClient.SqlDataReader rdrQueries = Engine.ExecuteSqlReader(sql, TableName);
-            while (rdrQueries.Read())
+            using (frmFilterDelete f = new frmFilterDelete())
             {
-                f._colFilters.Add(rdrQueries["FilterName"].ToString(), rdrQueries["Xml"].ToString());
-                f.lstFilters.Items.Add(rdrQueries["FilterName"].ToString());
+                string sql = string.Format("select * from iMDSavedQueries where TableName=@TableName order by FilterName");
+                using (System.Data.SqlClient.SqlDataReader rdrQueries = Engine.ExecuteSqlReader(sql, TableName))
+                {
+                    while (rdrQueries.Read())
+                    {
+                        f._colFilters.Add(rdrQueries["FilterName"].ToString(), rdrQueries["Xml"].ToString());
+                        f.lstFilters.Items.Add(rdrQueries["FilterName"].ToString());
+                    }
+                }
+                if (f.ShowDialog() == DialogResult.Cancel)
+                    return "";
+                return f.lstFilters.Text;
             }
-            if (f.ShowDialog() == DialogResult.Cancel)
-                return "";
-            return f.lstFilters.Text;
         }
 
         public static string GetFilterName(System.Xml.XmlDocument doc, string TableName)
