@@ -46,6 +46,9 @@ namespace SYTAREX.Data.Tests
       _engine.UpdateDataRow(row);
       DataRow read = _engine.ExecuteRowReader("select * from Items where UUID=@UUID and Qty=@Qty", "Items", row["UUID"], 3);
       Assert.Equal("Nut", read["Name"]);
+      Assert.Equal(1, _engine.ExecuteNonQuery((IDbTransaction)null, "update Items set Name=@N where UUID=@U", null, row["UUID"]));
+      Assert.Equal(DBNull.Value, _engine.OpenRecord("Items", (string)row["UUID"])["Name"]);
+      Assert.False(_engine.UserIsAdmin);
 
       Assert.False(_engine.HasFieldChanged(row, "Name"));
       row.Delete();
@@ -60,6 +63,7 @@ namespace SYTAREX.Data.Tests
       row["Name"] = "Washer";
       IDbTransaction tx = _engine.BeginTransaction();
       _engine.UpdateDataRow(row, tx);
+      Assert.ThrowsAny<System.Data.Common.DbException>(() => _engine.ExecuteNonQuery(tx, "insert into Items (UUID) values (@U)", row["UUID"]));
       tx.Rollback();
       Assert.Equal(0, CountItems());
     }

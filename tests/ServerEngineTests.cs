@@ -93,6 +93,7 @@ namespace SYTAREX.Data.Tests
       IDbTransaction tx = _engine.BeginTransaction();
       _engine.UpdateDataTable(table, tx);
       Assert.Equal(3, _engine.ExecuteNonQuery(tx, "update " + _table + " set Name=@Name", "x"));
+      Assert.ThrowsAny<System.Data.Common.DbException>(() => _engine.ExecuteNonQuery(tx, "insert into " + _table + " (UUID) values (@U)", table.Rows[0]["UUID"]));
       tx.Rollback();
       Assert.Equal(new[] { 33, 66, 100 }, progress);
       Assert.Equal(0, Count());

@@ -383,23 +383,15 @@ namespace SYTAREX.Data
             SqlCommand cmd = new SqlCommand("sp_helpuser", SqlConnection);
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.Parameters.AddWithValue("@name_in_db", UserName);
-            SqlDataReader dr = cmd.ExecuteReader();
+            SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
             while (dr.Read())
             {
               _colRoles.Add(dr["RoleName"].ToString());
             }
+            dr.Close();
           }
-          else
-          {
-            SqlCeCommand cmd = new SqlCeCommand("sp_helpuser", SqlCeConnection);
-            cmd.CommandType = CommandType.StoredProcedure;
-            cmd.Parameters.AddWithValue("@name_in_db", UserName);
-            SqlCeDataReader dr = cmd.ExecuteReader();
-            while (dr.Read())
-            {
-              _colRoles.Add(dr["RoleName"].ToString());
-            }
-          }
+          // A local file (SQL Server Compact) has no stored procedures, users or roles, so none
+          // is granted there.
         }
         return _colRoles;
       }
@@ -1567,8 +1559,8 @@ namespace SYTAREX.Data
       {
         if (!cmd.Parameters.Contains(ParameterNames[x]))
         {
-          // Unlike the SQL Server builder, null values are passed through unchanged here.
-          cmd.Parameters.AddWithValue(ParameterNames[x], Values[ValueIndex]);
+          // A null value becomes DBNull.Value, as in the SQL Server builder.
+          cmd.Parameters.AddWithValue(ParameterNames[x], Values[ValueIndex] == null ? DBNull.Value : Values[ValueIndex]);
           ValueIndex++;
         }
       }
@@ -1699,9 +1691,8 @@ namespace SYTAREX.Data
 
     public int ExecuteNonQuery(IDbTransaction Transaction, string SQL, params object[] Values)
     {
-      // A null transaction goes to the SqlTransaction overload, so it always runs against SQL
-      // Server even when the connection type is Local.
-      if (Transaction == null || Transaction is SqlTransaction)
+      // A null transaction goes to the overload of the connection type.
+      if (Transaction is SqlTransaction || (Transaction == null && _ConnectionType == ConnectionTypes.Server))
       {
         return ExecuteNonQuery(Transaction as SqlTransaction, SQL, Values);
       }
@@ -1734,7 +1725,7 @@ namespace SYTAREX.Data
       }
       catch (Exception)
       {
-        return -1;
+        throw;
       }
     }
 
@@ -1760,7 +1751,7 @@ namespace SYTAREX.Data
       }
       catch (Exception)
       {
-        return -1;
+        throw;
       }
     }
 
