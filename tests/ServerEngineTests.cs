@@ -59,6 +59,18 @@ namespace SYTAREX.Data.Tests
       Assert.Equal(new[] { "Bolt", "Nut" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["Name"]));
       Assert.Equal(7, _engine.ExecuteRowReader("select Qty from " + _table + " where Name=@Name", _table, "Nut")["Qty"]);
       Assert.Null(_engine.ExecuteRowReader("select Qty from " + _table + " where Name=@Name", _table, "Washer"));
+
+      // Each call lets go of the connection it opened, so a pool of two (one held by Connect) serves them all.
+      DataEngine pooled = new DataEngine();
+      pooled.Connect(Server.ConnectionString + ";Max Pool Size=2;Connect Timeout=2", true);
+      for (int i = 0; i < 2; i++)
+      {
+        pooled.OpenQuery("select * from " + _table);
+        pooled.ExecuteNonQuery("update " + _table + " set Qty=Qty");
+        pooled.ExecuteTableReader("select * from " + _table, _table);
+        pooled.OpenTable("select * from " + _table);
+        pooled.InsertDataRow(pooled.NewDataRow(_table), null);
+      }
     }
 
     [Fact]

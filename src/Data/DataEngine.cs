@@ -443,6 +443,7 @@ namespace SYTAREX.Data
       cmd.Parameters.AddWithValue("@membername", UserName);
       DiagLog(cmd);
       cmd.ExecuteNonQuery();
+      cmd.Connection.Close();
     }
 
     public void RoleRevoke(string RoleName, string UserName)
@@ -453,6 +454,7 @@ namespace SYTAREX.Data
       cmd.Parameters.AddWithValue("@membername", UserName);
       DiagLog(cmd);
       cmd.ExecuteNonQuery();
+      cmd.Connection.Close();
     }
 
     public void LoginCreate(string username, string password)
@@ -472,6 +474,7 @@ namespace SYTAREX.Data
         strSQL = string.Format("CREATE LOGIN [{0}] WITH PASSWORD = '{1}'", username.Replace("]", "]]"), (password ?? "").Replace("'", "''"));
         SqlCommand cmdLogin = new SqlCommand(strSQL, SqlConnection);
         cmdLogin.ExecuteNonQuery();
+        cmdLogin.Connection.Close();
       }
 
       //add to the database
@@ -511,6 +514,7 @@ namespace SYTAREX.Data
       strSQL = string.Format("ALTER LOGIN [{0}] WITH PASSWORD = '{1}'", username.Replace("]", "]]"), (password ?? "").Replace("'", "''"));
       SqlCommand cmdLogin = new SqlCommand(strSQL, SqlConnection);
       cmdLogin.ExecuteNonQuery();
+      cmdLogin.Connection.Close();
     }
 
     public void ClearRoles() { _colRoles = null; }
@@ -563,6 +567,7 @@ namespace SYTAREX.Data
         cmdUpdate.Parameters.AddWithValue("@rolename", RoleName);
         cmdUpdate.Parameters.AddWithValue("@membername", UserName);
         cmdUpdate.ExecuteNonQuery();
+        cmdUpdate.Connection.Close();
       }
       else
       {
@@ -595,6 +600,7 @@ namespace SYTAREX.Data
             SqlDataReader dr = cmdSchema.ExecuteReader(CommandBehavior.SchemaOnly);
             dtSource = new DataTable(TableName);
             dtSource.Load(dr);
+            cmdSchema.Connection.Close();
           }
           else
           {
@@ -602,6 +608,7 @@ namespace SYTAREX.Data
             SqlCeDataReader dr = cmdSchema.ExecuteReader(CommandBehavior.SchemaOnly);
             dtSource = new DataTable(TableName);
             dtSource.Load(dr);
+            cmdSchema.Connection.Close();
           }
           // A UUID column becomes the primary key, which UpdateDataRow needs for updates and
           // deletes.
@@ -688,24 +695,30 @@ namespace SYTAREX.Data
         if (_ConnectionType == ConnectionTypes.Server)
         {
           SqlCommand cmdSource = new SqlCommand(SQL, SqlConnection);
-          DiagLog(cmdSource);
+          using (cmdSource.Connection)
+          {
+            DiagLog(cmdSource);
 
-          SqlDataReader dr = cmdSource.ExecuteReader(behavoir);
-          DataTable dtSource = new DataTable(TableName);
-          dtSource.Load(dr);
-          DiagLogExecutionTime(DateTime.Now - StartTime);
-          return dtSource;
+            SqlDataReader dr = cmdSource.ExecuteReader(behavoir);
+            DataTable dtSource = new DataTable(TableName);
+            dtSource.Load(dr);
+            DiagLogExecutionTime(DateTime.Now - StartTime);
+            return dtSource;
+          }
         }
         else
         {
           SqlCeCommand cmdSource = new SqlCeCommand(SQL, SqlCeConnection);
-          DiagLog(cmdSource);
+          using (cmdSource.Connection)
+          {
+            DiagLog(cmdSource);
 
-          SqlCeDataReader dr = cmdSource.ExecuteReader(behavoir);
-          DataTable dtSource = new DataTable(TableName);
-          dtSource.Load(dr);
-          DiagLogExecutionTime(DateTime.Now - StartTime);
-          return dtSource;
+            SqlCeDataReader dr = cmdSource.ExecuteReader(behavoir);
+            DataTable dtSource = new DataTable(TableName);
+            dtSource.Load(dr);
+            DiagLogExecutionTime(DateTime.Now - StartTime);
+            return dtSource;
+          }
         }
       }
       catch (Exception err)
@@ -869,6 +882,7 @@ namespace SYTAREX.Data
         cmdDelete.Parameters.AddWithValue("@UUID", UUID);
         DiagLog(cmdDelete);
         cmdDelete.ExecuteNonQuery();
+        cnn.Close();
       }
       else
       {
@@ -876,6 +890,7 @@ namespace SYTAREX.Data
         SqlCeCommand cmdDelete = new SqlCeCommand(strSQL, cnn);
         cmdDelete.Parameters.AddWithValue("@UUID", UUID);
         cmdDelete.ExecuteNonQuery();
+        cnn.Close();
       }
     }
 
@@ -1059,8 +1074,8 @@ namespace SYTAREX.Data
               }
             }
             DiagLog(cmdInsert);
-            // Simulate builds and logs the statement without executing it, yet the row is still
-            // accepted afterwards, so it will report as Unchanged.
+            // Simulate builds and logs the statement without executing it, and the row keeps its
+            // pending change.
             if (!Simulate)
             {
               cmdInsert.ExecuteNonQuery();
@@ -1101,7 +1116,7 @@ namespace SYTAREX.Data
               cnn.Dispose();
             }
           }
-          Row.AcceptChanges();
+          if (!Simulate) { Row.AcceptChanges(); }
         }
         else
         if (Row.RowState == DataRowState.Modified)
@@ -1222,7 +1237,7 @@ namespace SYTAREX.Data
               cnn.Dispose();
             }
           }
-          Row.AcceptChanges();
+          if (!Simulate) { Row.AcceptChanges(); }
         }
         else
         if (Row.RowState == DataRowState.Deleted)
@@ -1388,9 +1403,9 @@ namespace SYTAREX.Data
           SqlConnection cnn;
           if (Transaction != null) { cnn = (SqlConnection)Transaction.Connection; }
           else { cnn = SqlConnection; }
-          // The row is attached only after the SQL is built, since BuildInsertSQL reads values and
-          // not the row state. Unlike UpdateDataRow, a non-transactional connection here is left
-          // open.
+          // The row is attached only after the SQL is built; BuildInsertSQL reads the Default
+          // version, which a detached row has. A non-transactional connection is closed once the
+          // statement is done, whether or not it failed.
           if (Row.RowState == DataRowState.Detached) { Row.Table.Rows.Add(Row); }
           SqlCommand cmdInsert = new SqlCommand(strSQL, cnn);
           if (Transaction != null) { cmdInsert.Transaction = (SqlTransaction)Transaction; }
@@ -1402,7 +1417,14 @@ namespace SYTAREX.Data
             }
           }
           DiagLog(cmdInsert);
-          cmdInsert.ExecuteNonQuery();
+          try
+          {
+            cmdInsert.ExecuteNonQuery();
+          }
+          finally
+          {
+            if (Transaction == null) { cnn.Close(); }
+          }
         }
         else
         {
@@ -1420,7 +1442,14 @@ namespace SYTAREX.Data
             }
           }
           DiagLog(cmdInsert);
-          cmdInsert.ExecuteNonQuery();
+          try
+          {
+            cmdInsert.ExecuteNonQuery();
+          }
+          finally
+          {
+            if (Transaction == null) { cnn.Close(); }
+          }
         }
       }
       catch (Exception err)
@@ -1447,7 +1476,7 @@ namespace SYTAREX.Data
       IsFirst = true;
       foreach (DataColumn dcColumn in dt.Columns)
       {
-        if (Row[dcColumn.ColumnName, DataRowVersion.Current] != DBNull.Value)
+        if (Row[dcColumn.ColumnName, DataRowVersion.Default] != DBNull.Value)
         {
           if (IsFirst) { IsFirst = false; }
           else { strbSQL.Append(", "); }
@@ -1458,7 +1487,7 @@ namespace SYTAREX.Data
       IsFirst = true;
       foreach (DataColumn dcColumn in dt.Columns)
       {
-        if (Row[dcColumn.ColumnName, DataRowVersion.Current] != DBNull.Value)
+        if (Row[dcColumn.ColumnName, DataRowVersion.Default] != DBNull.Value)
         {
           if (IsFirst) { IsFirst = false; }
           else { strbSQL.Append(", "); }
@@ -1576,15 +1605,23 @@ namespace SYTAREX.Data
       string TableName = ExtractTableName(SQL);
       if (_ConnectionType == ConnectionTypes.Server)
       {
-        SqlDataReader dr = BuildSqlCommand(SQL, Values).ExecuteReader();
-        dtSource = new DataTable(TableName);
-        dtSource.Load(dr);
+        SqlCommand cmd = BuildSqlCommand(SQL, Values);
+        using (cmd.Connection)
+        {
+          SqlDataReader dr = cmd.ExecuteReader();
+          dtSource = new DataTable(TableName);
+          dtSource.Load(dr);
+        }
       }
       else
       {
-        SqlCeDataReader dr = BuildSqlCeCommand(SQL, Values).ExecuteReader();
-        dtSource = new DataTable(TableName);
-        dtSource.Load(dr);
+        SqlCeCommand cmd = BuildSqlCeCommand(SQL, Values);
+        using (cmd.Connection)
+        {
+          SqlCeDataReader dr = cmd.ExecuteReader();
+          dtSource = new DataTable(TableName);
+          dtSource.Load(dr);
+        }
       }
       return dtSource;
     }
@@ -1599,15 +1636,23 @@ namespace SYTAREX.Data
       string TableName = ExtractTableName(SQL);
       if (_ConnectionType == ConnectionTypes.Server)
       {
-        SqlDataReader dr = BuildSqlCommand(SQL, Values).ExecuteReader(behavoir);
-        dtSource = new DataTable(TableName);
-        dtSource.Load(dr);
+        SqlCommand cmd = BuildSqlCommand(SQL, Values);
+        using (cmd.Connection)
+        {
+          SqlDataReader dr = cmd.ExecuteReader(behavoir);
+          dtSource = new DataTable(TableName);
+          dtSource.Load(dr);
+        }
       }
       else
       {
-        SqlCeDataReader dr = BuildSqlCeCommand(SQL, Values).ExecuteReader(behavoir);
-        dtSource = new DataTable(TableName);
-        dtSource.Load(dr);
+        SqlCeCommand cmd = BuildSqlCeCommand(SQL, Values);
+        using (cmd.Connection)
+        {
+          SqlCeDataReader dr = cmd.ExecuteReader(behavoir);
+          dtSource = new DataTable(TableName);
+          dtSource.Load(dr);
+        }
       }
 
       DiagLogExecutionTime(DateTime.Now - ExecutionStart);
@@ -1635,7 +1680,8 @@ namespace SYTAREX.Data
       DiagLog(cmd);
       try
       {
-        SqlDataReader dataReader = cmd.ExecuteReader();
+        // Without a transaction the reader closes the connection it was opened on.
+        SqlDataReader dataReader = cmd.ExecuteReader(Transaction == null ? CommandBehavior.CloseConnection : CommandBehavior.Default);
         DiagLogExecutionTime(DateTime.Now - ExecutionStart);
         return dataReader;
       }
@@ -1654,7 +1700,7 @@ namespace SYTAREX.Data
       DiagLog(cmd);
       try
       {
-        return cmd.ExecuteReader(behavoir);
+        return cmd.ExecuteReader(Transaction == null ? behavoir | CommandBehavior.CloseConnection : behavoir);
       }
       catch (System.Exception Err)
       {
@@ -1670,16 +1716,22 @@ namespace SYTAREX.Data
         if (_ConnectionType == ConnectionTypes.Server)
         {
           SqlCommand cmd = BuildSqlCommand(SQL, Values);
-          DiagLog(cmd);
-          int Result = cmd.ExecuteNonQuery();
-          return Result;
+          using (cmd.Connection)
+          {
+            DiagLog(cmd);
+            int Result = cmd.ExecuteNonQuery();
+            return Result;
+          }
         }
         else
         {
           SqlCeCommand cmd = BuildSqlCeCommand(SQL, Values);
-          DiagLog(cmd);
-          int Result = cmd.ExecuteNonQuery();
-          return Result;
+          using (cmd.Connection)
+          {
+            DiagLog(cmd);
+            int Result = cmd.ExecuteNonQuery();
+            return Result;
+          }
         }
       }
       catch (System.Exception err)
@@ -1722,6 +1774,11 @@ namespace SYTAREX.Data
           DiagLogError(Err);
           throw;
         }
+        finally
+        {
+          // Without a transaction the command's connection is its own.
+          if (Transaction == null) { cmd.Connection.Close(); }
+        }
       }
       catch (Exception)
       {
@@ -1748,6 +1805,11 @@ namespace SYTAREX.Data
           DiagLogError(Err);
           throw;
         }
+        finally
+        {
+          // Without a transaction the command's connection is its own.
+          if (Transaction == null) { cmd.Connection.Close(); }
+        }
       }
       catch (Exception)
       {
@@ -1764,18 +1826,24 @@ namespace SYTAREX.Data
         if (_ConnectionType == ConnectionTypes.Server)
         {
           SqlCommand cmd = BuildSqlCommand(SQL, Values);
-          DiagLog(cmd);
-          dt.Load(cmd.ExecuteReader(CommandBehavior.KeyInfo));
-          DiagLogExecutionTime(DateTime.Now - StartTime);
-          return dt;
+          using (cmd.Connection)
+          {
+            DiagLog(cmd);
+            dt.Load(cmd.ExecuteReader(CommandBehavior.KeyInfo));
+            DiagLogExecutionTime(DateTime.Now - StartTime);
+            return dt;
+          }
         }
         else
         {
           SqlCeCommand cmd = BuildSqlCeCommand(SQL, Values);
-          DiagLog(cmd);
-          dt.Load(cmd.ExecuteReader(CommandBehavior.KeyInfo));
-          DiagLogExecutionTime(DateTime.Now - StartTime);
-          return dt;
+          using (cmd.Connection)
+          {
+            DiagLog(cmd);
+            dt.Load(cmd.ExecuteReader(CommandBehavior.KeyInfo));
+            DiagLogExecutionTime(DateTime.Now - StartTime);
+            return dt;
+          }
         }
       }
       catch (Exception err)
@@ -1802,14 +1870,20 @@ namespace SYTAREX.Data
         if (_ConnectionType == ConnectionTypes.Server)
         {
           SqlCommand cmd = BuildSqlCommand(SQL, Values);
-          DiagLog(cmd);
-          dt.Load(cmd.ExecuteReader(behavoir));
+          using (cmd.Connection)
+          {
+            DiagLog(cmd);
+            dt.Load(cmd.ExecuteReader(behavoir));
+          }
         }
         else
         {
           SqlCeCommand cmd = BuildSqlCeCommand(SQL, Values);
-          DiagLog(cmd);
-          dt.Load(cmd.ExecuteReader(behavoir));
+          using (cmd.Connection)
+          {
+            DiagLog(cmd);
+            dt.Load(cmd.ExecuteReader(behavoir));
+          }
         }
         DiagLogExecutionTime(DateTime.Now - StartTime);
         // Returns the first row, or null when the query returns nothing.
