@@ -58,6 +58,13 @@ namespace SYTAREX.Data.Tests
       _engine.ExecuteNonQuery("update MDTables set Caption=@C where TableName=@T", "Spares", _table);
       _cache.RefreshCache();
       Assert.Equal("Spares", _cache.Table(_table).Caption);
+
+      // An MDTables row without CaptionFieldName (an older schema) saves.
+      MetadataTable older = MetadataTable.MetadataLoad(_engine, _table);
+      older._dr.Table.Columns.Remove("CaptionFieldName");
+      older.Caption = "Older";
+      older.MetadataSave(_cache);
+      Assert.Equal("Older", _engine.ExecuteRowReader("select Caption from MDTables where TableName=@T", "MDTables", _table)["Caption"]);
     }
 
     [Fact]
@@ -83,9 +90,11 @@ namespace SYTAREX.Data.Tests
       AddField("Created", 2, false, false, "", "%now%", null);
       AddField("Total", 3, false, false, "", null, "{Qty} * {Price} + {Qty}");
       AddField("Note", 4, false, false, "", null, null);
+      AddField("LastName", 5, false, false, "", "%username%", null);
 
       DataRow row = _cache.NewDataRow(_table);
       Assert.Equal("Sam Admin", row["Owner"]);
+      Assert.Equal(_engine.UserName, row["LastName"]);
       Assert.InRange((DateTime)row["Created"], DateTime.Now.AddMinutes(-1), DateTime.Now);
       row["FirstName"] = "Ann"; row["LastName"] = "Lee"; row["Qty"] = 3; row["Price"] = 2.5; row["Note"] = "keep";
       _cache.Update(row);
@@ -98,6 +107,10 @@ namespace SYTAREX.Data.Tests
       row["Qty"] = DBNull.Value;
       _cache.Update(row);
       Assert.Equal(DBNull.Value, _engine.OpenRecord(_table, (string)row["UUID"])["Total"]);
+      DataTable rows = _engine.ExecuteTableReader("select * from " + _table, _table);
+      rows.Rows[0].Delete();
+      _cache.Update(rows);
+      Assert.Null(_engine.OpenRecord(_table, (string)row["UUID"]));
     }
 
     [Fact]

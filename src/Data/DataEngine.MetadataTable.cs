@@ -605,7 +605,8 @@ namespace SYTAREX.Data
         {
             _dr["Caption"] = _strCaption;
             _dr["CaptionFormat"] = _strCaptionFormat;
-            _dr["CaptionFieldName"] = _strCaptionFieldName;
+            if (_dr.Table.Columns.Contains("CaptionFieldName"))
+                _dr["CaptionFieldName"] = _strCaptionFieldName;
             _dr["Description"] = _strDescription;
             _dr["Singular"] = _strSingular;
             _dr["Plural"] = _strPlural;

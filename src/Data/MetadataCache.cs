@@ -117,6 +117,7 @@ namespace SYTAREX.Data
                                 case "%useruuid%":
                                     dr[col.ColumnName] = _Engine.UserUUID;
                                     break;
+                                case "%username%":
                                 case "%usermame%":
                                     dr[col.ColumnName] = _Engine.UserName;
                                     break;
@@ -306,13 +307,15 @@ namespace SYTAREX.Data
             if (PopulateCaption)
             {
                 foreach(DataRow dr in Table.Rows)
-                    UpdateCaption(dr);
+                    if (dr.RowState != DataRowState.Deleted)
+                        UpdateCaption(dr);
             }
 
             if(PopulateEquations)
             {
                 foreach(DataRow dr in Table.Rows)
-                    EvaluateEquationFields(dr);
+                    if (dr.RowState != DataRowState.Deleted)
+                        EvaluateEquationFields(dr);
             }
 
             _Engine.UpdateDataTable(Table, Transaction, Simulate);

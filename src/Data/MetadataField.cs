@@ -461,7 +461,7 @@ namespace SYTAREX.Data
 
 		[Category("Data")]
         [Bindable(false)]
-		[Description("The default value for new records.  Special values include: %useruuid%, %usermame%, %userfullname%, %useremail%, %now% ")]
+		[Description("The default value for new records.  Special values include: %useruuid%, %username%, %userfullname%, %useremail%, %now% ")]
         [ReadOnly(false)]
         [Browsable(true)]
 		[DesignOnly(false)]
