@@ -68,6 +68,9 @@ namespace SYTAREX.Data.Tests
       List<string> changed;
       Assert.True(_binder.Changes(out changed));
       Assert.Equal(new[] { "Title", "Done", "Lines" }, changed);
+      _binder.ParentControl = null;
+      Assert.True(_binder.Changes(out changed));
+      _binder.ParentControl = _form;
       Assert.Equal("Job: Paint walls", _binder.ReplaceFieldValues("Job: {Title}"));
 
       // A child that fails rolls the whole save back.
@@ -92,6 +95,12 @@ namespace SYTAREX.Data.Tests
 
       _binder.DeleteRecord();
       Assert.Null(_engine.OpenRecord(_table, uuid));
+
+      // An empty date stays empty through a save.
+      _engine.ExecuteNonQuery("insert into " + _table + " (UUID, Title) values (@U, @T)", uuid, "Sweep");
+      _binder.Select(uuid);
+      Assert.True(_binder.Update());
+      Assert.Equal(DBNull.Value, _engine.OpenRecord(_table, uuid)["Due"]);
     }
   }
 

@@ -770,11 +770,17 @@ namespace SYTAREX.Data {
                 _Engine.SendStatusMessage("");
                 return false;
             }
-            // The event log comment is written before Commit and outside the try, so a failure
-            // here throws past the open transaction without a rollback.
-            logMessage = BuildFieldsChangedEventLogMessage();
-            if (logMessage.Length > 0) {
-                _Engine.EventLogAddComment(_strUUID, "Record Updated", logMessage);
+            // The event log comment is written before Commit; a failure here rolls the
+            // transaction back and throws.
+            try {
+                logMessage = BuildFieldsChangedEventLogMessage();
+                if (logMessage.Length > 0) {
+                    _Engine.EventLogAddComment(_strUUID, "Record Updated", logMessage);
+                }
+            }
+            catch {
+                transaction.Rollback();
+                throw;
             }
             transaction.Commit();
             _Engine.SendStatusMessage("");
@@ -960,7 +966,9 @@ namespace SYTAREX.Data {
             _Engine.ChangedFields(_drRecord, out FieldsChanged);
 
             // related tables and field changes (only support lists right now)
-            ProcessControlsChanges(_parentControl.Controls, ref FieldsChanged);
+            if (_parentControl != null) {
+                ProcessControlsChanges(_parentControl.Controls, ref FieldsChanged);
+            }
 
             return (FieldsChanged.Count > 0);
         }
@@ -1092,9 +1100,16 @@ namespace SYTAREX.Data {
             if (theControl is IDataBinderColumn) {
                 objValue = (theControl as IDataBinderColumn).Value;
             } else if (theControl is DateTimePicker)  {
+                // The picker's MinDate stands for no date.
                 objValue = (theControl as DateTimePicker).Value;
+                if ((DateTime)objValue == (theControl as DateTimePicker).MinDate) {
+                    objValue = DBNull.Value;
+                }
             } else if (theControl is MonthCalendar) {
                 objValue = (theControl as MonthCalendar).SelectionStart;
+                if ((DateTime)objValue == (theControl as MonthCalendar).MinDate) {
+                    objValue = DBNull.Value;
+                }
             } else if (theControl is CheckBox) {
                 objValue = (theControl as CheckBox).Checked;
             } else if (theControl is RadioButton) {
@@ -1125,10 +1140,16 @@ namespace SYTAREX.Data {
                             if (Value is DateTime) {
                                 d.Value = (DateTime)Value;
                             }
+                            else if (Value == DBNull.Value) {
+                                // No date shows as the picker's MinDate, which reads back as DBNull;
+                                // returning here keeps the Text assignment below from setting today.
+                                d.Value = d.MinDate;
+                                return;
+                            }
                             else {
                                 // Non-date values are cast to int, so only integer-coded dates
-                                // load. Anything else, DBNull included, falls through to the catch
-                                // and shows the current date.
+                                // load. Anything else falls through to the catch and shows the
+                                // current date.
                                 d.Value = SafeDataCaster.DateFromValue((int)Value);
                             }
                         }
@@ -1141,6 +1162,9 @@ namespace SYTAREX.Data {
                         try {
                             if (Value is DateTime) {
                                 m.SelectionStart = (DateTime)Value;
+                            }
+                            else if (Value == DBNull.Value) {
+                                m.SelectionStart = m.MinDate;
                             }
                             else {
                                 m.SelectionStart = SafeDataCaster.DateFromValue((int)Value);
