@@ -131,6 +131,7 @@ namespace SYTAREX.Data.Tests
       Assert.Contains("desk@example.com", mail);
       Assert.Contains("All walls painted.", mail);
       Assert.Contains("<b>low</b>", new StreamReader(Notification.ReplaceResources("<p>Stock <b>low</b></p>").ContentStream).ReadToEnd());
+      Assert.Contains("src='http://example.com/a.png'", new StreamReader(Notification.ReplaceResources("<img src='http://example.com/a.png'>").ContentStream).ReadToEnd());
     }
   }
 }

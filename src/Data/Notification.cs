@@ -224,7 +224,11 @@ namespace SYTAREX.Data {
             foreach (Match sMatch in match) {
                 string matchValue = sMatch.Groups["location"].Value;
                 string trimVal = matchValue.Substring(1, matchValue.Length - 2);
-                // Each src must name a readable file, otherwise constructing the resource throws.
+                // A web address (or any other non-file URI) is left in the HTML as written.
+                Uri uri;
+                if (Uri.TryCreate(trimVal, UriKind.Absolute, out uri) && !uri.IsFile)
+                    continue;
+                // Any other src must name a readable file, otherwise constructing the resource throws.
                 LinkedResource local = new LinkedResource(trimVal);
                 // Content ids run resource0, resource1 and so on, so each image gets a unique cid
                 // that the HTML refers to.
@@ -304,17 +308,20 @@ namespace SYTAREX.Data {
                 } else {
                     Client.Send(Message);
                 }
-            } catch (SmtpFailedRecipientsException ex) {
+            } catch (SmtpFailedRecipientException ex) {
                 // Any failed recipient marks the send as failed. A mailbox unavailable or busy
-                // code can then retry the whole message to all recipients, once for each such
-                // recipient.
-                for (int i = 0; i < ex.InnerExceptions.Length; i++) {
+                // code can then retry the message to that recipient alone. One failed recipient
+                // comes as SmtpFailedRecipientException, several as SmtpFailedRecipientsException.
+                SmtpFailedRecipientException[] failed = ex is SmtpFailedRecipientsException ? ((SmtpFailedRecipientsException)ex).InnerExceptions : new[] { ex };
+                for (int i = 0; i < failed.Length; i++) {
                     Result = false;
-                    SmtpStatusCode status = ex.InnerExceptions[i].StatusCode;
+                    SmtpStatusCode status = failed[i].StatusCode;
                     if (status == SmtpStatusCode.MailboxUnavailable || status == SmtpStatusCode.MailboxBusy) {
                         try {
                             if (this._blnTryAgianOnFailure) {
                                 Thread.Sleep(this._intTryAgainDelayTime);
+                                Message.To.Clear();
+                                Message.To.Add(failed[i].FailedRecipient);
                                 // The retry uses the SendAsync property rather than the ASync
                                 // argument of the first attempt.
                                 if (this._blnSendAsync) {
