@@ -714,6 +714,8 @@ namespace SYTAREX.Data {
             // Everything from here to Commit runs in one transaction. Each early return rolls it
             // back first, so a cancelled or failed save leaves no partial writes.
             IDbTransaction transaction = _Engine.BeginTransaction();
+            // The transaction's connection is its own, so it is closed once the transaction ends.
+            IDbConnection connection = transaction.Connection;
 
             string logMessage;
             try {
@@ -733,6 +735,7 @@ namespace SYTAREX.Data {
                     // happens once all of them have returned.
                     if (args.Cancel) {
                         transaction.Rollback();
+                        connection.Close();
                         _Engine.SendStatusMessage("");
                         return false;
                     }
@@ -744,6 +747,7 @@ namespace SYTAREX.Data {
                 // and any related records
                 if (_parentControl != null && !UpdateRelatedControls(_parentControl.Controls, transaction)) {
                     transaction.Rollback();
+                    connection.Close();
                     _Engine.SendStatusMessage("");
                     return false;
                 }
@@ -767,6 +771,7 @@ namespace SYTAREX.Data {
                 // result, not the exception.
                 MessageBox.Show(ex.Message, "Update Record", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 transaction.Rollback();
+                connection.Close();
                 _Engine.SendStatusMessage("");
                 return false;
             }
@@ -780,9 +785,11 @@ namespace SYTAREX.Data {
             }
             catch {
                 transaction.Rollback();
+                connection.Close();
                 throw;
             }
             transaction.Commit();
+            connection.Close();
             _Engine.SendStatusMessage("");
 
             // finish up
