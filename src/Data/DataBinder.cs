@@ -714,6 +714,8 @@ namespace SYTAREX.Data {
             // Everything from here to Commit runs in one transaction. Each early return rolls it
             // back first, so a cancelled or failed save leaves no partial writes.
             IDbTransaction transaction = _Engine.BeginTransaction();
+            // The transaction's connection is its own, so it is closed once the transaction ends.
+            IDbConnection connection = transaction.Connection;
 
             string logMessage;
             try {
@@ -733,6 +735,7 @@ namespace SYTAREX.Data {
                     // happens once all of them have returned.
                     if (args.Cancel) {
                         transaction.Rollback();
+                        connection.Close();
                         _Engine.SendStatusMessage("");
                         return false;
                     }
@@ -744,6 +747,7 @@ namespace SYTAREX.Data {
                 // and any related records
                 if (_parentControl != null && !UpdateRelatedControls(_parentControl.Controls, transaction)) {
                     transaction.Rollback();
+                    connection.Close();
                     _Engine.SendStatusMessage("");
                     return false;
                 }
@@ -767,16 +771,25 @@ namespace SYTAREX.Data {
                 // result, not the exception.
                 MessageBox.Show(ex.Message, "Update Record", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 transaction.Rollback();
+                connection.Close();
                 _Engine.SendStatusMessage("");
                 return false;
             }
-            // The event log comment is written before Commit and outside the try, so a failure
-            // here throws past the open transaction without a rollback.
-            logMessage = BuildFieldsChangedEventLogMessage();
-            if (logMessage.Length > 0) {
-                _Engine.EventLogAddComment(_strUUID, "Record Updated", logMessage);
+            // The event log comment is written before Commit; a failure here rolls the
+            // transaction back and throws.
+            try {
+                logMessage = BuildFieldsChangedEventLogMessage();
+                if (logMessage.Length > 0) {
+                    _Engine.EventLogAddComment(_strUUID, "Record Updated", logMessage);
+                }
+            }
+            catch {
+                transaction.Rollback();
+                connection.Close();
+                throw;
             }
             transaction.Commit();
+            connection.Close();
             _Engine.SendStatusMessage("");
 
             // finish up
@@ -960,7 +973,9 @@ namespace SYTAREX.Data {
             _Engine.ChangedFields(_drRecord, out FieldsChanged);
 
             // related tables and field changes (only support lists right now)
-            ProcessControlsChanges(_parentControl.Controls, ref FieldsChanged);
+            if (_parentControl != null) {
+                ProcessControlsChanges(_parentControl.Controls, ref FieldsChanged);
+            }
 
             return (FieldsChanged.Count > 0);
         }
@@ -1092,9 +1107,16 @@ namespace SYTAREX.Data {
             if (theControl is IDataBinderColumn) {
                 objValue = (theControl as IDataBinderColumn).Value;
             } else if (theControl is DateTimePicker)  {
+                // The picker's MinDate stands for no date.
                 objValue = (theControl as DateTimePicker).Value;
+                if ((DateTime)objValue == (theControl as DateTimePicker).MinDate) {
+                    objValue = DBNull.Value;
+                }
             } else if (theControl is MonthCalendar) {
                 objValue = (theControl as MonthCalendar).SelectionStart;
+                if ((DateTime)objValue == (theControl as MonthCalendar).MinDate) {
+                    objValue = DBNull.Value;
+                }
             } else if (theControl is CheckBox) {
                 objValue = (theControl as CheckBox).Checked;
             } else if (theControl is RadioButton) {
@@ -1125,10 +1147,16 @@ namespace SYTAREX.Data {
                             if (Value is DateTime) {
                                 d.Value = (DateTime)Value;
                             }
+                            else if (Value == DBNull.Value) {
+                                // No date shows as the picker's MinDate, which reads back as DBNull;
+                                // returning here keeps the Text assignment below from setting today.
+                                d.Value = d.MinDate;
+                                return;
+                            }
                             else {
                                 // Non-date values are cast to int, so only integer-coded dates
-                                // load. Anything else, DBNull included, falls through to the catch
-                                // and shows the current date.
+                                // load. Anything else falls through to the catch and shows the
+                                // current date.
                                 d.Value = SafeDataCaster.DateFromValue((int)Value);
                             }
                         }
@@ -1141,6 +1169,9 @@ namespace SYTAREX.Data {
                         try {
                             if (Value is DateTime) {
                                 m.SelectionStart = (DateTime)Value;
+                            }
+                            else if (Value == DBNull.Value) {
+                                m.SelectionStart = m.MinDate;
                             }
                             else {
                                 m.SelectionStart = SafeDataCaster.DateFromValue((int)Value);
