@@ -310,8 +310,9 @@ namespace SYTAREX.Data {
                 }
             } catch (SmtpFailedRecipientException ex) {
                 // Any failed recipient marks the send as failed. A mailbox unavailable or busy
-                // code can then retry the message to that recipient alone. One failed recipient
-                // comes as SmtpFailedRecipientException, several as SmtpFailedRecipientsException.
+                // code can then retry the whole message to all recipients, once for each such
+                // recipient. One failed recipient comes as SmtpFailedRecipientException, several as
+                // SmtpFailedRecipientsException.
                 SmtpFailedRecipientException[] failed = ex is SmtpFailedRecipientsException ? ((SmtpFailedRecipientsException)ex).InnerExceptions : new[] { ex };
                 for (int i = 0; i < failed.Length; i++) {
                     Result = false;
@@ -320,8 +321,6 @@ namespace SYTAREX.Data {
                         try {
                             if (this._blnTryAgianOnFailure) {
                                 Thread.Sleep(this._intTryAgainDelayTime);
-                                Message.To.Clear();
-                                Message.To.Add(failed[i].FailedRecipient);
                                 // The retry uses the SendAsync property rather than the ASync
                                 // argument of the first attempt.
                                 if (this._blnSendAsync) {
