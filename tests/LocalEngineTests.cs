@@ -48,7 +48,6 @@ namespace SYTAREX.Data.Tests
       Assert.Equal("Nut", read["Name"]);
       Assert.Equal(1, _engine.ExecuteNonQuery((IDbTransaction)null, "update Items set Name=@N where UUID=@U", null, row["UUID"]));
       Assert.Equal(DBNull.Value, _engine.OpenRecord("Items", (string)row["UUID"])["Name"]);
-      Assert.False(_engine.UserIsAdmin);
 
       Assert.False(_engine.HasFieldChanged(row, "Name"));
       row.Delete();

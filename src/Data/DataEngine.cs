@@ -390,8 +390,17 @@ namespace SYTAREX.Data
             }
             dr.Close();
           }
-          // A local file (SQL Server Compact) has no stored procedures, users or roles, so none
-          // is granted there.
+          else
+          {
+            SqlCeCommand cmd = new SqlCeCommand("sp_helpuser", SqlCeConnection);
+            cmd.CommandType = CommandType.StoredProcedure;
+            cmd.Parameters.AddWithValue("@name_in_db", UserName);
+            SqlCeDataReader dr = cmd.ExecuteReader();
+            while (dr.Read())
+            {
+              _colRoles.Add(dr["RoleName"].ToString());
+            }
+          }
         }
         return _colRoles;
       }
