@@ -90,6 +90,8 @@ namespace SYTAREX.Data.Tests
       _grid.InternalFilter = "NoSuchColumn=1";
       OnDialog(f => shown = f.Text, _grid.Requery);
       Assert.Equal("TableGrid.Requery", shown);
+      Assert.Equal("0", Status(_grid, "lblRows"));
+      Assert.Equal("", Status(_grid, "lblSum"));
       _grid.InternalFilter = "";
       _grid.Requery();
 

@@ -825,6 +825,8 @@ namespace SYTAREX.DataUI
             }
             catch (Exception ex)
             {
+                lblRows.Text = "0";
+                lblSum.Text = "";
                 MessageBox.Show(ex.Message, "TableGrid.Requery", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
