@@ -44,7 +44,7 @@ namespace SYTAREX.Data
                                 , "Contacts")
         },
         {
-            "UserInfo", new QueryCacheItem(string.Format("select * from UserInfo"), "Contacts")
+            "UserInfo", new QueryCacheItem("select * from UserInfo", "Contacts")
         }
     };
     Dictionary<string, QueryCacheItem> _colQueryCache = new Dictionary<string, QueryCacheItem>();
@@ -109,14 +109,12 @@ namespace SYTAREX.Data
     {
       // The transaction is bound to a freshly opened connection; commands using it must use
       // Transaction.Connection, which is what UpdateDataRow and BuildSqlCommand do.
-      SqlConnection Connection = this.SqlConnection;
-      return Connection.BeginTransaction();
+      return this.SqlConnection.BeginTransaction();
     }
 
     public SqlCeTransaction BeginSqlCeTransaction()
     {
-      SqlCeConnection Connection = this.SqlCeConnection;
-      return Connection.BeginTransaction();
+      return this.SqlCeConnection.BeginTransaction();
     }
 
     /// <summary>
@@ -1014,8 +1012,7 @@ namespace SYTAREX.Data
       // saved.
       if (dt.TableName.Length == 0)
       {
-        Exception x = new Exception("Table name not specified.");
-        throw x;
+        throw new Exception("Table name not specified.");
       }
 
       try
@@ -1477,8 +1474,7 @@ namespace SYTAREX.Data
       DataTable dt = Row.Table;
       if (dt.TableName.Length == 0)
       {
-        Exception x = new Exception("Table name not specified.");
-        throw x;
+        throw new Exception("Table name not specified.");
       }
 
       StringBuilder strbSQL = new StringBuilder("insert into " + dt.TableName + " (");
@@ -1728,8 +1724,7 @@ namespace SYTAREX.Data
           using (cmd.Connection)
           {
             DiagLog(cmd);
-            int Result = cmd.ExecuteNonQuery();
-            return Result;
+            return cmd.ExecuteNonQuery();
           }
         }
         else
@@ -1738,8 +1733,7 @@ namespace SYTAREX.Data
           using (cmd.Connection)
           {
             DiagLog(cmd);
-            int Result = cmd.ExecuteNonQuery();
-            return Result;
+            return cmd.ExecuteNonQuery();
           }
         }
       }
