@@ -78,8 +78,7 @@ namespace SYTAREX.Data
                                                              false);
             if (dvTable.Count == 0)
             {
-                Exception exx = new Exception(string.Format("{0} does not have necessary Metadata", TableName));
-                throw exx;
+                throw new Exception(string.Format("{0} does not have necessary Metadata", TableName));
             }
             // The name must be set before Load and before SchemaTableName is read, since that
             // property falls back to it.
