@@ -32,7 +32,7 @@ GO
 
 -- MDTables: one row per table, VTable or view described by metadata.
 -- Read by MetadataTable.Load / MetadataTable.MetadataLoad / MetadataSave
--- (src/Data/DataEngine.MetadataTable.cs), MetadataCache.LoadTableMetadata and
+-- (src/Data/MetadataTable.cs), MetadataCache.LoadTableMetadata and
 -- SyncTableMetadata (which inserts only TableName, Caption, Singular, Plural), and
 -- EditMetadata (tree, VTable creation by cloning the row).
 -- Load casts GridAutoFetch with (bool) directly, so it cannot be NULL.
