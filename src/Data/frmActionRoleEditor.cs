@@ -17,10 +17,10 @@ namespace SYTAREX.Data
 		// UI Control defs.
 		private ListBox lstActions;
 		private RoleList Roles;
-		private Panel panel1;
-		private Panel panel2;
-		private PictureBox pictureBox1;
-		private TextBox textBox1;
+		private Panel panelActions;
+		private Panel panelAddAction;
+		private PictureBox picActionAdd;
+		private TextBox txtNewAction;
 		private ToolStripButton cmdSave;
 		private ToolStripLabel toolStripSeparator1;
 		private PlasticToolStrip toolbar;
@@ -54,17 +54,17 @@ namespace SYTAREX.Data
 		private void InitializeComponent()
 		{
 			this.lstActions = new System.Windows.Forms.ListBox();
-			this.panel1 = new System.Windows.Forms.Panel();
-			this.panel2 = new System.Windows.Forms.Panel();
-			this.textBox1 = new System.Windows.Forms.TextBox();
-			this.pictureBox1 = new System.Windows.Forms.PictureBox();
+			this.panelActions = new System.Windows.Forms.Panel();
+			this.panelAddAction = new System.Windows.Forms.Panel();
+			this.txtNewAction = new System.Windows.Forms.TextBox();
+			this.picActionAdd = new System.Windows.Forms.PictureBox();
 			this.Roles = new SYTAREX.DataUI.Editors.RoleList();
 			this.cmdSave = new System.Windows.Forms.ToolStripButton();
 			this.toolStripSeparator1 = new System.Windows.Forms.ToolStripLabel();
 			this.toolbar = new SYTAREX.UI.Plastic.PlasticToolStrip();
-			this.panel1.SuspendLayout();
-			this.panel2.SuspendLayout();
-			((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
+			this.panelActions.SuspendLayout();
+			this.panelAddAction.SuspendLayout();
+			((System.ComponentModel.ISupportInitialize)(this.picActionAdd)).BeginInit();
 			this.toolbar.SuspendLayout();
 			this.SuspendLayout();
 			// 
@@ -79,43 +79,43 @@ namespace SYTAREX.Data
 			this.lstActions.TabIndex = 3;
 			this.lstActions.SelectedIndexChanged += new System.EventHandler(this.lstActions_SelectedIndexChanged);
 			// 
-			// panel1
+			// panelActions
 			// 
-			this.panel1.Controls.Add(this.lstActions);
-			this.panel1.Controls.Add(this.panel2);
-			this.panel1.Dock = System.Windows.Forms.DockStyle.Left;
-			this.panel1.Location = new System.Drawing.Point(0, 30);
-			this.panel1.Name = "panel1";
-			this.panel1.Size = new System.Drawing.Size(155, 298);
-			this.panel1.TabIndex = 5;
+			this.panelActions.Controls.Add(this.lstActions);
+			this.panelActions.Controls.Add(this.panelAddAction);
+			this.panelActions.Dock = System.Windows.Forms.DockStyle.Left;
+			this.panelActions.Location = new System.Drawing.Point(0, 30);
+			this.panelActions.Name = "panelActions";
+			this.panelActions.Size = new System.Drawing.Size(155, 298);
+			this.panelActions.TabIndex = 5;
 			// 
-			// panel2
+			// panelAddAction
 			// 
-			this.panel2.Controls.Add(this.textBox1);
-			this.panel2.Controls.Add(this.pictureBox1);
-			this.panel2.Dock = System.Windows.Forms.DockStyle.Bottom;
-			this.panel2.Location = new System.Drawing.Point(0, 276);
-			this.panel2.Name = "panel2";
-			this.panel2.Size = new System.Drawing.Size(155, 22);
-			this.panel2.TabIndex = 0;
+			this.panelAddAction.Controls.Add(this.txtNewAction);
+			this.panelAddAction.Controls.Add(this.picActionAdd);
+			this.panelAddAction.Dock = System.Windows.Forms.DockStyle.Bottom;
+			this.panelAddAction.Location = new System.Drawing.Point(0, 276);
+			this.panelAddAction.Name = "panelAddAction";
+			this.panelAddAction.Size = new System.Drawing.Size(155, 22);
+			this.panelAddAction.TabIndex = 0;
 			// 
-			// textBox1
+			// txtNewAction
 			// 
-			this.textBox1.Dock = System.Windows.Forms.DockStyle.Fill;
-			this.textBox1.Location = new System.Drawing.Point(0, 0);
-			this.textBox1.Name = "textBox1";
-			this.textBox1.Size = new System.Drawing.Size(135, 20);
-			this.textBox1.TabIndex = 1;
+			this.txtNewAction.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.txtNewAction.Location = new System.Drawing.Point(0, 0);
+			this.txtNewAction.Name = "txtNewAction";
+			this.txtNewAction.Size = new System.Drawing.Size(135, 20);
+			this.txtNewAction.TabIndex = 1;
 			// 
-			// pictureBox1
+			// picActionAdd
 			// 
-			this.pictureBox1.Dock = System.Windows.Forms.DockStyle.Right;
-			this.pictureBox1.Image = global::SYTAREX.Data.Properties.Resources.ActionAdd;
-			this.pictureBox1.Location = new System.Drawing.Point(135, 0);
-			this.pictureBox1.Name = "pictureBox1";
-			this.pictureBox1.Size = new System.Drawing.Size(20, 22);
-			this.pictureBox1.TabIndex = 2;
-			this.pictureBox1.TabStop = false;
+			this.picActionAdd.Dock = System.Windows.Forms.DockStyle.Right;
+			this.picActionAdd.Image = global::SYTAREX.Data.Properties.Resources.ActionAdd;
+			this.picActionAdd.Location = new System.Drawing.Point(135, 0);
+			this.picActionAdd.Name = "picActionAdd";
+			this.picActionAdd.Size = new System.Drawing.Size(20, 22);
+			this.picActionAdd.TabIndex = 2;
+			this.picActionAdd.TabStop = false;
 			// 
 			// Roles
 			// 
@@ -174,7 +174,7 @@ namespace SYTAREX.Data
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.ClientSize = new System.Drawing.Size(559, 328);
 			this.Controls.Add(this.Roles);
-			this.Controls.Add(this.panel1);
+			this.Controls.Add(this.panelActions);
 			this.Controls.Add(this.toolbar);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.MaximizeBox = false;
@@ -182,10 +182,10 @@ namespace SYTAREX.Data
 			this.Name = "frmActionRoleEditor";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			this.Text = "Action Role Editor";
-			this.panel1.ResumeLayout(false);
-			this.panel2.ResumeLayout(false);
-			this.panel2.PerformLayout();
-			((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
+			this.panelActions.ResumeLayout(false);
+			this.panelAddAction.ResumeLayout(false);
+			this.panelAddAction.PerformLayout();
+			((System.ComponentModel.ISupportInitialize)(this.picActionAdd)).EndInit();
 			this.toolbar.ResumeLayout(false);
 			this.toolbar.PerformLayout();
 			this.ResumeLayout(false);
