@@ -286,8 +286,8 @@ namespace SYTAREX.Data
             // are left out.
             foreach (string strAction in this._colActionRoles.Keys)
             {
-                string[] Actions = this._colActionRoles[strAction];
-                if (Actions.Length > 0)
+                string[] astrRoles = this._colActionRoles[strAction];
+                if (astrRoles.Length > 0)
                 {
                     if (sbActionRoleList.Length > 0)
                     {
