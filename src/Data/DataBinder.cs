@@ -754,8 +754,8 @@ namespace SYTAREX.Data {
                 
                 // update the audit tables with any fields changed
                 if (FieldChanged != null) {
-                    foreach (FieldChangedEventArgs args2 in messages) {
-                        FieldChanged(args2);
+                    foreach (FieldChangedEventArgs fieldChange in messages) {
+                        FieldChanged(fieldChange);
                     }
                 }
                 // update the audit tables with the summary
@@ -1362,11 +1362,11 @@ namespace SYTAREX.Data {
         [DefaultValue("")]
         public virtual Label GetDataLabel(Control control) {
 
-            Label info = null;
+            Label label = null;
             if (_controls.ContainsKey(control)) {
-                info = _controls[control].DataFieldLabel;
+                label = _controls[control].DataFieldLabel;
             }
-            return info;
+            return label;
         }
 
         public virtual void SetDataLabel(Control control, Label label) {
