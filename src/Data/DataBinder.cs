@@ -1282,8 +1282,7 @@ namespace SYTAREX.Data {
 
                             } else if (c is TextBox) {
 
-                                TextBox t = (TextBox) c;
-                                t.MaxLength = f.MaxLength;
+                                ((TextBox) c).MaxLength = f.MaxLength;
                                 c.Text = f.DefaultValue;
 
                             } else if (c is ListBox) {
@@ -1349,13 +1348,11 @@ namespace SYTAREX.Data {
                 return;
             }
             if (! _controls.ContainsKey(control)) {
-                DataFieldInfo info = new DataFieldInfo(text);
-                _controls.Add(control, info);
+                _controls.Add(control, new DataFieldInfo(text));
                 return;
             }
             else {
-                var info = _controls[control];
-                info.DataFieldName = text;
+                _controls[control].DataFieldName = text;
             }
         }
 
@@ -1382,13 +1379,11 @@ namespace SYTAREX.Data {
             if (! _controls.ContainsKey(control)) {
                 // A label set before the field name creates an entry with only a label;
                 // HasFieldName then decides whether it is bound.
-                DataFieldInfo info = new DataFieldInfo(label);
-                _controls.Add(control, info);
+                _controls.Add(control, new DataFieldInfo(label));
                 return;
             }
             else {
-                var info = _controls[control];
-                info.DataFieldLabel = label;
+                _controls[control].DataFieldLabel = label;
             }
         }
 
