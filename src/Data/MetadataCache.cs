@@ -66,11 +66,11 @@ namespace SYTAREX.Data
             // Rebuilds the cache from every MDTables row in the engine's cache. A duplicate table
             // name makes Add throw.
             DataView dvTables = _Engine.PCache.Select("MDTables", "", "", false);
-            MetadataTable table2;
+            MetadataTable tableFromRow;
             foreach(DataRowView drv in dvTables)
             {
-                table2 = new MetadataTable(this, drv);
-                _colTables.Add(table2.Name, table2);
+                tableFromRow = new MetadataTable(this, drv);
+                _colTables.Add(tableFromRow.Name, tableFromRow);
             }            
         }
 
