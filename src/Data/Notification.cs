@@ -196,8 +196,7 @@ namespace SYTAREX.Data {
 
             // The HTML is sent only as an alternate view with local images embedded, so the
             // message Body itself stays empty.
-            AlternateView htmlMsg = ReplaceResources(HTML);
-            msg.AlternateViews.Add(htmlMsg);
+            msg.AlternateViews.Add(ReplaceResources(HTML));
 
             // The send result is ignored, so this method always returns true.
             this.Send(msg, ASync);
@@ -219,9 +218,8 @@ namespace SYTAREX.Data {
             HTML = HTML.Replace(@"file:///", "");
 
             var instance = new Regex(pattern, RegexOptions.IgnoreCase);
-            var match = instance.Matches(HTML);
             int i = 0;
-            foreach (Match sMatch in match) {
+            foreach (Match sMatch in instance.Matches(HTML)) {
                 string matchValue = sMatch.Groups["location"].Value;
                 string trimVal = matchValue.Substring(1, matchValue.Length - 2);
                 // A web address (or any other non-file URI) is left in the HTML as written.
@@ -235,10 +233,9 @@ namespace SYTAREX.Data {
                 local.ContentId = String.Format("resource{0}", i++);
                 local.TransferEncoding = TransferEncoding.Base64;
                 Resources.Add(local);
-                string newVal = string.Format("cid:{0}", local.ContentId);
                 // Every occurrence of the same quoted path is replaced, so a repeated image points
                 // at the first cid.
-                HTML = HTML.Replace(matchValue, newVal);
+                HTML = HTML.Replace(matchValue, string.Format("cid:{0}", local.ContentId));
             }
 
             // make the HTML body
@@ -263,8 +260,7 @@ namespace SYTAREX.Data {
             MailMessage Result = new MailMessage();
             // The sender address is also used as the display name; an empty or invalid MailFrom
             // throws here.
-            MailAddress MailFrom = new MailAddress(this._strFrom, this._strFrom);
-            Result.From = MailFrom;
+            Result.From = new MailAddress(this._strFrom, this._strFrom);
             Result.Subject = this._strSubject;
             Result.Body = this._strBody;
             Result.IsBodyHtml = this._blnHTMLBody;
@@ -277,8 +273,7 @@ namespace SYTAREX.Data {
         /// <param name="Message">MailMessage to send</param>
         /// <returns></returns>
         protected bool Send(System.Net.Mail.MailMessage Message, bool ASync = false) {
-            SmtpClient Client = this.InitSmtpClient();
-            return Send(Client, Message, ASync);
+            return Send(this.InitSmtpClient(), Message, ASync);
         }
         private bool Send(SmtpClient Client, System.Net.Mail.MailMessage Message, bool ASync = false) {
             bool Result = true;
