@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using SYTAREX.UI.Controls;
 using System.ComponentModel;
 
 namespace SYTAREX.Data

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 using SYTAREX.Data;
-using SYTAREX.UI.Controls;
 using SYTAREX.UI.Graphite;
 
 namespace SYTAREX.Data

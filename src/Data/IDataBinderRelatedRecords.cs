@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Data;
-using SYTAREX.UI.Controls;
 using SYTAREX.Data;
 
 namespace SYTAREX.Data
