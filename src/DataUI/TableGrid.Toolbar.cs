@@ -21,7 +21,7 @@ namespace SYTAREX.DataUI
             this.cmdFilters.DropDownItems.Clear();
 
             // Get the table defined views for all to use
-            string strSQL = string.Format("select * from iMDSavedQueries where TableName=@TableName order by FilterName");
+            string strSQL = "select * from iMDSavedQueries where TableName=@TableName order by FilterName";
             DataTable dt = _Metadata.Engine.ExecuteTableReader(strSQL, "iMDSavedQueries", _strTableName);
             ToolStripItem o;
             foreach (DataRow dr in dt.Rows)
@@ -71,10 +71,10 @@ namespace SYTAREX.DataUI
             string strFilterName = frmFilterSave.GetFilterName(_Metadata.Engine, _strTableName);
             if (strFilterName.Length == 0) return;
 
-            string strSQL = string.Format("delete from iMDSavedQueries where TableName=@TableName and lower(FilterName)=@FilterName");
+            string strSQL = "delete from iMDSavedQueries where TableName=@TableName and lower(FilterName)=@FilterName";
             _Metadata.Engine.ExecuteNonQuery(strSQL, _strTableName, strFilterName.ToLower());
 
-            strSQL = string.Format("insert into iMDSavedQueries (TableName, FilterName, Xml) values (@TableName, @FilterName, @Xml)");
+            strSQL = "insert into iMDSavedQueries (TableName, FilterName, Xml) values (@TableName, @FilterName, @Xml)";
             _Metadata.Engine.ExecuteNonQuery(strSQL, _strTableName, strFilterName, XMLCurrentView);
 
             cmdFilters.DropDownItems.Clear(); // Rebuild on next opening
@@ -85,7 +85,7 @@ namespace SYTAREX.DataUI
             string s = frmFilterDelete.GetFilterName(_Metadata.Engine, _strTableName);
             if (s.Length == 0) return;
 
-            string strSQL = string.Format("delete from iMDSavedQueries where TableName=@TableName and lower(FilterName)=@FilterName");
+            string strSQL = "delete from iMDSavedQueries where TableName=@TableName and lower(FilterName)=@FilterName";
             _Metadata.Engine.ExecuteNonQuery(strSQL, _strTableName, s.ToLower());
 
             cmdFilters.DropDownItems.Clear(); // Rebuild on next opening
@@ -154,7 +154,7 @@ namespace SYTAREX.DataUI
             {
 
                 XmlDocument doc = new XmlDocument();
-                XmlElement node = (XmlElement) doc.CreateElement("SavedView");
+                XmlElement node = doc.CreateElement("SavedView");
                 node.AppendChild(AdvancedFilterBuilder.XmlNodeSave(doc));
                 node.AppendChild(lstTable.XMLStateSave(doc));
 

@@ -375,7 +375,7 @@ namespace SYTAREX.DataUI
 
                 foreach (SYTAREX.UI.SuperList.RowIdentifier row in lstTable.SelectedItems)
                 {
-                    foreach (DataRowView dr in ((object[])row.Items))
+                    foreach (DataRowView dr in row.Items)
                     {
                         list.Add(dr);
                     }
