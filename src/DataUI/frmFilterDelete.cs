@@ -137,7 +137,7 @@ namespace SYTAREX.DataUI
         {
             using (frmFilterDelete f = new frmFilterDelete())
             {
-                string sql = string.Format("select * from iMDSavedQueries where TableName=@TableName order by FilterName");
+                string sql = "select * from iMDSavedQueries where TableName=@TableName order by FilterName";
                 using (System.Data.SqlClient.SqlDataReader rdrQueries = Engine.ExecuteSqlReader(sql, TableName))
                 {
                     while (rdrQueries.Read())
@@ -167,7 +167,7 @@ namespace SYTAREX.DataUI
                 if (dlg.ShowDialog() == DialogResult.Cancel)
                     return "";
 
-                return (string)dlg.lstFilters.Text;
+                return dlg.lstFilters.Text;
             }
 
         }
