@@ -84,7 +84,7 @@ namespace SYTAREX.Data.Tests
       Assert.Equal("3", Status(_grid, "lblRows"));
       Assert.Equal("Amount=19.5", Status(_grid, "lblSum"));
       // Copy UUID with no row selected copies nothing and throws nothing.
-      ((ToolStripDropDownButton)_grid.Controls.OfType<StatusStrip>().First().Items["toolStripDropDownButton1"]).DropDownItems["cmdAdminCopyUUID"].PerformClick();
+      ((ToolStripDropDownButton)_grid.Controls.OfType<StatusStrip>().First().Items["cmdAdmin"]).DropDownItems["cmdAdminCopyUUID"].PerformClick();
       // A failing query is reported, not shown as an empty list.
       string shown = null;
       _grid.InternalFilter = "NoSuchColumn=1";
@@ -143,7 +143,7 @@ namespace SYTAREX.Data.Tests
       Assert.Equal(new[] { "Ann", "Cid" }, Rows(grid));
 
       // The status-bar menu's Show Simple Filter sets up the simple filter's fields.
-      ((ToolStripDropDownButton)grid.Controls.OfType<StatusStrip>().First().Items["toolStripDropDownButton1"]).DropDownItems["cmdAdminShowSimpleFilter"].PerformClick();
+      ((ToolStripDropDownButton)grid.Controls.OfType<StatusStrip>().First().Items["cmdAdmin"]).DropDownItems["cmdAdminShowSimpleFilter"].PerformClick();
       Assert.NotNull(((SimpleFilter)grid.Controls.Find("FilterList", true)[0]).FilterItem("Customer"));
     }
 

@@ -22,7 +22,7 @@ namespace SYTAREX.DataUI
         private SYTAREX.UI.Plastic.PlasticStatusStrip status;
         private System.Windows.Forms.ToolStripStatusLabel lblRows;
         private System.Windows.Forms.ToolStripStatusLabel lblSum;
-        private System.Windows.Forms.ToolStripDropDownButton toolStripDropDownButton1;
+        private System.Windows.Forms.ToolStripDropDownButton cmdAdmin;
         private System.Windows.Forms.ToolStripMenuItem cmdAdminCopyXML;
         private System.Windows.Forms.ToolStripMenuItem cmdAdminCopyUUID;
         private System.Windows.Forms.ToolStripMenuItem cmdAdminShowDebug;
@@ -33,7 +33,7 @@ namespace SYTAREX.DataUI
         private System.Windows.Forms.ToolStripDropDownButton cmdRecordAddCustom;
         private System.Windows.Forms.ToolStripSeparator sepCaption;
         private System.Windows.Forms.ToolStripLabel sepRecordButtons;
-        private System.Windows.Forms.ToolStripLabel toolStripSeparator2;
+        private System.Windows.Forms.ToolStripLabel sepFilters;
         private System.Windows.Forms.ToolStripLabel sepReports;
         private System.Windows.Forms.ToolStripMenuItem mnuReportCurrentTableHTML;
         private SYTAREX.UI.Popups.SuperTooltip tips;
@@ -55,7 +55,7 @@ namespace SYTAREX.DataUI
         private System.Windows.Forms.ToolStripSplitButton cmdFilterClear;
         private System.Windows.Forms.ToolStripMenuItem cmdFilterClearValues;
         private System.Windows.Forms.ToolStripMenuItem cmdFilterClearCriteria;
-        private System.Windows.Forms.ToolStripLabel toolStripLabel1;
+        private System.Windows.Forms.ToolStripLabel sepFilterRefresh;
 
         /// <summary>
         /// Clean up any resources being used.
@@ -91,21 +91,21 @@ namespace SYTAREX.DataUI
             this.cmdRecordClone = new System.Windows.Forms.ToolStripButton();
             this.sepRecordButtons = new System.Windows.Forms.ToolStripLabel();
             this.cmdFilterRefresh = new System.Windows.Forms.ToolStripButton();
-            this.toolStripLabel1 = new System.Windows.Forms.ToolStripLabel();
+            this.sepFilterRefresh = new System.Windows.Forms.ToolStripLabel();
             this.cmdFilterClear = new System.Windows.Forms.ToolStripSplitButton();
             this.cmdFilterClearValues = new System.Windows.Forms.ToolStripMenuItem();
             this.cmdFilterClearCriteria = new System.Windows.Forms.ToolStripMenuItem();
             this.cmdFilters = new System.Windows.Forms.ToolStripDropDownButton();
             this.cmdFilterSave = new System.Windows.Forms.ToolStripMenuItem();
             this.cmdFilterDelete = new System.Windows.Forms.ToolStripMenuItem();
-            this.toolStripSeparator2 = new System.Windows.Forms.ToolStripLabel();
+            this.sepFilters = new System.Windows.Forms.ToolStripLabel();
             this.cmdReports = new System.Windows.Forms.ToolStripDropDownButton();
             this.cmdReportList = new System.Windows.Forms.ToolStripMenuItem();
             this.mnuReportCurrentTableHTML = new System.Windows.Forms.ToolStripMenuItem();
             this.cmdActions = new System.Windows.Forms.ToolStripDropDownButton();
             this.sepReports = new System.Windows.Forms.ToolStripLabel();
             this.status = new SYTAREX.UI.Plastic.PlasticStatusStrip();
-            this.toolStripDropDownButton1 = new System.Windows.Forms.ToolStripDropDownButton();
+            this.cmdAdmin = new System.Windows.Forms.ToolStripDropDownButton();
             this.cmdAdminCopyXML = new System.Windows.Forms.ToolStripMenuItem();
             this.cmdAdminCopyUUID = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
@@ -239,10 +239,10 @@ namespace SYTAREX.DataUI
                 this.cmdRecordClone,
                 this.sepRecordButtons,
                 this.cmdFilterRefresh,
-                this.toolStripLabel1,
+                this.sepFilterRefresh,
                 this.cmdFilterClear,
                 this.cmdFilters,
-                this.toolStripSeparator2,
+                this.sepFilters,
                 this.cmdReports,
                 this.cmdActions,
                 this.sepReports});
@@ -319,12 +319,12 @@ namespace SYTAREX.DataUI
             this.cmdFilterRefresh.Text = "Refresh";
             this.tips.SetToolTipImage(this.cmdFilterRefresh, null);
             this.cmdFilterRefresh.Click += new System.EventHandler(this.cmdFilterRefresh_Click);
-            // toolStripLabel1
-            this.toolStripLabel1.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
-            this.toolStripLabel1.Name = "toolStripLabel1";
-            this.toolStripLabel1.Size = new System.Drawing.Size(19, 22);
-            this.toolStripLabel1.Text = "   ";
-            this.tips.SetToolTipImage(this.toolStripLabel1, null);
+            // sepFilterRefresh
+            this.sepFilterRefresh.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
+            this.sepFilterRefresh.Name = "sepFilterRefresh";
+            this.sepFilterRefresh.Size = new System.Drawing.Size(19, 22);
+            this.sepFilterRefresh.Text = "   ";
+            this.tips.SetToolTipImage(this.sepFilterRefresh, null);
             // cmdFilterClear
             this.cmdFilterClear.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
                 this.cmdFilterClearValues,
@@ -381,12 +381,12 @@ namespace SYTAREX.DataUI
             this.cmdFilterDelete.Text = "Delete Filter...";
             this.tips.SetToolTipImage(this.cmdFilterDelete, null);
             this.cmdFilterDelete.Click += new System.EventHandler(this.cmdFilterDelete_Click);
-            // toolStripSeparator2
-            this.toolStripSeparator2.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
-            this.toolStripSeparator2.Name = "toolStripSeparator2";
-            this.toolStripSeparator2.Size = new System.Drawing.Size(19, 22);
-            this.toolStripSeparator2.Text = "   ";
-            this.tips.SetToolTipImage(this.toolStripSeparator2, null);
+            // sepFilters
+            this.sepFilters.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
+            this.sepFilters.Name = "sepFilters";
+            this.sepFilters.Size = new System.Drawing.Size(19, 22);
+            this.sepFilters.Text = "   ";
+            this.tips.SetToolTipImage(this.sepFilters, null);
             // cmdReports
             this.cmdReports.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
                 this.cmdReportList,
@@ -435,7 +435,7 @@ namespace SYTAREX.DataUI
             this.status.Font = new System.Drawing.Font("Tahoma", 9F);
             this.status.GripMargin = new System.Windows.Forms.Padding(0, 0, 2, 0);
             this.status.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-                this.toolStripDropDownButton1,
+                this.cmdAdmin,
                 this.lblRows,
                 this.lblPAD,
                 this.lblSum,
@@ -452,10 +452,10 @@ namespace SYTAREX.DataUI
             this.status.TabIndex = 6;
             this.status.Text = "statusStrip1";
             this.tips.SetToolTipImage(this.status, null);
-            // toolStripDropDownButton1
-            this.toolStripDropDownButton1.Alignment = System.Windows.Forms.ToolStripItemAlignment.Right;
-            this.toolStripDropDownButton1.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.toolStripDropDownButton1.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            // cmdAdmin
+            this.cmdAdmin.Alignment = System.Windows.Forms.ToolStripItemAlignment.Right;
+            this.cmdAdmin.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
+            this.cmdAdmin.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
                 this.cmdAdminCopyXML,
                 this.cmdAdminCopyUUID,
                 this.toolStripSeparator1,
@@ -468,14 +468,14 @@ namespace SYTAREX.DataUI
                 this.toolStripSeparator5,
                 this.cmdAdminShowAdvancedFilter,
                 this.cmdAdminShowSimpleFilter});
-            this.toolStripDropDownButton1.Image = SYTAREX.Data.Properties.Resources.Actions;
-            this.toolStripDropDownButton1.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
-            this.toolStripDropDownButton1.ImageTransparentColor = System.Drawing.Color.Magenta;
-            this.toolStripDropDownButton1.Name = "toolStripDropDownButton1";
-            this.toolStripDropDownButton1.Size = new System.Drawing.Size(29, 20);
-            this.toolStripDropDownButton1.Text = "toolStripDropDownButton1";
-            this.tips.SetToolTipImage(this.toolStripDropDownButton1, null);
-            this.toolStripDropDownButton1.DropDownOpening += new System.EventHandler(this.toolStripDropDownButton1_DropDownOpening);
+            this.cmdAdmin.Image = SYTAREX.Data.Properties.Resources.Actions;
+            this.cmdAdmin.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
+            this.cmdAdmin.ImageTransparentColor = System.Drawing.Color.Magenta;
+            this.cmdAdmin.Name = "cmdAdmin";
+            this.cmdAdmin.Size = new System.Drawing.Size(29, 20);
+            this.cmdAdmin.Text = "toolStripDropDownButton1";
+            this.tips.SetToolTipImage(this.cmdAdmin, null);
+            this.cmdAdmin.DropDownOpening += new System.EventHandler(this.cmdAdmin_DropDownOpening);
             // cmdAdminCopyXML
             this.cmdAdminCopyXML.Image = SYTAREX.Data.Properties.Resources.EditCopy;
             this.cmdAdminCopyXML.Name = "cmdAdminCopyXML";

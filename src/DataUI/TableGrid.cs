@@ -1374,7 +1374,7 @@ namespace SYTAREX.DataUI
             lstTable.BringToFront();
             
         }
-        private void toolStripDropDownButton1_DropDownOpening(object sender, EventArgs e)
+        private void cmdAdmin_DropDownOpening(object sender, EventArgs e)
         {
             cmdAdminShowDebug.Checked = txtSQL.Visible;
         }
