@@ -1010,28 +1010,28 @@ namespace SYTAREX.DataUI
             FilterList.SuspendLayout();
             FilterList.ClearValues();
 
-            string s1;
-            string s2;
+            string strField;
+            string strValue;
             string op;
 
             string[] sa = Criteria.Split(new char[] { ';' });
             foreach (string s in sa)
             {
                 op = "=";
-                if (ParseKey(s, "!=", out s1, out s2))
+                if (ParseKey(s, "!=", out strField, out strValue))
                 {
                     op = "!=";
                 }
-                else if (ParseKey(s, "=", out s1, out s2))
+                else if (ParseKey(s, "=", out strField, out strValue))
                 {
                     op = "=";
                 }
 
-                SimpleFilterItem sfi = FilterList.FilterItem(s1);
+                SimpleFilterItem sfi = FilterList.FilterItem(strField);
                 if (sfi != null)
                 {
                     sfi.Operator = op;
-                    sfi.Text = s2;
+                    sfi.Text = strValue;
                 }
 
             }
@@ -1055,28 +1055,28 @@ namespace SYTAREX.DataUI
             AdvancedFilterBuilder.SuspendLayout();
             AdvancedFilterBuilder.ClearCriteria(false);
 
-            string s1;
-            string s2;
+            string strField;
+            string strValue;
             string op;
 
             string[] sa = Criteria.Split(new char[] { ';' });
             foreach (string s in sa)
             {
                 op = "=";
-                if (ParseKey(s, "!=", out s1, out s2))
+                if (ParseKey(s, "!=", out strField, out strValue))
                 {
                     op = "!=";
                 }
-                else if (ParseKey(s, "=", out s1, out s2))
+                else if (ParseKey(s, "=", out strField, out strValue))
                 {
                     op = "=";
                 }
 
-                SYTAREX.UI.Graphite.FilterBuilderItem fbi = AdvancedFilterBuilder.AddCriteria(s1);
+                SYTAREX.UI.Graphite.FilterBuilderItem fbi = AdvancedFilterBuilder.AddCriteria(strField);
                 if (fbi != null)
                 {
                     fbi.Operator = op;
-                    fbi.Value = s2.Replace("&&", ";").Replace("||", ";");//Hack to support multivalue fields that use ; as a delim.
+                    fbi.Value = strValue.Replace("&&", ";").Replace("||", ";");//Hack to support multivalue fields that use ; as a delim.
                 }
             }
 
