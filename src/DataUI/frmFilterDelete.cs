@@ -12,12 +12,12 @@ namespace SYTAREX.DataUI
     {
         private Dictionary<string, string> _colFilters = new Dictionary<string, string>();
         private IContainer components;
-        private Label label1;
+        private Label lblSelectFilter;
         private ListBox lstFilters;
         private Button cmdOK;
         private Button cmdCancel;
         private TextBox txtPreview;
-        private Label label2;
+        private Label lblPreview;
 
         protected override void Dispose(bool disposing)
         {
@@ -30,22 +30,22 @@ namespace SYTAREX.DataUI
 
         private void InitializeComponent()
         {
-            this.label1 = new System.Windows.Forms.Label();
+            this.lblSelectFilter = new System.Windows.Forms.Label();
             this.lstFilters = new System.Windows.Forms.ListBox();
             this.cmdOK = new System.Windows.Forms.Button();
             this.cmdCancel = new System.Windows.Forms.Button();
             this.txtPreview = new System.Windows.Forms.TextBox();
-            this.label2 = new System.Windows.Forms.Label();
+            this.lblPreview = new System.Windows.Forms.Label();
             this.SuspendLayout();
             // 
-            // label1
+            // lblSelectFilter
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(9, 9);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(106, 13);
-            this.label1.TabIndex = 0;
-            this.label1.Text = "Select filter to delete:";
+            this.lblSelectFilter.AutoSize = true;
+            this.lblSelectFilter.Location = new System.Drawing.Point(9, 9);
+            this.lblSelectFilter.Name = "lblSelectFilter";
+            this.lblSelectFilter.Size = new System.Drawing.Size(106, 13);
+            this.lblSelectFilter.TabIndex = 0;
+            this.lblSelectFilter.Text = "Select filter to delete:";
             // 
             // lstFilters
             // 
@@ -85,14 +85,14 @@ namespace SYTAREX.DataUI
             this.txtPreview.Size = new System.Drawing.Size(297, 212);
             this.txtPreview.TabIndex = 4;
             // 
-            // label2
+            // lblPreview
             // 
-            this.label2.AutoSize = true;
-            this.label2.Location = new System.Drawing.Point(228, 9);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(48, 13);
-            this.label2.TabIndex = 0;
-            this.label2.Text = "Preview:";
+            this.lblPreview.AutoSize = true;
+            this.lblPreview.Location = new System.Drawing.Point(228, 9);
+            this.lblPreview.Name = "lblPreview";
+            this.lblPreview.Size = new System.Drawing.Size(48, 13);
+            this.lblPreview.TabIndex = 0;
+            this.lblPreview.Text = "Preview:";
             // 
             // frmFilterDelete
             // 
@@ -105,8 +105,8 @@ namespace SYTAREX.DataUI
             this.Controls.Add(this.cmdCancel);
             this.Controls.Add(this.cmdOK);
             this.Controls.Add(this.lstFilters);
-            this.Controls.Add(this.label2);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.lblPreview);
+            this.Controls.Add(this.lblSelectFilter);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.Name = "frmFilterDelete";
             this.ShowInTaskbar = false;
