@@ -132,15 +132,15 @@ namespace SYTAREX.DataUI {
 			SimpleFilterItem filterItem;
 			MetadataField Field;
 
-			foreach ( MetadataField View in ViewMetadata.FilterFields() ) {
+			foreach ( MetadataField ViewField in ViewMetadata.FilterFields() ) {
 				try {
-					Field = View;
-					if ( View.PickList.Length == 0 && TableMetadata.FieldExists( View.Name ) ) {
-						Field = TableMetadata.Field( View.Name );
+					Field = ViewField;
+					if ( ViewField.PickList.Length == 0 && TableMetadata.FieldExists( ViewField.Name ) ) {
+						Field = TableMetadata.Field( ViewField.Name );
 					}
 
-					filterItem = AddField( View.Name, SimpleFilterTypes.Text, View.Caption );
-					if ( View.PickList == "?!" ) {
+					filterItem = AddField( ViewField.Name, SimpleFilterTypes.Text, ViewField.Caption );
+					if ( ViewField.PickList == "?!" ) {
 						filterItem.RaiseListEvent = true;
 					}
 					else {
