@@ -53,11 +53,11 @@ namespace SYTAREX.DataUI.GanttChart
             this.MinimumSize = new System.Drawing.Size(21, 21);
             this.Name = "GanttColorPicker";
             this.Size = new System.Drawing.Size(150, 21);
-            this.MouseLeave += new System.EventHandler(this.ContactPicker_MouseLeave);
+            this.MouseLeave += new System.EventHandler(this.GanttColorPicker_MouseLeave);
             this.Click += new System.EventHandler(this.GanttColorPicker_Click);
-            this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.ContactPicker_MouseDown);
-            this.MouseUp += new System.Windows.Forms.MouseEventHandler(this.ContactPicker_MouseUp);
-            this.MouseEnter += new System.EventHandler(this.ContactPicker_MouseEnter);
+            this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.GanttColorPicker_MouseDown);
+            this.MouseUp += new System.Windows.Forms.MouseEventHandler(this.GanttColorPicker_MouseUp);
+            this.MouseEnter += new System.EventHandler(this.GanttColorPicker_MouseEnter);
             this.ResumeLayout(false);
 
         }
@@ -208,25 +208,25 @@ namespace SYTAREX.DataUI.GanttChart
 			return new Point(Width-17,2);
 		}
 
-		private void ContactPicker_MouseEnter(object sender, EventArgs e)
+		private void GanttColorPicker_MouseEnter(object sender, EventArgs e)
 		{
 			_blnMouseOverButton=true;
 			Invalidate();
 		}
 
-		private void ContactPicker_MouseLeave(object sender, EventArgs e)
+		private void GanttColorPicker_MouseLeave(object sender, EventArgs e)
 		{
 			_blnMouseOverButton=false;
 			Invalidate();
 		}
 
-		private void ContactPicker_MouseDown(object sender, MouseEventArgs e)
+		private void GanttColorPicker_MouseDown(object sender, MouseEventArgs e)
 		{
 			_blnMouseDown=true;
 			Invalidate();
 		}
 
-		private void ContactPicker_MouseUp(object sender, MouseEventArgs e)
+		private void GanttColorPicker_MouseUp(object sender, MouseEventArgs e)
 		{
 			_blnMouseDown=false;
 			Invalidate();
