@@ -335,10 +335,10 @@ namespace SYTAREX.DataUI.GanttChart
 			// Scrollbar range is the day span of all loaded bookings; today is always inside it
 			// because _dateMin and _dateMax start at today. Example: earliest booking 10 days ago
 			// and latest 5 days ahead gives a Maximum of 15.
-			HScroll.Maximum = (int)_dateMin.DiffDays(_dateMax);
+			HScroll.Maximum = _dateMin.DiffDays(_dateMax);
 			// _dateStart was reset to today above, so the view opens with today at the left edge;
 			// the value is today's offset from _dateMin.
-			HScroll.Value = (int)_dateMin.DiffDays(_dateStart);
+			HScroll.Value = _dateMin.DiffDays(_dateStart);
 
 			UpdateScrollBounds();
 			RefreshLayout();
@@ -548,7 +548,7 @@ namespace SYTAREX.DataUI.GanttChart
 				if (pt.X < VScroll.Right)
 					pt.X = VScroll.Right;
 				
-				superTip.ShowTip(PointToScreen(pt), _eventCurrent.Caption, _eventCurrent.DateSummary, (Bitmap)null, 200);
+				superTip.ShowTip(PointToScreen(pt), _eventCurrent.Caption, _eventCurrent.DateSummary, null, 200);
 			}
 		}
 
@@ -946,7 +946,7 @@ namespace SYTAREX.DataUI.GanttChart
 		/// </summary>
 		int DateX(Date Value)
 		{
-			return VScroll.Right + (int)(_dateStart.DiffDays(Value)) * _intScale;
+			return VScroll.Right + _dateStart.DiffDays(Value) * _intScale;
 		}
 		
 		#endregion
