@@ -146,21 +146,21 @@ namespace SYTAREX.DataUI.GanttChart
 			}
 
 			// The stock resource allocator
-			using (frmEditEvent frmX = new frmEditEvent())
+			using (frmEditEvent frmStock = new frmEditEvent())
 			{
-				frmX.DataBinder.Init(_Metadata);
+				frmStock.DataBinder.Init(_Metadata);
 				
-				drNew = frmX.DataBinder.AddNew();
+				drNew = frmStock.DataBinder.AddNew();
 				drNew["UUIDResource"] = _itemCurrent.UUID;
 				drNew["DateStart"] = DateTime.Today;
 				drNew["DateEnd"] = DateTime.Today;
-				frmX.DataBinder.Select(drNew);
+				frmStock.DataBinder.Select(drNew);
 				
-				if (frmX.ShowDialog() != DialogResult.OK)
+				if (frmStock.ShowDialog() != DialogResult.OK)
 					return;
 				
-				frmX.DataBinder.Update();
-				_itemCurrent.AddEvent(drNew).Color = frmX.CboColor.Color;
+				frmStock.DataBinder.Update();
+				_itemCurrent.AddEvent(drNew).Color = frmStock.CboColor.Color;
 				Invalidate();
 			}
 		}
@@ -579,7 +579,7 @@ namespace SYTAREX.DataUI.GanttChart
 
 		void EditEvent(string UUID, string GroupName)
 		{
-			baseRecordDetailForm frmXX = null, frmStock = null;
+			baseRecordDetailForm frmDetail = null, frmStock = null;
 
 			if (ResourceAllocationOpening != null)
 			{
@@ -587,25 +587,25 @@ namespace SYTAREX.DataUI.GanttChart
 				ResourceAllocationOpening(this, Args);
 				
 				if (Args.AllocationDetailForm != null)
-					frmXX = Args.AllocationDetailForm;
+					frmDetail = Args.AllocationDetailForm;
 			}
 			
-			if (frmXX == null)
-				frmXX = frmStock = new frmEditEvent();
+			if (frmDetail == null)
+				frmDetail = frmStock = new frmEditEvent();
 			
-			frmXX.DataBinder.Init(_Metadata);
-			frmXX.DataBinder.Select(UUID);
+			frmDetail.DataBinder.Init(_Metadata);
+			frmDetail.DataBinder.Select(UUID);
 			// SaveRecord lets go of the record once it is saved; the bar is loaded from it after OK.
-			DataRow drEvent = frmXX.DataBinder.Record;
+			DataRow drEvent = frmDetail.DataBinder.Record;
 			
 			HideToolTip();
-			switch (frmXX.ShowDialog())
+			switch (frmDetail.ShowDialog())
 			{
 				case DialogResult.OK:
 					// Relies on _eventCurrent still being the bar that was opened; Abort means the
 					// form asked to delete the booking.
 					_eventCurrent.Load(drEvent);
-					_eventCurrent.Color = ((GanttColorPicker)frmXX.Controls["CboColor"]).Color;
+					_eventCurrent.Color = ((GanttColorPicker)frmDetail.Controls["CboColor"]).Color;
 					Invalidate();
 					break;
 
@@ -635,9 +635,9 @@ namespace SYTAREX.DataUI.GanttChart
 				// Vertical scrolling is in pixels, not rows: it is only enabled when the visible
 				// rows overflow the scrollbar's height. Example: 30 rows of 20 px is 600 px
 				// against a 415 px bar, so 185 px overflow.
-				int extraRows = (row * ROW_HEIGHT) - VScroll.Height;
+				int overflow = (row * ROW_HEIGHT) - VScroll.Height;
 				
-				if (extraRows > 0)
+				if (overflow > 0)
 				{
 					VScroll.Enabled = true;
 					VScroll.Maximum = (row * ROW_HEIGHT);
