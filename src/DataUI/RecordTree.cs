@@ -468,7 +468,7 @@ namespace SYTAREX.DataUI
             {
                 _nodeRoot = new RecordTreeNode(_strRootCaption);
                 _nodeRoot.Tag = "Root";
-                tree.Nodes.Add((TreeNode)_nodeRoot);
+                tree.Nodes.Add(_nodeRoot);
             }
 
             // Top-level records are those whose UUIDParent is null. They are read from ViewName
@@ -1048,7 +1048,7 @@ namespace SYTAREX.DataUI
                         }
                     }
 
-                    _Engine.SendProgressMessage(((int)(idxLoop / numToClone)));
+                    _Engine.SendProgressMessage(idxLoop / numToClone);
                 }
 
                 // Tree rows are written before detail rows, and both are written inside the same
@@ -1876,7 +1876,7 @@ namespace SYTAREX.DataUI
 
             // Clone control
             RecordTreeNode rootClone = Source.RootNode.Clone();
-            tree.Nodes.Add((TreeNode)rootClone);
+            tree.Nodes.Add(rootClone);
             CloneChildNodes(rootClone, Source.RootNode);
 
             // Expand clone to match expanded source
@@ -1892,7 +1892,7 @@ namespace SYTAREX.DataUI
             foreach (RecordTreeNode node2 in Source.Nodes)
             {
                 node1 = node2.Clone();
-                Dest.Nodes.Add((TreeNode)node1);
+                Dest.Nodes.Add(node1);
                 CloneChildNodes(node1, node2);
             }
         }
