@@ -842,8 +842,7 @@ namespace SYTAREX.DataUI
         /// </summary>
         public void RenameRecord()
         {
-            RecordTreeNode node = SelectedNode;
-            if (node == null)
+            if (SelectedNode == null)
                 return;
             StartCaptionEdit();
         }
@@ -1389,8 +1388,7 @@ namespace SYTAREX.DataUI
             // Ask user how many clones to make
             RecordTreeCloneDialog rtcd = new RecordTreeCloneDialog();
             rtcd.NodeName = node.Text;
-            DialogResult dlr = rtcd.ShowDialog();
-            if (dlr == DialogResult.OK)
+            if (rtcd.ShowDialog() == DialogResult.OK)
                 DeepCloneNode(node, rtcd.NumClones);
         }
         #endregion
@@ -1507,12 +1505,10 @@ namespace SYTAREX.DataUI
         private void AddNewRecordButton(RecordTreeTable table)
         {
             // Notify event handler.  If returns false, do not add record type to menu.
-            RecordTreeNode node;
             // The host may hide a record type for the selected parent by returning false.
             if (AllowAddRecord != null)
             {
-                node = (RecordTreeNode)tree.SelectedNode;
-                if (!AllowAddRecord(table.TableName, node))
+                if (!AllowAddRecord(table.TableName, (RecordTreeNode)tree.SelectedNode))
                     return;
             }
 
@@ -1834,8 +1830,7 @@ namespace SYTAREX.DataUI
                 // chosen as the destination.
                 fm.treeMove._blnAllowRootSelection = true;
                 fm.treeMove.Clone(this);
-                DialogResult dlr = fm.ShowDialog(this.Parent);
-                if (dlr == DialogResult.OK)
+                if (fm.ShowDialog(this.Parent) == DialogResult.OK)
                     if (fm.treeMove.SelectedNode.UUID != SelectedNode.UUID && fm.treeMove.SelectedNode.UUID != SelectedNode.UUIDParent)
                     {
                         // The destination path is captured before the refresh so the moved node's
