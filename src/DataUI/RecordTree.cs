@@ -568,7 +568,7 @@ namespace SYTAREX.DataUI
             {
                 // Invalid path
                 string strPath = NODE_TYPE_DATABASE;
-                if (SelectedNode != null && SelectedNode != null)
+                if (SelectedNode != null)
                 {
                     TreeNode node = SelectedNode;
                     strPath = ((RecordTreeNode)node).UUID;
