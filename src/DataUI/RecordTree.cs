@@ -413,7 +413,7 @@ namespace SYTAREX.DataUI
             _Metadata = Metadata;
 
             // Add valid tables
-            Image i = Resources.Table;
+            Image glyph = Resources.Table;
             foreach (string tableName in RecordTables)
             {
                 // Get metadata
@@ -422,8 +422,8 @@ namespace SYTAREX.DataUI
                 if (table != null)
                 {
                     if (table.ImageKey.Length > 0)
-                        i = Metadata.Engine.MetaImageList.Image(table.ImageKey);
-                    _colTables.Add(new RecordTreeTable(tableName, table.Caption, i));
+                        glyph = Metadata.Engine.MetaImageList.Image(table.ImageKey);
+                    _colTables.Add(new RecordTreeTable(tableName, table.Caption, glyph));
                 }
             }
 
@@ -1883,12 +1883,12 @@ namespace SYTAREX.DataUI
 
         private void CloneChildNodes(RecordTreeNode Dest, RecordTreeNode Source)
         {
-            RecordTreeNode node1;
-            foreach (RecordTreeNode node2 in Source.Nodes)
+            RecordTreeNode nodeClone;
+            foreach (RecordTreeNode nodeSource in Source.Nodes)
             {
-                node1 = node2.Clone();
-                Dest.Nodes.Add(node1);
-                CloneChildNodes(node1, node2);
+                nodeClone = nodeSource.Clone();
+                Dest.Nodes.Add(nodeClone);
+                CloneChildNodes(nodeClone, nodeSource);
             }
         }
 
