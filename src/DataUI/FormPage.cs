@@ -73,20 +73,20 @@ namespace SYTAREX.DataUI
 		private void ExternalBinder_AfterInit(object Sender)
 		{
 			this.SuspendLayout();
-			// This local _Binder hides the field: it is the external binder that raised the event,
-			// while this._Binder is the page's own.
-			DataBinder _Binder = (DataBinder)Sender;
+			// The sender is the external binder that raised the event, while this._Binder is the
+			// page's own.
+			DataBinder _ExternalBinder = (DataBinder)Sender;
 
 			// Init the metadata based on the binding metadata of the control.
 			if (this._Binder.TableName == null || this._Binder.TableName.Length == 0) {
-				this._Binder.TableName = _Binder.TableName;
+				this._Binder.TableName = _ExternalBinder.TableName;
 			}
             // Init rebuilds the controls, so it must run before their fields are handed to
             // AddNestedFields.
-            Init(_Binder.Metadata);
+            Init(_ExternalBinder.Metadata);
 
 			// Add any dependent fields to the page's metadata so we can query them.
-			_Binder.AddNestedFields(this._Binder.Fields());
+			_ExternalBinder.AddNestedFields(this._Binder.Fields());
 
 			this.ResumeLayout();
         }
