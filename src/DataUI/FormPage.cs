@@ -184,8 +184,7 @@ namespace SYTAREX.DataUI
                 }
                 // AddField brings each new field to index 0, so this is the first field added, or
                 // null on an empty page.
-                FieldBase obj = (FieldBase)this.Controls[this.Controls.Count - 1];
-                return obj;
+                return (FieldBase)this.Controls[this.Controls.Count - 1];
             }
         }
 
