@@ -17,7 +17,7 @@ namespace SYTAREX.DataUI.Base
 	{
 		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
-		private System.Windows.Forms.ToolStripButton cmdExitCut;
+		private System.Windows.Forms.ToolStripButton cmdEditCut;
 		private System.Windows.Forms.ToolStripButton cmdEditCopy;
 		private System.Windows.Forms.ToolStripButton cmdEditPaste;
 		public SYTAREX.Data.DataBinder DataBinder;
@@ -65,7 +65,7 @@ namespace SYTAREX.DataUI.Base
             this.cmdSave = new System.Windows.Forms.ToolStripButton();
             this.cmdClose = new System.Windows.Forms.ToolStripButton();
             this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
-            this.cmdExitCut = new System.Windows.Forms.ToolStripButton();
+            this.cmdEditCut = new System.Windows.Forms.ToolStripButton();
             this.cmdEditCopy = new System.Windows.Forms.ToolStripButton();
             this.cmdEditPaste = new System.Windows.Forms.ToolStripButton();
             this.toolStripSeparator2 = new System.Windows.Forms.ToolStripSeparator();
@@ -214,7 +214,7 @@ namespace SYTAREX.DataUI.Base
             this.cmdSave,
             this.cmdClose,
             this.toolStripSeparator1,
-            this.cmdExitCut,
+            this.cmdEditCut,
             this.cmdEditCopy,
             this.cmdEditPaste,
             this.toolStripSeparator2,
@@ -269,18 +269,18 @@ namespace SYTAREX.DataUI.Base
             this.tips.SetToolTipImage(this.toolStripSeparator1, null);
             this.toolStripSeparator1.Visible = false;
             // 
-            // cmdExitCut
+            // cmdEditCut
             // 
-            this.cmdExitCut.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.cmdExitCut.Image = global::SYTAREX.Data.Properties.Resources.EditCut;
-            this.cmdExitCut.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
-            this.cmdExitCut.ImageTransparentColor = System.Drawing.Color.Magenta;
-            this.cmdExitCut.Name = "cmdExitCut";
-            this.cmdExitCut.Size = new System.Drawing.Size(23, 22);
-            this.cmdExitCut.Text = "toolStripButton3";
-            this.tips.SetToolTipImage(this.cmdExitCut, null);
-            this.cmdExitCut.Visible = false;
-            this.cmdExitCut.Click += new System.EventHandler(this.cmdExitCut_Click);
+            this.cmdEditCut.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
+            this.cmdEditCut.Image = global::SYTAREX.Data.Properties.Resources.EditCut;
+            this.cmdEditCut.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
+            this.cmdEditCut.ImageTransparentColor = System.Drawing.Color.Magenta;
+            this.cmdEditCut.Name = "cmdEditCut";
+            this.cmdEditCut.Size = new System.Drawing.Size(23, 22);
+            this.cmdEditCut.Text = "toolStripButton3";
+            this.tips.SetToolTipImage(this.cmdEditCut, null);
+            this.cmdEditCut.Visible = false;
+            this.cmdEditCut.Click += new System.EventHandler(this.cmdEditCut_Click);
             // 
             // cmdEditCopy
             // 
@@ -676,7 +676,7 @@ namespace SYTAREX.DataUI.Base
             OnClose();
         }
 
-        private void cmdExitCut_Click(object sender, EventArgs e)
+        private void cmdEditCut_Click(object sender, EventArgs e)
         {
             // These send keystrokes to the focused control rather than handling the clipboard
             // directly.
