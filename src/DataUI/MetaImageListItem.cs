@@ -92,7 +92,7 @@ namespace SYTAREX.DataUI
             this.txtRename.TabIndex = 0;
             this.txtRename.Visible = false;
             this.txtRename.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.txtRename_KeyPress);
-            this.txtRename.KeyUp += new System.Windows.Forms.KeyEventHandler(this.txtRename_KeyDown);
+            this.txtRename.KeyUp += new System.Windows.Forms.KeyEventHandler(this.txtRename_KeyUp);
             this.txtRename.Leave += new System.EventHandler(this.txtRename_Leave);
             // 
             // MetaImageListItem
@@ -229,7 +229,7 @@ namespace SYTAREX.DataUI
             CancelRename();
         }
 
-        private void txtRename_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+        private void txtRename_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
         {
             if (e.KeyCode == Keys.Escape)
             {
