@@ -252,7 +252,7 @@ namespace SYTAREX.DataUI
         {
             // Swallows the Enter character so the multiline box does not insert a line break; the
             // commit itself runs on KeyUp.
-            if (e.KeyChar == 13) e.Handled = true;
+            if (e.KeyChar == (char)Keys.Enter) e.Handled = true;
         }
 
         protected override void OnDragEnter(DragEventArgs e)
