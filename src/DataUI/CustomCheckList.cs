@@ -96,11 +96,9 @@ namespace SYTAREX.DataUI
             string[] seps = new string[] { ", " };
             List<string> elTokens = new List<string>(text.Split(seps, System.StringSplitOptions.None));
             int i;
-            string strObject;
             for (i = 0; i <= Items.Count - 1; i++)
             {
-                strObject = Items[i].ToString();
-                SetItemChecked(i, elTokens.Contains(strObject));
+                SetItemChecked(i, elTokens.Contains(Items[i].ToString()));
             }
         }
 
