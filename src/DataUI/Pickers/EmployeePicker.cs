@@ -76,7 +76,7 @@ namespace SYTAREX.DataUI.Pickers
             this.mnuContext.Name = "mnuContext";
             this.mnuContext.Size = new System.Drawing.Size(61, 4);
             // 
-            // EmployeePicker2
+            // EmployeePicker
             // 
 
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
@@ -84,7 +84,7 @@ namespace SYTAREX.DataUI.Pickers
             this.Cursor = System.Windows.Forms.Cursors.Arrow;
             this.MaximumSize = new System.Drawing.Size(2000, 21);
             this.MinimumSize = new System.Drawing.Size(21, 21);
-            this.Name = "EmployeePicker2";
+            this.Name = "EmployeePicker";
             this.Size = new System.Drawing.Size(150, 21);
             this.ResumeLayout(false);
 
