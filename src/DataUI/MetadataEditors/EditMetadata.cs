@@ -110,17 +110,17 @@ namespace SYTAREX.DataUI.MetadataEditors
                 if (string.Compare(SafeDataCaster.ToString(dr["MDType"], ""), "VIEW", true) == 0)
                 {
                     nodeParent = nodeFolderViews;
-                    imageKey = "view";
+                    imageKey = IMG_VIEW;
                 }
                 else if (SafeDataCaster.ToString(dr["PhysicalTableName"], "").Length > 0)
                 {
                     nodeParent = nodeFolderVTables;
-                    imageKey = "vtable";
+                    imageKey = IMG_VTABLE;
                 }
                 else 
                 {
                     nodeParent = nodeFolderTables;
-                    imageKey = "table";
+                    imageKey = IMG_TABLE;
                 }
       
                 nodeChild = nodeParent.Nodes.Add((string)dr["TableName"], (string)dr["TableName"], imageKey);
@@ -141,7 +141,7 @@ namespace SYTAREX.DataUI.MetadataEditors
         {
             TreeNode nodeChild;
             string fieldName;
-            string FindColumns = string.Format("select FieldName from MDFields where TableName=@TableName order by Ordinal");
+            string FindColumns = "select FieldName from MDFields where TableName=@TableName order by Ordinal";
             // The fields load in stored Ordinal order, so the key (-1) comes first and the fields
             // at 1000 come last.
             DataTable dt = _Engine.ExecuteTableReader(FindColumns, "MDFields", TableNode.Text);
@@ -257,8 +257,7 @@ namespace SYTAREX.DataUI.MetadataEditors
             }
             else if (e.Node.ImageKey == IMG_FIELD || e.Node.ImageKey == IMG_KEY)
             {
-                SYTAREX.Data.MetadataField o = SYTAREX.Data.MetadataField.MetadataLoad(_MetadataCache, e.Node.Parent.Text, e.Node.Text);
-                Properties.SelectedObject = o;
+                Properties.SelectedObject = SYTAREX.Data.MetadataField.MetadataLoad(_MetadataCache, e.Node.Parent.Text, e.Node.Text);
                 Properties.Refresh();
                 cmdCreateVTable.Enabled = false;
                 cmdVTableCopyBaseMetadata.Enabled = false;
