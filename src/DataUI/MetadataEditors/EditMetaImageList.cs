@@ -179,11 +179,10 @@ namespace SYTAREX.DataUI.MetadataEditors
         private MetaImageListItem _imageTableCurrent;
         private void ImageItemSelected(object sender)
         {
-            MetaImageListItem frm = (MetaImageListItem)sender;
             // Only one item is selected at a time; the previous one is cleared first.
             if (_imageTableCurrent != null) 
                 _imageTableCurrent.Selected = false;
-            _imageTableCurrent = frm;
+            _imageTableCurrent = (MetaImageListItem)sender;
             _imageTableCurrent.Selected = true;
             this.UpdateToolbarState();
         }

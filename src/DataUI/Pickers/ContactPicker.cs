@@ -116,8 +116,7 @@ namespace SYTAREX.DataUI.Pickers
             DataRowView drv;
             // The find dialog is filtered only when a non-empty Filter is set.
             bool filter = _strFilter.Length > 0;
-            string filtertext = _strFilter;
-            if (frmFind.Find(_Metadata, _strContactsTableName, out drv, filter, filtertext, "") == System.Windows.Forms.DialogResult.OK)
+            if (frmFind.Find(_Metadata, _strContactsTableName, out drv, filter, _strFilter, "") == System.Windows.Forms.DialogResult.OK)
             {
                 // OK with no chosen row clears the contact.
                 if (drv != null) 
