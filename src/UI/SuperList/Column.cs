@@ -49,8 +49,8 @@ namespace SYTAREX.UI.SuperList
 
     internal string Text(object row)
     {
-      object o = ColumnItemFormattedAccessor != null ? ColumnItemFormattedAccessor(row) : (ColumnItemAccessor != null ? ColumnItemAccessor(row) : null);
-      return (o == null || o is System.Drawing.Image) ? "" : o.ToString();
+      object value = ColumnItemFormattedAccessor != null ? ColumnItemFormattedAccessor(row) : (ColumnItemAccessor != null ? ColumnItemAccessor(row) : null);
+      return (value == null || value is System.Drawing.Image) ? "" : value.ToString();
     }
 
     internal int Compare(object x, object y)

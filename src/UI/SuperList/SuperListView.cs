@@ -125,7 +125,7 @@ namespace SYTAREX.UI.SuperList
     /// </summary>
     public string XMLState
     {
-      get { XmlDocument doc = new XmlDocument(); return XMLStateSave(doc).OuterXml; }
+      get { return XMLStateSave(new XmlDocument()).OuterXml; }
       set { XmlDocument doc = new XmlDocument(); doc.XmlResolver = null; doc.LoadXml(value); XMLStateLoad(doc.DocumentElement); }
     }
 
