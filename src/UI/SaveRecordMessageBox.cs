@@ -25,15 +25,15 @@ namespace SYTAREX.UI.Popups
       ListBox lst = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false };
       lst.Items.AddRange(Changes);
       FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36, FlowDirection = FlowDirection.RightToLeft, Padding = new Padding(4) };
-      buttons.Controls.Add(AddButton("Cancel", SaveRecordMessageBoxResults.Cancel));
-      buttons.Controls.Add(AddButton("Discard", SaveRecordMessageBoxResults.Discard));
-      buttons.Controls.Add(AddButton("Save", SaveRecordMessageBoxResults.Save));
+      buttons.Controls.Add(CreateButton("Cancel", SaveRecordMessageBoxResults.Cancel));
+      buttons.Controls.Add(CreateButton("Discard", SaveRecordMessageBoxResults.Discard));
+      buttons.Controls.Add(CreateButton("Save", SaveRecordMessageBoxResults.Save));
       Controls.Add(lst);
       Controls.Add(lbl);
       Controls.Add(buttons);
     }
 
-    Button AddButton(string Text, SaveRecordMessageBoxResults Result)
+    Button CreateButton(string Text, SaveRecordMessageBoxResults Result)
     {
       Button btn = new Button { Text = Text, Name = "cmd" + Text };
       btn.Click += delegate { _Result = Result; Close(); };
