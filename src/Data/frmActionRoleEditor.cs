@@ -40,8 +40,8 @@ namespace SYTAREX.Data
         private string _strCurrentAction = "";
 
 		/// <summary>
-		///     ''' Clean up any resources being used.
-		///     ''' </summary>
+		/// Clean up any resources being used.
+		/// </summary>
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && components != null) {
@@ -219,9 +219,9 @@ namespace SYTAREX.Data
         }
 
         /// <summary>
-        ///     ''' Make sure we have the default action and then load up the list box with the action names
-        ///     ''' </summary>
-        ///     ''' <remarks></remarks>
+        /// Make sure we have the default action and then load up the list box with the action names
+        /// </summary>
+        /// <remarks></remarks>
         private void LoadActions()
         {
             // The four standard actions always appear, even with no roles, next to any actions
@@ -251,13 +251,13 @@ namespace SYTAREX.Data
         }
 
         /// <summary>
-        ///     ''' Save current list
-        ///     ''' Get the new action from the list box
-        ///     ''' load the associated role list for the action.
-        ///     ''' </summary>
-        ///     ''' <param name="sender"></param>
-        ///     ''' <param name="e"></param>
-        ///     ''' <remarks></remarks>
+        /// Save current list
+        /// Get the new action from the list box
+        /// load the associated role list for the action.
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        /// <remarks></remarks>
         private void lstActions_SelectedIndexChanged(object sender, System.EventArgs e)
         {
             // Stores the roles of the action being left before switching; otherwise its checks
@@ -270,11 +270,11 @@ namespace SYTAREX.Data
 
         #region "Helpers"
         /// <summary>
-        ///     ''' Construct the action role list string from the internal action roles structure.
-        ///     ''' </summary>
-        ///     ''' <param name="sender"></param>
-        ///     ''' <param name="e"></param>
-        ///     ''' <remarks></remarks>
+        /// Construct the action role list string from the internal action roles structure.
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        /// <remarks></remarks>
         private void cmdSave_Click(object sender, System.EventArgs e)
         {
             // The roles of the action on screen are captured first so they are included.
