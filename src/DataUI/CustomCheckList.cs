@@ -53,10 +53,10 @@ namespace SYTAREX.DataUI
         }
 
         /// <summary>
-        ///     ''' Get our primary list of provisioned elements from the database.
-        ///     ''' </summary>
-        ///     ''' <returns></returns>
-        ///     ''' <remarks></remarks>
+        /// Get our primary list of provisioned elements from the database.
+        /// </summary>
+        /// <returns></returns>
+        /// <remarks></remarks>
         private List<string> SelectElements()
         {
             List<string> ElementList = new List<string>();
@@ -85,10 +85,10 @@ namespace SYTAREX.DataUI
         }
 
         /// <summary>
-        ///     ''' Parse the elements in the list into individual tokens.  Then mark them boolen.
-        ///     ''' </summary>
-        ///     ''' <param name="text"></param>
-        ///     ''' <remarks></remarks>
+        /// Parse the elements in the list into individual tokens.  Then mark them boolen.
+        /// </summary>
+        /// <param name="text"></param>
+        /// <remarks></remarks>
         private void SplitElementText(string text)
         {
             // Uses the same ", " separator as JoinElementText. For example, "Red, Blue" checks Red
@@ -103,10 +103,10 @@ namespace SYTAREX.DataUI
         }
 
         /// <summary>
-        ///     ''' combine the elements into a string of text for storage in the value of the control
-        ///     ''' </summary>
-        ///     ''' <returns></returns>
-        ///     ''' <remarks></remarks>
+        /// combine the elements into a string of text for storage in the value of the control
+        /// </summary>
+        /// <returns></returns>
+        /// <remarks></remarks>
         private string JoinElementText()
         {
             // With Red and Blue checked this gives "Red, Blue"; with none checked it gives "". An
@@ -152,11 +152,11 @@ namespace SYTAREX.DataUI
         }
 
         /// <summary>
-        ///     ''' set or get the check list items value as a string in a comma separated list.
-        ///     ''' </summary>
-        ///     ''' <value></value>
-        ///     ''' <returns></returns>
-        ///     ''' <remarks></remarks>
+        /// set or get the check list items value as a string in a comma separated list.
+        /// </summary>
+        /// <value></value>
+        /// <returns></returns>
+        /// <remarks></remarks>
         public object Value
         {
             get {

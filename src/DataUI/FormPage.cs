@@ -33,18 +33,18 @@ namespace SYTAREX.DataUI
 		private MetadataTable _tableTableMetadata;
 
 		/// <summary>
-		///     ''' This event is fired when the user interacts with a field.  Typically this event is used to communicate
-		///     ''' from the user interface global data model.
-		///     ''' </summary>
-		///     ''' <remarks></remarks>
+		/// This event is fired when the user interacts with a field.  Typically this event is used to communicate
+		/// from the user interface global data model.
+		/// </summary>
+		/// <remarks></remarks>
 		public event FieldSendMessageHandler FieldMessage;
 
 		/// <summary>
-		///     ''' Load a record into the control.  Note that the table name must
-		///     ''' be previously set.
-		///     ''' </summary>
-		///     ''' <param name="UUID"></param>
-		///     ''' <remarks></remarks>
+		/// Load a record into the control.  Note that the table name must
+		/// be previously set.
+		/// </summary>
+		/// <param name="UUID"></param>
+		/// <remarks></remarks>
 		public void Select(string UUID)
 		{
 			_Binder.Select(UUID);
@@ -54,10 +54,10 @@ namespace SYTAREX.DataUI
 		}
 
 		/// <summary>
-		///     ''' Select the data row that already exsits.
-		///     ''' </summary>
-		///     ''' <param name="dr"></param>
-		///     ''' <remarks></remarks>
+		/// Select the data row that already exsits.
+		/// </summary>
+		/// <param name="dr"></param>
+		/// <remarks></remarks>
 		public void Select(DataRow dr)
 		{
 			_Binder.Select(dr);
@@ -65,11 +65,11 @@ namespace SYTAREX.DataUI
 		}
 
 		/// <summary>
-		///     ''' This event is called after the binder for the page control is initialized.  The purpose of this function is to initialize
-		///     ''' the metadata for this control.
-		///     ''' </summary>
-		///     ''' <param name="Sender"></param>
-		///     ''' <remarks></remarks>
+		/// This event is called after the binder for the page control is initialized.  The purpose of this function is to initialize
+		/// the metadata for this control.
+		/// </summary>
+		/// <param name="Sender"></param>
+		/// <remarks></remarks>
 		private void ExternalBinder_AfterInit(object Sender)
 		{
 			this.SuspendLayout();
@@ -92,10 +92,10 @@ namespace SYTAREX.DataUI
         }
 
 		/// <summary>
-		///     ''' This is called to ask this control if it can release the data
-		///     ''' </summary>
-		///     ''' <param name="e"></param>
-		///     ''' <remarks></remarks>
+		/// This is called to ask this control if it can release the data
+		/// </summary>
+		/// <param name="e"></param>
+		/// <remarks></remarks>
 		private void ExternalBinder_ValidateRecord(DataBinder.ValidationEventArgs e)
 		{
 			// The page's validation result goes back to the external binder through the event
@@ -104,10 +104,10 @@ namespace SYTAREX.DataUI
 		}
 
 		/// <summary>
-		///     ''' When a record is selected the control will also select the proper record.
-		///     ''' </summary>
-		///     ''' <param name="Sender"></param>
-		///     ''' <remarks></remarks>
+		/// When a record is selected the control will also select the proper record.
+		/// </summary>
+		/// <param name="Sender"></param>
+		/// <remarks></remarks>
 		private void ExternalBinder_AfterSelect(object Sender)
 		{
 			DataBinder _ExternalBinder = (DataBinder)Sender;
@@ -116,11 +116,11 @@ namespace SYTAREX.DataUI
 		}
 
 		/// <summary>
-		///     ''' When Update is called the datbinder will invoke this eventt.  Thusly the subordinate
-		///     ''' datbinder can update the current record.
-		///     ''' </summary>
-		///     ''' <param name="Sender"></param>
-		///     ''' <remarks></remarks>
+		/// When Update is called the datbinder will invoke this eventt.  Thusly the subordinate
+		/// datbinder can update the current record.
+		/// </summary>
+		/// <param name="Sender"></param>
+		/// <remarks></remarks>
 		private void ExternalBinder_BeforeUpdate(object Sender)
 		{
 			// An Update on the external binder also writes this page's edits.
@@ -234,13 +234,13 @@ namespace SYTAREX.DataUI
         }
 
         /// <summary>
-        ///     ''' Reference a field before it has been created.  The field must be created
-        ///     ''' manually for this to have an effect.
-        ///     ''' </summary>
-        ///     ''' <param name="Name">The fields name to be referenced.</param>
-        ///     ''' <value></value>
-        ///     ''' <returns></returns>
-        ///     ''' <remarks></remarks>
+        /// Reference a field before it has been created.  The field must be created
+        /// manually for this to have an effect.
+        /// </summary>
+        /// <param name="Name">The fields name to be referenced.</param>
+        /// <value></value>
+        /// <returns></returns>
+        /// <remarks></remarks>
         public IFormField Field(string Name)
         {
             // The control name is the metadata field name set by AddField. Returns the first
@@ -254,9 +254,9 @@ namespace SYTAREX.DataUI
             return null;
         }
         /// <summary>
-        ///     ''' Initializes the control using the databinder.
-        ///     ''' </summary>
-        ///     ''' <remarks></remarks>
+        /// Initializes the control using the databinder.
+        /// </summary>
+        /// <remarks></remarks>
         public void Init(MetadataCache Metadata)
         {
             this.SuspendLayout();
@@ -317,10 +317,10 @@ namespace SYTAREX.DataUI
 
 
         /// <summary>
-        ///     ''' Load the dynamic table fields.  These types
-        ///     ''' encoded into the metadata determine what sort of control we drop in.
-        ///     ''' </summary>
-        ///     ''' <remarks></remarks>
+        /// Load the dynamic table fields.  These types
+        /// encoded into the metadata determine what sort of control we drop in.
+        /// </summary>
+        /// <remarks></remarks>
         protected internal virtual void LoadTableFields(MetadataTable metadata)
         {
             // Reset on every load; set again below when any loaded field carries an equation.
@@ -405,11 +405,11 @@ namespace SYTAREX.DataUI
         }
 
         /// <summary>
-        ///     ''' Given an extended metadata field that contains an equation this function will evaulate the equation
-        ///     ''' and then set it in the control.
-        ///     ''' </summary>
-        ///     ''' <param name="Equation"></param>
-        ///     ''' <remarks></remarks>
+        /// Given an extended metadata field that contains an equation this function will evaulate the equation
+        /// and then set it in the control.
+        /// </summary>
+        /// <param name="Equation"></param>
+        /// <remarks></remarks>
         private string EvaludateEquation(string Equation)
         {
             // {VHWA} * {fa.WaitingForecast} + 23 - ({VHWA} *({fa.WaitingForecast}- fs.LastForecastPeriod));
@@ -457,10 +457,10 @@ namespace SYTAREX.DataUI
         }
 
         /// <summary>
-        ///     ''' A hack function intended to resize the caption after a desgin time change in the field.
-        ///     ''' (For example a font change or caption change will make the caption harder to see)
-        ///     ''' </summary>
-        ///     ''' <remarks></remarks>
+        /// A hack function intended to resize the caption after a desgin time change in the field.
+        /// (For example a font change or caption change will make the caption harder to see)
+        /// </summary>
+        /// <remarks></remarks>
         public void UpdateCaptionWidth()
         {
             // Captions are never narrower than 60 pixels, even when every caption text is shorter.
@@ -506,11 +506,11 @@ namespace SYTAREX.DataUI
 
 
         /// <summary>
-        ///     ''' Add a control manually.
-        ///     ''' </summary>
-        ///     ''' <param name="MDField"></param>
-        ///     ''' <returns></returns>
-        ///     ''' <remarks></remarks>
+        /// Add a control manually.
+        /// </summary>
+        /// <param name="MDField"></param>
+        /// <returns></returns>
+        /// <remarks></remarks>
         protected virtual FieldBase AddField(MetadataField MDField)
         {
             // Returns null when the field type cannot be created; LoadTableFields then skips that

@@ -9,8 +9,8 @@ using SYTAREX.Data.Controls;
 namespace SYTAREX.DataUI
 {
     /// <summary>
-    ///     ''' frmFind - Searches a table and returns the value of the key of the selected one.
-    ///     ''' </summary>
+    /// frmFind - Searches a table and returns the value of the key of the selected one.
+    /// </summary>
     public class frmFind:Form
 	{
 		/// <summary>
@@ -21,8 +21,8 @@ namespace SYTAREX.DataUI
 		private System.ComponentModel.IContainer components = null;
 
 		/// <summary>
-		///     ''' Clean up any resources being used.
-		///     ''' </summary>
+		/// Clean up any resources being used.
+		/// </summary>
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && components != null) {
@@ -33,9 +33,9 @@ namespace SYTAREX.DataUI
 
 		#region " Windows Form Designer generated code "
 		/// <summary>
-		///     ''' This method is required by the Windows Form Designer.
-		///     ''' Do not modify it using the code editor.
-		///     ''' </summary>
+		/// This method is required by the Windows Form Designer.
+		/// Do not modify it using the code editor.
+		/// </summary>
 		private void InitializeComponent()
 		{
             FindTable = new FindRecord();
@@ -110,12 +110,12 @@ namespace SYTAREX.DataUI
         }
 
         /// <summary>
-        ///     ''' This function will query the database and then display the table.
-        ///     ''' See frmFind for more details.
-        ///     ''' </summary>
-        ///     ''' <param name="TableName"></param>
-        ///     ''' <returns></returns>
-        ///     ''' <remarks></remarks>
+        /// This function will query the database and then display the table.
+        /// See frmFind for more details.
+        /// </summary>
+        /// <param name="TableName"></param>
+        /// <returns></returns>
+        /// <remarks></remarks>
         public static DialogResult Find(SYTAREX.Data.MetadataCache Metadata, string TableName, out DataRowView record, bool autoQuery = false, string FindCriteria = "", string FormTitle = "")
         {
             record = null;
