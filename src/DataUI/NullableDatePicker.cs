@@ -2,7 +2,6 @@ using System;
 
 using SYTAREX.Data;
 using SYTAREX.Services;
-using SYTAREX.UI.Core;
 using SYTAREX.UI.Misc;
 
 namespace SYTAREX.DataUI  {

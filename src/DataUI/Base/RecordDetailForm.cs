@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using SYTAREX.Data;
 using SYTAREX.Services;
-using SYTAREX.UI.Messages;
 
 namespace SYTAREX.DataUI.Base
 {

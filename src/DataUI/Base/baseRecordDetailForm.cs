@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using SYTAREX.UI.Popups;
 using SYTAREX.UI.Plastic;
-using SYTAREX.Data.DAL;
 using SYTAREX.Services;
 using SYTAREX.Data.Properties;
 

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 
-using SYTAREX.UI.Data;
 using SYTAREX.Data;
 using SYTAREX.Services;
 

@@ -5,7 +5,6 @@ using System.Data;
 using System.Windows.Forms;
 using System.Drawing;
 using System.IO;
-using SYTAREX.UI.TaskPanel;
 using SYTAREX.Data;
 using SYTAREX.Services;
 using SYTAREX.UI.Plastic;

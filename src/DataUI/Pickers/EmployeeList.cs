@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Linq;
 using System.Text;
 
-using SYTAREX.UI.Icons;
 using SYTAREX.UI.Popups;
 using SYTAREX.Data;
 
