@@ -563,7 +563,7 @@ namespace SYTAREX.DataUI
             catch (Exception ex) {
                 // Construction errors are shown, not thrown. fld stays null, so the field is
                 // skipped.
-                MessageBox.Show(string.Format("{0}", ex.Message));
+                MessageBox.Show(ex.Message);
             }
 
             if (fld == null)

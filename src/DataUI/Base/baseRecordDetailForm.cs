@@ -747,7 +747,7 @@ namespace SYTAREX.DataUI.Base
 			}
 			catch (Exception ex)
 			{
-				MessageBox.Show(string.Format("{0}", ex.Message), "Save Record", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				MessageBox.Show(ex.Message, "Save Record", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
 		}
 
