@@ -357,7 +357,7 @@ namespace SYTAREX.DataUI {
 			}
 		}
 
-		#region Platform-generated Code
+		#region Component Designer generated code
 		/// <summary> 
 		/// Required designer variable.
 		/// </summary>
