@@ -145,7 +145,6 @@ namespace SYTAREX.Data
           {
             throw err;
           }
-          ;
           System.Windows.Forms.MessageBox.Show(err.Message, "Connection Error", MessageBoxButtons.OKCancel, MessageBoxIcon.Error);
           return false;
         }
@@ -173,7 +172,6 @@ namespace SYTAREX.Data
           {
             throw err;
           }
-          ;
           System.Windows.Forms.MessageBox.Show(err.Message, "Connection Error", MessageBoxButtons.OKCancel, MessageBoxIcon.Error);
           return false;
         }
